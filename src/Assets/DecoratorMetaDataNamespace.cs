@@ -1,0 +1,13 @@
+namespace Quavinix.DecoratorMetaGame
+{
+    public static class DecoratorMetaData
+    {
+        public static void Initialize()
+        {
+        }
+
+        public static void Uninitialize()
+        {
+        }
+    }
+}

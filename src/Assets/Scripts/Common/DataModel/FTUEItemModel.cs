@@ -1,0 +1,6 @@
+[System.Serializable]
+public class FTUEItemModel
+{
+	public string BundleID;
+	public string AssetName;
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+namespace Quavinix.MatchThreeGame
+{
+    public class CarpetSwapAction : ElementalAction
+    {
+        public CarpetSwapAction()
+            : base(MAX_ELEMENTS) { }
+
+        public static CarpetSwapAction Request()
+        {
+            return _pool.Request();
+        }
+
+        public override void ReturnToPool()
+        {
+            base.ReturnToPool();
+            _pool.Return(this);
+        }
+
+        public void Evaluate(BoardState state, int row, int col, Match3.Direction direction)
+        {
+            AddElement(ActionElement.CreateSwapSpreadCarpet(state, row, col, direction));
+        }
+
+
+        private const int INITIAL_POOL_SIZE = 1;
+        private const int MAX_ELEMENTS = 2;
+
+        private static SimpleObjectPool<CarpetSwapAction> _pool = new SimpleObjectPool<CarpetSwapAction>(INITIAL_POOL_SIZE);
+    }
+}

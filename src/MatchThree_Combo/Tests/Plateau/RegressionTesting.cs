@@ -1,0 +1,6 @@
+public static class RegressionTesting
+{
+    public static void Main()
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+namespace Quavinix.Miderel
+{
+    [System.Serializable]
+    public class MiderelAppConfigModel : AppConfigModel
+    {
+    }
+
+}//end namespace

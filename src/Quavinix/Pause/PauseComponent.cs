@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PauseComponent : MonoBehaviour
+{
+public void Pause()
+{
+}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Quavinix
+{
+    public class GameDataResponse : GenericResponse
+    {
+        public MiderelPlayerModel data;
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PushNotificationFactory {
+    
+    public static IPushNotificationBridge CreateBridge() {
+        return new AndroidPushNotificationBridge();
+    }
+}

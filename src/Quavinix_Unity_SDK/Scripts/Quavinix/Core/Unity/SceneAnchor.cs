@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Quavinix {
+public class SceneAnchor : MonoBehaviour
+{
+	public bool persistentChildren;
+}
+}

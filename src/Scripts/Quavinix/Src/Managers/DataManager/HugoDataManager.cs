@@ -1,0 +1,9 @@
+using Quavinix;
+
+namespace Quavinix
+{
+    public class HugoDataManager : DataManager
+    {        
+        public HugoDataManager() : base() {}
+    }
+}

@@ -1,0 +1,38 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System;
+
+[Serializable]
+public class UIDialogModel
+{
+    [JsonConverter(typeof (StringEnumConverter))]
+    public DialogType Type;
+    [JsonConverter(typeof (StringEnumConverter))]
+    public DialogLoadType LoadType;
+    public string Key = string.Empty;
+    public string AssetPath = string.Empty;
+    public string AssetBundleId = string.Empty;
+
+    public bool IsRequired() {
+	    return LoadType == DialogLoadType.REQUIRED_NORMAL || LoadType == DialogLoadType.REQUIRED_ONE_OFF;
+    }
+
+    public bool CloseOnView() {
+	    return LoadType == DialogLoadType.LAZY_ONE_OFF || LoadType == DialogLoadType.REQUIRED_ONE_OFF;
+    }
+
+    public enum DialogType
+    {
+	    _2D,
+	    _2D_Overlay,
+        _3D
+    }
+
+    public enum DialogLoadType
+    {
+	    LAZY_ONE_OFF,
+	    REQUIRED_ONE_OFF,
+	    LAZY_NORMAL,
+	    REQUIRED_NORMAL
+    }
+}

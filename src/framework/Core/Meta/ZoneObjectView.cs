@@ -1,0 +1,48 @@
+using UnityEngine;
+
+namespace Quavinix.DecoratorMetaGame
+{
+	public class ZoneObjectView : MonoBehaviour {
+
+		public ZoneObjectModel Model { get; private set; }
+		public Animator Animator { get; private set; }
+
+		public void Initialize(ZoneObjectModel model)
+		{
+			Model = model;
+			Internal_Initialize(model);
+		}
+
+		public virtual void Internal_Initialize(ZoneObjectModel model)
+		{
+
+		}
+		
+		public virtual void Setup (MiderelPlayerModel info)
+		{
+			Animator = gameObject.GetComponentInChildren<Animator>();
+
+			Internal_Setup(info);
+		}
+		
+		protected virtual void Internal_Setup (MiderelPlayerModel model)
+		{
+			
+		}
+
+		public virtual void Reset(MiderelPlayerModel info)
+		{
+			Internal_Reset(info);
+		}
+
+		protected virtual void Internal_Reset(MiderelPlayerModel model)
+		{
+			
+		}
+
+		public virtual bool LoadAnimation(string assetKey, string animationKey, AnimatorOverrideController controller)
+		{
+			return false;
+		}
+	}
+}
