@@ -1,6 +1,6 @@
 using Quavinix;
 using UnityEngine;
-using CommonDataModel;
+using static Quavinix.CommonDataModel;
 namespace Quavinix
 {
     public class LoadBundlesTask : Task

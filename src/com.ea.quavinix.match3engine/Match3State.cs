@@ -1,4 +1,3 @@
-using com.ea.blast;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -8,7 +8,7 @@ public class InsufficientCrystalsDialog : OverlayUIDialog
     {
         GenericAudioPlayer.PlaySFX("SFX_ui_generic_confirmation");
 
-        MiderelPlayerDataManager playerManager = BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager;
+        HugoPlayerDataManager playerManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
         int boardIndex = GlobalGameDataManager.M3GlobalData.FindBoardIndex(playerManager.GetPlayerModel().CurrentActiveBoardGUID);
         UIDialogManager.ShowDialog<LevelEntryDialogView>("LevelEntryDialog", boardIndex, LevelEntryDialogView.Context.Meta, null);
     }

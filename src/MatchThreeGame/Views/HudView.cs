@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
-using SampleClassLibrary;
 
 namespace Quavinix.MatchThreeGame
 {
@@ -388,7 +387,7 @@ namespace Quavinix.MatchThreeGame
                     AtEndOfGame = true;
                     switch (Parent.State.Board.Hud.State)
                     {
-                        case HudState.PlayState.Loser:
+                        case HudState.PlayState.OutOfMoves:
                             break;
                         case HudState.PlayState.Winner:
                             Animator.SetTrigger("Unlock");

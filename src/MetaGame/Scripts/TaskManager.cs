@@ -17,7 +17,7 @@ public class TaskManager : BaseManager<TaskManager>
 	private bool _showAwardCoinDialog;
 	private bool hasPlayedFTUEInSequence;
 
-	public void Initialize (GameObject parent, MiderelPlayerModel playerData, DecoratorMetaSceneTasksModel allTasks, ActionHandler handler)
+	public void Initialize (GameObject parent, HugoPlayerModel playerData, DecoratorMetaSceneTasksModel allTasks, ActionHandler handler)
 	{
 		this.transform.parent = parent.transform;
 		Tasks = allTasks;
@@ -31,8 +31,8 @@ public class TaskManager : BaseManager<TaskManager>
 
 	private bool HandleFTUE()
 	{
-		MiderelPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager;
-		MiderelPlayerModel model = dataManager.GetPlayerModel();
+		HugoPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
+		HugoPlayerModel model = dataManager.GetPlayerModel();
 
 		int boardIndex = GlobalGameDataManager.M3GlobalData.FindBoardIndex(model.CurrentActiveBoardGUID);
 		if(model.CurrentTasks.Count == 0 && boardIndex == -1)
@@ -57,7 +57,7 @@ public class TaskManager : BaseManager<TaskManager>
 
 	public void OnStartGame ()
 	{
-		MiderelPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager;
+		HugoPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
 
 		if(dataManager.GetPlayerModel().OnUpdateCoinReward > 0 && dataManager.GetPlayerModel().ClientSaveDataVersion != Application.version)
 		{
@@ -93,8 +93,8 @@ public class TaskManager : BaseManager<TaskManager>
 
 	public void AddSequences (DecoratorMetaTaskModel task, DecoratorMetaSubTaskModel subtask)
 	{
-		MiderelPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager;
-		MiderelPlayerModel model = dataManager.GetPlayerModel();
+		HugoPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
+		HugoPlayerModel model = dataManager.GetPlayerModel();
 
 		bool taskComplete = true;
 
@@ -130,8 +130,8 @@ public class TaskManager : BaseManager<TaskManager>
 
 	public void PlayNextTask ()
 	{
-		MiderelPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager;
-		MiderelPlayerModel model = dataManager.GetPlayerModel();
+		HugoPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
+		HugoPlayerModel model = dataManager.GetPlayerModel();
 		bool wasPlayingSequence = IsPlayingSequence;
 
 		IsPlayingSequence = true;
@@ -235,8 +235,8 @@ public class TaskManager : BaseManager<TaskManager>
 	{
 		ShowMetaUI();
 
-		MiderelPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager;
-		MiderelPlayerModel model = dataManager.GetPlayerModel();
+		HugoPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
+		HugoPlayerModel model = dataManager.GetPlayerModel();
 		if(IsPlayingSequence)
 		{
 			HideLetterbox();
@@ -258,9 +258,9 @@ public class TaskManager : BaseManager<TaskManager>
 	public void FTUEComplete()
 	{
 		FunnelAnalyticsManager.FireFunnelEvent("01000_intro_sequence_finish");
-		MiderelPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager;
+		HugoPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
 
-		MiderelPlayerModel model = dataManager.GetPlayerModel();
+		HugoPlayerModel model = dataManager.GetPlayerModel();
 		DecoratorMetaTaskModel task = GlobalGameDataManager.MetaTasksModel.FindTask(model.InitialTask);
 		model.AddTaskToPendingUnlockTaskUI( task.Key );
 		model.CurrentActiveQuestGUID = GlobalGameDataManager.MetaQuestsModel.Quests[0].GUID;
@@ -273,7 +273,7 @@ public class TaskManager : BaseManager<TaskManager>
 		}
 		else
 		{
-			MiderelPlayerModel playerModel = (BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager).GetPlayerModel();
+			HugoPlayerModel playerModel = (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).GetPlayerModel();
 			if(string.IsNullOrEmpty(playerModel.CurrentActiveBoardGUID))
 			{
 				playerModel.CurrentActiveBoardGUID = GlobalGameDataManager.M3GlobalData.PlayableBoards[0];
@@ -296,10 +296,10 @@ public class TaskManager : BaseManager<TaskManager>
 			metaUIDialog.UpdateTaskNotif();
 		}
 
-		MiderelPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager;
+		HugoPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
 		int boardIndex = GlobalGameDataManager.M3GlobalData.FindBoardIndex(dataManager.GetPlayerModel().CurrentActiveBoardGUID);
 
-		MiderelPlayerModel model = dataManager.GetPlayerModel();
+		HugoPlayerModel model = dataManager.GetPlayerModel();
 		bool hasEnoughCrystalsForAllActiveTasks = false;
 		bool hasDailyBonusToDisplay = false;
 		bool hasCompletedAllLevels = false;
@@ -310,9 +310,9 @@ public class TaskManager : BaseManager<TaskManager>
 			hasCompletedAllLevels = boardIndex == GlobalGameDataManager.M3GlobalData.PlayableBoards.Count -1;
 			hasShownCompleteAllLevelsFTUE = model.CompletedBoards.ContainsKey( model.CurrentActiveBoardGUID );
 		}
-		if(MiderelApp.dailyBonusRewardCache != null)
+		if(HugoApp.dailyBonusRewardCache != null)
 		{
-			hasDailyBonusToDisplay = MiderelApp.dailyBonusRewardCache.HasRewardToDisply();
+			hasDailyBonusToDisplay = HugoApp.dailyBonusRewardCache.HasRewardToDisply();
 		}
 
 		if( !IsPlayingSequence && boardIndex > 0 )
@@ -342,8 +342,8 @@ public class TaskManager : BaseManager<TaskManager>
 
 	public void OnSequenceComplete()
 	{
-		MiderelPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager;
-		MiderelPlayerModel model = dataManager.GetPlayerModel();
+		HugoPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
+		HugoPlayerModel model = dataManager.GetPlayerModel();
 		string logKey = string.Empty;
 		int subTaskId = 0;
 		if(model.PendingCompletedTaskSequences.Count > 0)
@@ -387,7 +387,7 @@ public class TaskManager : BaseManager<TaskManager>
 		if(model.PendingCompletedTaskSequences.Count == 0 &&
 			model.PendingUnlockTaskSequences.Count == 0)
 		{
-			MiderelAnalyticsHelper.LogTaskEnd(logKey, subTaskId, model);
+			HugoAnalyticsHelper.LogTaskEnd(logKey, subTaskId, model);
 		}
 
 		PlayNextTask();
@@ -439,13 +439,13 @@ public class TaskManager : BaseManager<TaskManager>
 
 	private void ShowQuestComplete(string zoneLoadId)
 	{
-		MiderelPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager;
-		MiderelPlayerModel playerModel = dataManager.GetPlayerModel();
+		HugoPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
+		HugoPlayerModel playerModel = dataManager.GetPlayerModel();
 		
 		QuestModel quest = GlobalGameDataManager.MetaQuestsModel.FindQuest(playerModel.PendingCompletedQuestGUID);
 		if(quest != null)
 		{
-			if(quest.Type == QuestModel.QuestType.Normal)
+			if(quest.Type == QuestModel.QuestType.Quest)
 			{
 				UIDialogManager.ShowDialog("QuestCompleteDialog", quest, zoneLoadId);
 			}

@@ -3,7 +3,7 @@ using Quavinix.DecoratorMetaGame;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Quavinix.EasingUtil;
+using static Quavinix.EasingUtil;
 
 public class TalkingHeadUI
 {

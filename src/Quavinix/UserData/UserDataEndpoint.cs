@@ -40,7 +40,7 @@ public class UserDataEndpoint
             Response saveResponse = payload as Response;
             if (saveResponse != null && saveResponse.data != null)
             {
-                _playerDataManager.LoadJsonData(saveResponse.data.ToString());
+                _playerDataManager.LoadJsonData(Newtonsoft.Json.JsonConvert.SerializeObject(saveResponse.data));
                 _playerDataManager.SaveToLocal();
 
                 BasePlayerModel basePlayerModel = _playerDataManager.GetBasePlayerModel();

@@ -1,8 +1,6 @@
 using UnityEngine.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.Audio;
-using SampleClassLibrary;
 
 namespace Quavinix
 {

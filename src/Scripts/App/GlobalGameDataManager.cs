@@ -1,16 +1,14 @@
 using Quavinix;
 using Quavinix.DecoratorMetaGame;
 using Quavinix.MatchThreeGame;
-using Quavinix.MatchThreeGame.Match3;
+using static Quavinix.MatchThreeGame.Match3;
 using System;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.IO;
-using UnityEngine.Video;
 using UnityEngine.SceneManagement;
-using Quavinix.DecoratorMetaGame.InAppPurchasingModels;
 
 public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
 {
@@ -190,7 +188,7 @@ public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
         tasks.Add(boardLoadedTask);
         ActionTask startMatch3Task = new ActionTask("Start Match3 Game", obj => { OnStartBoard(); obj.ExecutionComplete(true, string.Empty); }, true);
         tasks.Add(startMatch3Task);
-        MiderelPlayerDataManager playerDataManager = PlayerDataManager.Instance as MiderelPlayerDataManager;
+        HugoPlayerDataManager playerDataManager = PlayerDataManager.Instance as HugoPlayerDataManager;
         string metaSceneKey = playerDataManager.GetPlayerModel().LastLoadedZone;
 
         loadScreen.TransitionScene(metaSceneKey, "match3scene", "Match3", string.Empty, metaSceneKey, tasks);
@@ -377,15 +375,15 @@ public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
                 }
             }
             DecoratorMetaPlayer.Create(Instance._pendingMetaSceneModel, anchor);
-            DecoratorMetaPlayer.Instance.LoadGame((PlayerDataManager.Instance as MiderelPlayerDataManager).GetPlayerModel());
+            DecoratorMetaPlayer.Instance.LoadGame((PlayerDataManager.Instance as HugoPlayerDataManager).GetPlayerModel());
         }
     }
 
     public static void OnPlayMetaScene()
     {
         DecoratorMetaPlayer.Instance.StartGame();
-        (PlayerDataManager.Instance as MiderelPlayerDataManager).SaveLastLoadedZone(Instance._pendingMetaScene);
-        (PlayerDataManager.Instance as MiderelPlayerDataManager).SaveData(true);
+        (PlayerDataManager.Instance as HugoPlayerDataManager).SaveLastLoadedZone(Instance._pendingMetaScene);
+        (PlayerDataManager.Instance as HugoPlayerDataManager).SaveData(true);
         Instance._pendingMetaSceneModel = null;
         Instance._pendingMetaScene = string.Empty;
     }
@@ -394,7 +392,7 @@ public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
     {
         if (Instance._pendingBoardModel != null)
         {
-            MiderelPlayerDataManager dataManager = PlayerDataManager.Instance as MiderelPlayerDataManager;
+            HugoPlayerDataManager dataManager = PlayerDataManager.Instance as HugoPlayerDataManager;
             dataManager.SubtractLives(1);
             Match3Player.GameResults cancelResults = new Match3Player.GameResults();
             cancelResults.Result = Match3Player.GameResults.ResultType.Quit;
@@ -436,15 +434,15 @@ public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
             preGamePowerups = new List<Quavinix.MatchThreeGame.Match3.Color>(Instance._pendingPreGamePowerups);
         }
 
-        MiderelPlayerModel playerModel = (PlayerDataManager.Instance as MiderelPlayerDataManager).GetPlayerModel();
-        MiderelAnalyticsHelper.LogLevelStart(Instance._pendingBoardModel, playerModel, preGamePowerups);
+        HugoPlayerModel playerModel = (PlayerDataManager.Instance as HugoPlayerDataManager).GetPlayerModel();
+        HugoAnalyticsHelper.LogLevelStart(Instance._pendingBoardModel, playerModel, preGamePowerups);
     }
 
     public void RecordMatch3Results(Match3Player.GameResults gameResults)
     {
-        MiderelPlayerDataManager dataManager = PlayerDataManager.Instance as MiderelPlayerDataManager;
-        MiderelPlayerModel playerModel = dataManager.GetPlayerModel();
-        if (gameResults.Result == Match3Player.GameResults.ResultType.Complete)
+        HugoPlayerDataManager dataManager = PlayerDataManager.Instance as HugoPlayerDataManager;
+        HugoPlayerModel playerModel = dataManager.GetPlayerModel();
+        if (gameResults.Result == Match3Player.GameResults.ResultType.Winner)
         {
             dataManager.AddLives(1);
             if (gameResults.PreviouslyBeaten == false)
@@ -470,8 +468,8 @@ public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
         Match3Player.GameOverEvent -= RecordMatch3Results;
         Match3Player.ExitEvent -= OnMatch3Complete;
 
-        MiderelPlayerDataManager dataManager = PlayerDataManager.Instance as MiderelPlayerDataManager;
-        MiderelPlayerModel playerModel = dataManager.GetPlayerModel();
+        HugoPlayerDataManager dataManager = PlayerDataManager.Instance as HugoPlayerDataManager;
+        HugoPlayerModel playerModel = dataManager.GetPlayerModel();
         string metaSceneModelKey = playerModel.LastLoadedZone;
 
         LoadMeta(metaSceneModelKey, "Match3");
@@ -488,7 +486,7 @@ public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
             return false;
         }
 		
-        MiderelPlayerModel playerModel = (PlayerDataManager.Instance as MiderelPlayerDataManager).GetPlayerModel();
+        HugoPlayerModel playerModel = (PlayerDataManager.Instance as HugoPlayerDataManager).GetPlayerModel();
         FTUEModel ftueModel = GlobalCommonData.GetFTUEModel(ftueModelKey);
         if (playerModel == null)
         {
@@ -564,7 +562,7 @@ public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
         {
             return false;
         }
-        MiderelPlayerModel playerModel = (PlayerDataManager.Instance as MiderelPlayerDataManager).GetPlayerModel();
+        HugoPlayerModel playerModel = (PlayerDataManager.Instance as HugoPlayerDataManager).GetPlayerModel();
         FTUEModel ftueModel = GlobalCommonData.GetFTUEModel(ftueModelKey);
 
         if (playerModel == null)
@@ -630,14 +628,14 @@ public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
         }
 
         List<ITask> tasks = new List<ITask>();
-        MiderelPlayerDataManager pdm = PlayerDataManager.Instance as MiderelPlayerDataManager;
+        HugoPlayerDataManager pdm = PlayerDataManager.Instance as HugoPlayerDataManager;
         string bundleToUnload = pdm.GetPlayerModel().LastLoadedZone;
         UnloadBundlesTask unloadTask = new UnloadBundlesTask("Unload Meta", bundleToUnload);
         tasks.Add(unloadTask);
 
         ActionTask deleteMetaPlayer = new ActionTask("Delete Meta Player", obj => { DeleteMetaPlayer(); obj.ExecutionComplete(true, string.Empty); }, true);
         tasks.Add(deleteMetaPlayer);
-        MiderelPlayerDataManager playerDataManager = PlayerDataManager.Instance as MiderelPlayerDataManager;
+        HugoPlayerDataManager playerDataManager = PlayerDataManager.Instance as HugoPlayerDataManager;
         string metaSceneKey = playerDataManager.GetPlayerModel().LastLoadedZone;
 
         loadScreen.TransitionScene(metaSceneKey, string.Empty, "BlankScene", string.Empty, metaSceneKey, tasks);

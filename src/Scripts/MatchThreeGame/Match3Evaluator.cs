@@ -442,16 +442,16 @@ namespace Quavinix.MatchThreeGame {
             if (rule != null) {
                 Match3.GemEffect effect = Match3.GemEffect.None;
                 switch (color) {
-                    case (int)Match3.Color.HBomb:
+                    case (int)Match3.Color.HorzBomb:
                         effect = Match3.GemEffect.HorzBomb;
                         break;
-                    case (int)Match3.Color.VBomb:
+                    case (int)Match3.Color.VertBomb:
                         effect = Match3.GemEffect.VertBomb;
                         break;
-                    case (int)Match3.Color.RBomb:
+                    case (int)Match3.Color.RadialBomb:
                         effect = Match3.GemEffect.RadialBomb;
                         break;
-                    case (int)Match3.Color.XBomb:
+                    case (int)Match3.Color.RainbowBomb:
                         return null;
                 }
                 result = MoveResult.CreateBombDetonation(row, col, effect, rule.PointMultiplier);

@@ -38,7 +38,7 @@ namespace Quavinix.MatchThreeGame {
         public string RainbowTargetGemName = string.Empty;
         public int TargetCount { get; private set; }
         public CellCoord[] Targets { get; private set; }
-        public bool IsBomb { get { return ((Type != Match3.MatchType.None) && (Type != Match3.MatchType.Spawn)); } }
+        public bool IsBomb { get { return ((Type != Match3.MatchType.Removal) && (Type != Match3.MatchType.Spawn)); } }
 
         #region Factory and Object Pool ................
         static SimpleObjectPool<MoveResult> _pool = new SimpleObjectPool<MoveResult>(INITIAL_POOL_SIZE);

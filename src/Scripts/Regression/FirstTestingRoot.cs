@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Match3;
+using static Quavinix.MatchThreeGame.Match3;
 using Newtonsoft.Json;
 using Quavinix.MatchThreeGame.Monte;
 using UnityEngine;

@@ -100,7 +100,7 @@ namespace Quavinix
             NetworkManager.InternetConnected.SetValue(false);
 
             // we're offline - if we already have a player model stored, then move on to the game
-            MiderelPlayerModel model = (BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager).GetPlayerModel();
+            HugoPlayerModel model = (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).GetPlayerModel();
             if (model != null && !string.IsNullOrEmpty(model.PlayerID))
             {
                 NetworkManager.ValidUser.SetValue(true);
@@ -169,7 +169,7 @@ namespace Quavinix
             if (task.FinishingState == TaskUtil.FinishingState.Successful)
             {
                 // send 'device user/create' install event
-                MiderelAnalyticsHelper.LogInstallEvent();
+                HugoAnalyticsHelper.LogInstallEvent();
                 FunnelAnalyticsManager.FireFunnelEvent("00200_user_created");
                 SetState(SessionStartState.UserCreated);
             }

@@ -11,6 +11,7 @@ namespace Quavinix.MatchThreeGame
         [System.FlagsAttribute]
         public enum CellProperties
         {
+            None = 0,
             HideGrass = 1 << 0
         }
 

@@ -6,7 +6,6 @@ using System.Linq;
 using Quavinix;
 using Quavinix.MatchThreeGame;
 using Quavinix.DecoratorMetaGame;
-using MiniJSON;
 using TMPro;
 
 using UnityEngine.Networking;
@@ -95,7 +94,7 @@ namespace Quavinix
 		{
 			PlayerDataManager.PlayerModel.lastClientSaveTimestamp = DateTime.Now;
 
-			DataManager.SaveJsonToDevice<BasePlayerModel>(PlayerDataManager.PlayerModel, FILENAME_PLAYER_DATA);
+			DataManager.SaveJsonToDevice(PlayerDataManager.PlayerModel, FILENAME_PLAYER_DATA);
 		}
 
 		public override void LoadFromLocal() 

@@ -14,12 +14,12 @@ public class LevelEntryPowerupView : MonoBehaviour {
   public GameObject PlusObject;
   private bool selected;
   private InventoryDataModel.InventoryItemType ItemType;
-  private MiderelPlayerModel playerModel;
-  private MiderelStoreManager.Context _context = MiderelStoreManager.Context.Hearts;
+  private HugoPlayerModel playerModel;
+  private HugoStoreManager.Context _context = HugoStoreManager.Context.Hearts;
 
   private bool ButtonHasInventoryAsscociation {
     get {
-      return this.ItemType != InventoryDataModel.InventoryItemType.Misc && this._context != MiderelStoreManager.Context.Bundles;
+      return this.ItemType != InventoryDataModel.InventoryItemType.Misc && this._context != HugoStoreManager.Context.Bundles;
     }
   }
 
@@ -32,26 +32,26 @@ public class LevelEntryPowerupView : MonoBehaviour {
     }
   }
 
-  public void Initialize(MiderelPlayerModel argPlayerModel, MiderelStoreManager.Context context) {
+  public void Initialize(HugoPlayerModel argPlayerModel, HugoStoreManager.Context context) {
     this.Initialize(argPlayerModel, context, InventoryDataModel.InventoryItemType.Misc);
   }
 
-  public void Initialize(MiderelPlayerModel argPlayerModel, MiderelStoreManager.Context context, InventoryDataModel.InventoryItemType argItemType) {
+  public void Initialize(HugoPlayerModel argPlayerModel, HugoStoreManager.Context context, InventoryDataModel.InventoryItemType argItemType) {
     this.ItemType = argItemType;
     this.playerModel = argPlayerModel;
     this.selected = false;
     this._context = context;
     this.powerupButton.onClick.AddListener(new UnityEngine.Events.UnityAction(this.HandleOnPowerUpButtonClicked));
-    MiderelStoreManager.OnAnyPurchaseFinalized += new Action<StoreProductModel, MiderelStoreManager.StorePurchasedFinalizedResult>(this.MiderelStoreManager_HandleOnAnyPurchaseFinalized);
+    HugoStoreManager.OnAnyPurchaseFinalized += new Action<StoreProductModel, HugoStoreManager.StorePurchasedFinalizedResult>(this.MiderelStoreManager_HandleOnAnyPurchaseFinalized);
     this.UpdatePowerupButton();
   }
 
   public void Shutdown() {
     this.powerupButton.onClick.RemoveListener(new UnityEngine.Events.UnityAction(this.HandleOnPowerUpButtonClicked));
-    MiderelStoreManager.OnAnyPurchaseFinalized -= new Action<StoreProductModel, MiderelStoreManager.StorePurchasedFinalizedResult>(this.MiderelStoreManager_HandleOnAnyPurchaseFinalized);
+    HugoStoreManager.OnAnyPurchaseFinalized -= new Action<StoreProductModel, HugoStoreManager.StorePurchasedFinalizedResult>(this.MiderelStoreManager_HandleOnAnyPurchaseFinalized);
   }
 
-  private void MiderelStoreManager_HandleOnAnyPurchaseFinalized(StoreProductModel argProduct, MiderelStoreManager.StorePurchasedFinalizedResult argResult) {
+  private void MiderelStoreManager_HandleOnAnyPurchaseFinalized(StoreProductModel argProduct, HugoStoreManager.StorePurchasedFinalizedResult argResult) {
     this.UpdatePowerupButton();
   }
 
@@ -70,7 +70,7 @@ public class LevelEntryPowerupView : MonoBehaviour {
 
   public void OnPurchaseButtonClicked() {
     Debug.Log((object) "OnPurchaseButtonClicked()");
-    MiderelStoreManager.Show(this._context, "pregame_dialog");
+    HugoStoreManager.Show(this._context, "pregame_dialog");
   }
 
   private void UpdatePowerupButton() {

@@ -58,7 +58,7 @@ public class MetaUIDialog : OverlayUIDialog {
 
 	private bool _initialized;
 
-	private MiderelPlayerDataManager _playerDataManager;
+	private HugoPlayerDataManager _playerDataManager;
 
     private int _levelIndex;
 
@@ -76,7 +76,7 @@ public class MetaUIDialog : OverlayUIDialog {
 
 	public override void Construct () {
 		_isFullscreen = false;
-		_playerDataManager = BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager;
+		_playerDataManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
 
 		CreateUI();
 
@@ -170,7 +170,7 @@ public class MetaUIDialog : OverlayUIDialog {
 				_dailyBonusButton.onClick.AddListener(OnDailyBonusPressed);
 			}
 
-			_dailyBonusButton.gameObject.SetActive(HasMetLevelRequirementForDailyBonus() && MiderelApp.dailyBonusRewardCache.HasRewardToDisply());
+			_dailyBonusButton.gameObject.SetActive(HasMetLevelRequirementForDailyBonus() && HugoApp.dailyBonusRewardCache.HasRewardToDisply());
 
 			if(_playButton != null) {
 
@@ -191,7 +191,7 @@ public class MetaUIDialog : OverlayUIDialog {
 
 	    if (HasMetLevelRequirementForDailyBonus())
 	    {
-	        _dailyBonusButton.gameObject.SetActive(MiderelApp.dailyBonusRewardCache.HasRewardToDisply());
+	        _dailyBonusButton.gameObject.SetActive(HugoApp.dailyBonusRewardCache.HasRewardToDisply());
 	    }
     }
 
@@ -217,7 +217,7 @@ public class MetaUIDialog : OverlayUIDialog {
 	{
 		if (_livesTimer && _playerDataManager && _playerDataManager.GetPlayerModel() != null)
 		{
-			MiderelPlayerModel playerModel = _playerDataManager.GetPlayerModel();
+			HugoPlayerModel playerModel = _playerDataManager.GetPlayerModel();
 			TimeSpan timeRemaining = _playerDataManager.GetTimeRemainingLivesRefresh();
 			ulong totalLives = playerModel.TotalAmount(InventoryDataModel.InventoryItemType.Lives);
 			if (totalLives >= 5UL)
@@ -242,7 +242,7 @@ public class MetaUIDialog : OverlayUIDialog {
 
 	public void UpdateTaskNotif()
 	{
-		if((BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager).GetPlayerModel().IsPendingUITasks())
+		if((BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).GetPlayerModel().IsPendingUITasks())
 		{
 			if (_notifAnimator != null)
 				_notifAnimator.SetTrigger("Intro");
@@ -255,7 +255,7 @@ public class MetaUIDialog : OverlayUIDialog {
 
 	    if (HasMetLevelRequirementForDailyBonus())
 	    {
-	        _dailyBonusButton.gameObject.SetActive(MiderelApp.dailyBonusRewardCache.HasRewardToDisply());
+	        _dailyBonusButton.gameObject.SetActive(HugoApp.dailyBonusRewardCache.HasRewardToDisply());
 
 	        DailyBonusRewardCache.OnCacheUpdated += DailyBonusRewardCache_OnCacheUpdated;
 	    }
@@ -269,7 +269,7 @@ public class MetaUIDialog : OverlayUIDialog {
 	public void OnDailyBonusPressed()
 	{
 		GenericAudioPlayer.PlaySFX("SFX_ui_generic_confirmation");
-		UIDialogManager.ShowDialog("DailyBonusDialog", MiderelApp.dailyBonusRewardCache);
+		UIDialogManager.ShowDialog("DailyBonusDialog", HugoApp.dailyBonusRewardCache);
 	}
 
 	public void OnPlayPressed()
@@ -321,13 +321,13 @@ public class MetaUIDialog : OverlayUIDialog {
 	public void OnLivesPressed()
 	{
 		GenericAudioPlayer.PlaySFX("SFX_ui_generic_confirmation");
-		MiderelStoreManager.Show(MiderelStoreManager.Context.Hearts, "meta_hearts");
+		HugoStoreManager.Show(HugoStoreManager.Context.Hearts, "meta_hearts");
 	}
 
 	public void OnCoinsPressed()
 	{
 		GenericAudioPlayer.PlaySFX("SFX_ui_generic_confirmation");
-		MiderelStoreManager.Show(MiderelStoreManager.Context.Coins, "meta_coins");
+		HugoStoreManager.Show(HugoStoreManager.Context.Coins, "meta_coins");
 	}
 
 	public void OnCrystalsPressed()
@@ -371,7 +371,7 @@ public class MetaUIDialog : OverlayUIDialog {
 
 	private bool HasMetLevelRequirementForDailyBonus()
 	{
-		var p_manager = (BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager);
+		var p_manager = (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager);
 		_levelIndex = GlobalGameDataManager.M3GlobalData.FindBoardIndex(p_manager.GetPlayerModel().CurrentActiveBoardGUID);
 
 		FTUEModel dailyBonusFTUEModel = GlobalGameDataManager.GlobalCommonData.FTUEModels.Find(p => p.Key == "DailyBonus");

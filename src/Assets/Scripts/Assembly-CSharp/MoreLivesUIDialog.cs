@@ -47,7 +47,7 @@ public class MoreLivesUIDialog : OverlayUIDialog
   protected override void InternalShowDialog()
   {
     _endTime = DateTime.Now.AddMinutes(_interval);
-    int lives = (int) (BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager).GetPlayerModel().TotalAmount(InventoryDataModel.InventoryItemType.Lives);
+    int lives = (int) (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).GetPlayerModel().TotalAmount(InventoryDataModel.InventoryItemType.Lives);
     int heartOffset = 5;
     _livesNeededObject.SetActive(lives < heartOffset);
     _fullLivesObject.SetActive(lives == heartOffset);

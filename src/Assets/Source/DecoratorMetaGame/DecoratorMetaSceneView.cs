@@ -331,7 +331,7 @@ namespace Quavinix.DecoratorMetaGame
             {
                 Factory.Dispose();
                 ObjectUtil.DestroyAllChildren(Factory.transform, true);
-                Object.DestroyObject(Factory.gameObject);
+                UnityEngine.Object.DestroyObject(Factory.gameObject);
                 Factory = null;
             }
 

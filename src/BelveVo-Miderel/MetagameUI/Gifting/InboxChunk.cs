@@ -38,7 +38,7 @@ public class InboxChunk : MonoBehaviour
         GiftType = giftType;
         _removeChunkCallback = removeCallback;
 
-        if (ItemName == MiderelGiftingManager.HEART_GIFT)
+        if (ItemName == HugoGiftingManager.HEART_GIFT)
         {
             if (GiftType == GiftModel.GiftType.Gift)
             {
@@ -89,7 +89,7 @@ public class InboxChunk : MonoBehaviour
 
         if (_type == ChunkType.ReceivedCRMGift)
         {
-            MiderelStoreManager man = BaseManager<StoreManager>.Instance as MiderelStoreManager;
+            HugoStoreManager man = BaseManager<StoreManager>.Instance as HugoStoreManager;
             Image CollectHeartImageImage = CollectHeartImage.GetComponent<Image>();
             CollectHeartImageImage.sprite = CommonDialogUtils.GetInventoryItemSprite(ItemName); 
         }
@@ -166,7 +166,7 @@ public class InboxChunk : MonoBehaviour
                 sentRequestedSegment = string.Format("requested {0} from you", (_friends.Count == 1) ? "a life" : "lives");
                 break;
             case ChunkType.ReceivedCRMGift:
-                sentRequestedSegment = string.Format("sent you {0}", (BaseManager<StoreManager>.Instance as MiderelStoreManager).GetDisplayNameForInventoryKey(ItemName));
+                sentRequestedSegment = string.Format("sent you {0}", (BaseManager<StoreManager>.Instance as HugoStoreManager).GetDisplayNameForInventoryKey(ItemName));
                 break;
         }
 
@@ -228,8 +228,8 @@ public class InboxChunk : MonoBehaviour
     {
         if (_type == ChunkType.ReceivedHeart)
         {
-            MiderelPlayerDataManager playerManager = BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager;
-            MiderelPlayerModel player = playerManager.GetPlayerModel();
+            HugoPlayerDataManager playerManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
+            HugoPlayerModel player = playerManager.GetPlayerModel();
             ulong lives = player.TotalAmount(InventoryDataModel.InventoryItemType.Lives);
 
             bool banner = lives >= 5;

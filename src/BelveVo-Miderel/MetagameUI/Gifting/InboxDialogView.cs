@@ -38,7 +38,7 @@ public class InboxDialogView : OverlayUIDialog
         {
             foreach (KeyValuePair<string, List<GiftModel>> kvp in BaseManager<GiftingManager>.Instance.Gifts)
             {
-                if (kvp.Key.Equals(MiderelGiftingManager.HEART_GIFT))
+                if (kvp.Key.Equals(HugoGiftingManager.HEART_GIFT))
                 {
                     CreateInboxChunk(GiftModel.GiftType.Gift, kvp.Key, kvp.Value);
                 }
@@ -127,7 +127,7 @@ public class InboxDialogView : OverlayUIDialog
     {
         GenericAudioPlayer.PlaySFX("SFX_ui_generic_confirmation");
 
-        MiderelStoreManager.Show(MiderelStoreManager.Context.Hearts, "inbox_ui");
+        HugoStoreManager.Show(HugoStoreManager.Context.Hearts, "inbox_ui");
     }
 
     #endregion

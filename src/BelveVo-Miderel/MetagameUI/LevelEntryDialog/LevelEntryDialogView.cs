@@ -1,7 +1,7 @@
 using Quavinix;
 using Quavinix.DecoratorMetaGame;
 using Quavinix.MatchThreeGame;
-using Quavinix.MatchThreeGame.Match3;
+using static Quavinix.MatchThreeGame.Match3;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -54,7 +54,7 @@ public class LevelEntryDialogView : OverlayUIDialog
 
     public void OnPlayButtonClicked()
     {
-        MiderelPlayerModel player = (BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager).GetPlayerModel();
+        HugoPlayerModel player = (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).GetPlayerModel();
 
         if (player.TotalAmount(InventoryItemType.Lives) > 0)
         {
@@ -80,7 +80,7 @@ public class LevelEntryDialogView : OverlayUIDialog
 			}
 			else if (_context == Context.Match3)
 			{
-				M3FinaleMiderel m3finalDialog = UIDialogManager.GetLoadedDialog<M3FinaleMiderel>("M3FinaleMiderel");
+				M3FinaleHugo m3finalDialog = UIDialogManager.GetLoadedDialog<M3FinaleHugo>("M3FinaleHugo");
                 if (m3finalDialog != null)
                 {
                     m3finalDialog.PlayOutro();
@@ -101,15 +101,15 @@ public class LevelEntryDialogView : OverlayUIDialog
 
     void OnRestartMatch3()
     {
-        MiderelPlayerModel player = (BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager).GetPlayerModel();
-        MiderelPlayerDataManager playerManager = BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager;
+        HugoPlayerModel player = (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).GetPlayerModel();
+        HugoPlayerDataManager playerManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
         playerManager.SubtractLives(1);
         List<Color> gameplayPowerups = ConsumeSelectedPowerupsAndReturnGameplayList(player);
         GlobalGameDataManager.RestartBoard(gameplayPowerups, _boardModel);
         OnDialogClosed -= OnRestartMatch3;
     }
 
-    private List<Color> ConsumeSelectedPowerupsAndReturnGameplayList(MiderelPlayerModel argPlayer)
+    private List<Color> ConsumeSelectedPowerupsAndReturnGameplayList(HugoPlayerModel argPlayer)
     {
         List<Color> returnVal = new List<Color>();
         if (rainbowPowerup != null && rainbowPowerup.IsPowerupSelected())
@@ -149,7 +149,7 @@ public class LevelEntryDialogView : OverlayUIDialog
 
     public override void Construct(params object[] data)
     {
-        MiderelPlayerModel player = (BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager).GetPlayerModel();
+        HugoPlayerModel player = (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).GetPlayerModel();
 
         int taskIndex = (int)data[0];
         string guid  = GlobalGameDataManager.M3GlobalData.FindPlayableBoardGuid( taskIndex );
@@ -230,7 +230,7 @@ public class LevelEntryDialogView : OverlayUIDialog
         }
 
         InventoryItemType[] types = { InventoryItemType.Rainbow_Boost, InventoryItemType.Radial_Boost, InventoryItemType.Linear_Boost };
-        MiderelStoreManager.Context[] contexts = { MiderelStoreManager.Context.Rainbows, MiderelStoreManager.Context.Radials, MiderelStoreManager.Context.Linears };
+        HugoStoreManager.Context[] contexts = { HugoStoreManager.Context.Rainbows, HugoStoreManager.Context.Radials, HugoStoreManager.Context.Linears };
         LevelEntryPowerupView[] levelPowerups = { rainbowPowerup, radialPowerup, linearPowerup };
 
         for (int i = 0; i < levelPowerups.Length; ++i)
@@ -240,7 +240,7 @@ public class LevelEntryDialogView : OverlayUIDialog
 
         if (storePowerup != null)
         {
-            storePowerup.Initialize(player, MiderelStoreManager.Context.Bundles);
+            storePowerup.Initialize(player, HugoStoreManager.Context.Bundles);
         }
 
         if (LevelNumber != null)
@@ -281,7 +281,7 @@ public class LevelEntryDialogView : OverlayUIDialog
 
 		if (_context == Context.Match3)
 		{
-			M3FinaleMiderel m3finalDialog = UIDialogManager.GetLoadedDialog<M3FinaleMiderel>("M3FinaleMiderel");
+			M3FinaleHugo m3finalDialog = UIDialogManager.GetLoadedDialog<M3FinaleHugo>("M3FinaleHugo");
             if (m3finalDialog != null)
             {
                 m3finalDialog.PlayOutro();

@@ -126,7 +126,7 @@ namespace Quavinix
 			/// <returns>The active sub task.</returns>
 			public DecoratorMetaSubTaskModel GetActiveSubTask()
 			{
-				MiderelPlayerModel playerModel = (PlayerDataManager.Instance as MiderelPlayerDataManager).GetPlayerModel();
+				HugoPlayerModel playerModel = (PlayerDataManager.Instance as HugoPlayerDataManager).GetPlayerModel();
 				int subTaskValue = 0;
 				if(playerModel.CompletedTasks.TryGetValue(Key, out subTaskValue) && subTaskValue < SubTasks.Count)
 				{
@@ -144,7 +144,7 @@ namespace Quavinix
 			/// <returns>The last completed sub task.</returns>
 			public DecoratorMetaSubTaskModel GetLastCompletedSubTask()
 			{
-				MiderelPlayerModel playerModel = (PlayerDataManager.Instance as MiderelPlayerDataManager).GetPlayerModel();
+				HugoPlayerModel playerModel = (PlayerDataManager.Instance as HugoPlayerDataManager).GetPlayerModel();
 				int subTaskValue = 0;
 				if(playerModel.CompletedTasks.TryGetValue(Key, out subTaskValue) && subTaskValue > 0)
 				{
@@ -171,7 +171,7 @@ namespace Quavinix
 			public bool AllSubTasksComplete()
 			{
 				int subTaskIndex = 0;
-				MiderelPlayerModel playerModel = (PlayerDataManager.Instance as MiderelPlayerDataManager).GetPlayerModel();
+				HugoPlayerModel playerModel = (PlayerDataManager.Instance as HugoPlayerDataManager).GetPlayerModel();
 				playerModel.CompletedTasks.TryGetValue(Key, out subTaskIndex);
 				return subTaskIndex >= SubTasks.Count;
 			}

@@ -162,7 +162,7 @@ namespace Quavinix
 				Dictionary<string, string> retVal = new Dictionary<string, string>();
 
 				bool pendingTaskSequence = false;
-				MiderelPlayerModel playerModel = (PlayerDataManager.Instance as MiderelPlayerDataManager).GetPlayerModel();
+				HugoPlayerModel playerModel = (PlayerDataManager.Instance as HugoPlayerDataManager).GetPlayerModel();
 				foreach(DecoratorMetaObjectTaskInfoModel curAnimInfo in ObjectTaskStates)
 				{
 					if(pendingTaskSequence)
@@ -202,7 +202,7 @@ namespace Quavinix
 			{
 				SortAnimInfoAscending();
 
-				MiderelPlayerModel playerModel = (PlayerDataManager.Instance as MiderelPlayerDataManager).GetPlayerModel();
+				HugoPlayerModel playerModel = (PlayerDataManager.Instance as HugoPlayerDataManager).GetPlayerModel();
 				foreach(DecoratorMetaObjectTaskInfoModel curAnimInfo in ObjectTaskStates)
 				{
 					if(playerModel.CurrentTasks.Exists(taskKey => { return taskKey.Equals(curAnimInfo.TaskValue.Key); })
@@ -236,7 +236,7 @@ namespace Quavinix
 			{
 				SortAnimInfoAscending();
 
-				MiderelPlayerModel playerModel = (PlayerDataManager.Instance as MiderelPlayerDataManager).GetPlayerModel();
+				HugoPlayerModel playerModel = (PlayerDataManager.Instance as HugoPlayerDataManager).GetPlayerModel();
 				foreach(DecoratorMetaObjectTaskInfoModel curAnimInfo in ObjectTaskStates)
 				{
 					if(playerModel.CurrentTasks.Exists(taskKey => { return taskKey.Equals(curAnimInfo.TaskValue.Key); }))

@@ -1,8 +1,7 @@
 using UnityEngine;
 using Newtonsoft.Json;
-using Match3;
-using Stores;
-using Strat;
+using static Quavinix.MatchThreeGame.Match3;
+using static Quavinix.MatchThreeGame.Monte.Strat;
 
 namespace Quavinix.MatchThreeGame.Monte
 {

@@ -1,5 +1,4 @@
 using UnityEngine.SceneManagement;
-using SampleClassLibrary;
 using System;
 
 namespace Quavinix

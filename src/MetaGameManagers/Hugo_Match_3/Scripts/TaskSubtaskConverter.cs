@@ -12,7 +12,7 @@ using Newtonsoft.Json.Utilities;
 
 public class TaskSubtaskConverter : JsonConverter
 {
-	public ListWrapper<string> aotGenerator = new ListWrapper<string> (new List<string> ()); // to get JsonSerializer pre-compiled for iOS AOT
+	public List<string> aotGenerator = new List<string> (new List<string> ()); // to get JsonSerializer pre-compiled for iOS AOT
 
 	public TaskSubtaskConverter () { }
 

@@ -116,7 +116,7 @@ namespace Quavinix.MatchThreeGame.Monte{
         
         // for multidimensional records, coords array = null or
         // coords.Length = _records[name].Length?
-        public void IncrRecord(string name, int value, int[] coords = null){
+        public void IncrRecord(string name, int value = 1, int[] coords = null){
             int idx = coords == null ? 0 : findIdx(name, coords);
             _records[name][idx] += value;
         }
@@ -126,7 +126,7 @@ namespace Quavinix.MatchThreeGame.Monte{
             _records[name][coord] += value;    
         }
         
-        public void IncrMapRecord(string name, long key, long value) 
+        public void IncrMapRecord(string name, long key, long value = 1) 
         {
             if (!_mapRecords[name].ContainsKey(key))
             {

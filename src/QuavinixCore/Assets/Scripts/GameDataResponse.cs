@@ -4,6 +4,6 @@ namespace Quavinix
 {
     public class GameDataResponse : GenericResponse
     {
-        public MiderelPlayerModel data;
+        public HugoPlayerModel data;
     }
 }

@@ -143,7 +143,7 @@ namespace Quavinix
             UserData data = new UserData();
             DeviceData device = new DeviceData();
 
-            device.platform = MiderelAnalyticsHelper.GetPlatformStringForAnalytics();
+            device.platform = HugoAnalyticsHelper.GetPlatformStringForAnalytics();
             device.id = SystemInfo.deviceUniqueIdentifier;
             device.model = SystemInfo.deviceModel;
             device.os = SystemInfo.operatingSystem;
@@ -166,7 +166,7 @@ namespace Quavinix
                 {
                     device =
                     {
-                        platform = MiderelAnalyticsHelper.GetPlatformStringForAnalytics(),
+                        platform = HugoAnalyticsHelper.GetPlatformStringForAnalytics(),
                         id = SystemInfo.deviceUniqueIdentifier,
                         model = SystemInfo.deviceModel,
                         os = SystemInfo.operatingSystem,
@@ -198,7 +198,7 @@ namespace Quavinix
                 {
                     device =
                     {
-                        platform = MiderelAnalyticsHelper.GetPlatformStringForAnalytics(),
+                        platform = HugoAnalyticsHelper.GetPlatformStringForAnalytics(),
                         id = SystemInfo.deviceUniqueIdentifier,
                         model = SystemInfo.deviceModel,
                         os = SystemInfo.operatingSystem,

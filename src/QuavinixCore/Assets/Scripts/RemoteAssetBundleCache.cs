@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using System.Collections;
-using Quavinix.Core;
+using static Quavinix.Core;
 
 /// <summary>
 /// A class for downloading and caching remote (aka server) asset bundles for an app runtime.
@@ -60,7 +60,7 @@ public class RemoteAssetBundleCache
         }
     }
 
-    public void DownloadManifestsFromSessionList( Quavinix.SessionEndpointModel.SessionManifestModel [] manifests )
+    public void DownloadManifestsFromSessionList( SessionEndpointModel.SessionManifestModel [] manifests )
     {
         if (bundleConfig == Quavinix.Core.EditorBundleConfig.Server)
         {
@@ -350,7 +350,7 @@ namespace Quavinix
             if (NetworkManager.InternetConnected)
             {
                 var response = new UserDataEndpoint.Response();
-                response.data = PlayerModel as MiderelPlayerModel;
+                response.data = PlayerModel as HugoPlayerModel;
                 var json = JsonConvert.SerializeObject(PlayerModel, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings()
                 {
                     TypeNameHandling = TypeNameHandling.Auto

@@ -116,7 +116,7 @@ public class M3LoseDialog : OverlayUIDialog
 	private void OnAnyPurchaseFinalized(StoreProductModel argProduct,
 		HugoStoreManager.StorePurchasedFinalizedResult argResult)
 	{
-		if (argResult == HugoStoreManager.StorePurchasedFinalizedResult.kSuccess
+		if (argResult == HugoStoreManager.StorePurchasedFinalizedResult.SUCCESS
 		    && argProduct == _continueProduct)
 		{
 			UIDialogManager.CloseDialog(DialogKey);

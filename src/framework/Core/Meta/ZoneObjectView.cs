@@ -18,24 +18,24 @@ namespace Quavinix.DecoratorMetaGame
 
 		}
 		
-		public virtual void Setup (MiderelPlayerModel info)
+		public virtual void Setup (HugoPlayerModel info)
 		{
 			Animator = gameObject.GetComponentInChildren<Animator>();
 
 			Internal_Setup(info);
 		}
 		
-		protected virtual void Internal_Setup (MiderelPlayerModel model)
+		protected virtual void Internal_Setup (HugoPlayerModel model)
 		{
 			
 		}
 
-		public virtual void Reset(MiderelPlayerModel info)
+		public virtual void Reset(HugoPlayerModel info)
 		{
 			Internal_Reset(info);
 		}
 
-		protected virtual void Internal_Reset(MiderelPlayerModel model)
+		protected virtual void Internal_Reset(HugoPlayerModel model)
 		{
 			
 		}

@@ -22,7 +22,7 @@ public class TransformEasingToggle : ActionToggle
 	private Vector3 	_deltaPos;
 
 	private bool _easeBezier;
-	private EasingUtil.BezierEnvelope _bezier;
+	private BezierUtil.BezierEnvelope _bezier;
 
 	private bool 	_easeScale;
 	private Vector3 	_oldScale;
@@ -97,7 +97,7 @@ public class TransformEasingToggle : ActionToggle
 	public void EaseBezier(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
 	{
 		_easeBezier = true;
-		_bezier = new EasingUtil.BezierEnvelope(Envelope.Type, Envelope.Duration, p0, p1, p2, p3);
+		_bezier = new BezierUtil.BezierEnvelope(Envelope.Type, Envelope.Duration, p0, p1, p2, p3);
 	}
 
 	void StartAnimation(System.Action callback) 

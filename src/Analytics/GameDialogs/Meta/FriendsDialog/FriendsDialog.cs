@@ -14,7 +14,7 @@ public class FriendsDialog : OverlayUIDialog
     public GameObject NoFriendsContainer;
     public GameObject CantGiftContainer;
 
-    public Toggle SelectAllToggle;
+    public UnityEngine.UI.Toggle SelectAllToggle;
 
     public Button SendLifeButton;
     public Button RequestLifeButton;

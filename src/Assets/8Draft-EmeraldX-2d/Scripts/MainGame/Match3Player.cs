@@ -193,11 +193,11 @@ namespace Quavinix.MatchThreeGame
 
                 if (PlayerDataManager.Instance != null)
                 {
-                    MiderelPlayerModel playerModel = (PlayerDataManager.Instance as MiderelPlayerDataManager)
+                    HugoPlayerModel playerModel = (PlayerDataManager.Instance as HugoPlayerDataManager)
                         .GetPlayerModel();
-                    MiderelAnalyticsHelper.LogLevelEnd(State, playerModel, results);
+                    HugoAnalyticsHelper.LogLevelEnd(State, playerModel, results);
 
-                    MiderelAppsFlyerManager.LogLevelEnd(
+                    HugoAppsFlyerManager.LogLevelEnd(
                         GlobalGameDataManager.M3GlobalData.FindBoardIndex(results.BoardGuid) + 1,
                         results.Stars);
                 }

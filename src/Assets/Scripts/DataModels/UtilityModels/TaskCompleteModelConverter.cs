@@ -6,7 +6,7 @@ using Quavinix;
 
 public class TaskCompleteModelConverter : JsonConverter
 {
-	public DictionaryWrapper<string, int> aotGenerator = new DictionaryWrapper<string, int>(new Dictionary<string, int>());
+	public Dictionary<string, int> aotGenerator = new Dictionary<string, int>(new Dictionary<string, int>());
 
 	public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
 	{

@@ -5,7 +5,7 @@ using Newtonsoft.Json.Utilities;
 
 public class TaskModelConverter : JsonConverter
 {
-	public ListWrapper<string> aotGenerator = new ListWrapper<string>(new List<string>());
+	public List<string> aotGenerator = new List<string>(new List<string>());
 
 	public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
 	{

@@ -267,10 +267,18 @@ namespace Quavinix
       return new LogChannelInfo(channel, channelColor, dataColor);
     }
 
+    // Errors and exceptions are shown even before the Log manager exists (then with the given colours).
+    static string FormatLogText(string channel, string message, LogChannelColor channelColor, LogChannelColor dataColor)
+    {
+      LogChannelInfo colorInfo = (Instance != null) ? GetChannelColorInfo(channel, channelColor, dataColor) : new LogChannelInfo(channel, channelColor, dataColor);
+      return GetLogText(channel, message, colorInfo);
+    }
+
     #region LOG full functions
     public static void Show(string channel, string message, UnityEngine.Object context = null, LogChannelColor channelColor = LogChannelColor.White, LogChannelColor dataColor = LogChannelColor.Grey)
     {
-     
+      if (Instance != null && Instance.ShouldLog(channel))
+        Debug.Log(FormatLogText(channel, message, channelColor, dataColor), context);
     }
 
     public static void Show(LogChannelInfo info, string message, UnityEngine.Object context = null)
@@ -280,7 +288,7 @@ namespace Quavinix
 
     public static void ShowFormat(string channel, string message, params object[] args)
     {
-     
+      Show(channel, string.Format(message, args));
     }
 
     public static void ShowFormat(LogChannelInfo info, string message, params object[] args)
@@ -290,7 +298,7 @@ namespace Quavinix
 
     public static void Error(string channel, System.Object message, UnityEngine.Object context = null, LogChannelColor channelColor = LogChannelColor.White, LogChannelColor dataColor = LogChannelColor.Grey)
     {
-      
+      Debug.LogError(FormatLogText(channel, message.ToString(), channelColor, dataColor), context);
     }
 
     public static void Error(LogChannelInfo info, string message, UnityEngine.Object context = null)
@@ -300,7 +308,8 @@ namespace Quavinix
 
     public static void Warning(string channel, string message, UnityEngine.Object context = null, LogChannelColor channelColor = LogChannelColor.White, LogChannelColor dataColor = LogChannelColor.Grey)
     {
-      
+      if (Instance != null && Instance.ShouldLog(channel))
+        Debug.LogWarning(FormatLogText(channel, message, channelColor, dataColor), context);
     }
 
     public static void Warning(LogChannelInfo info, string message, UnityEngine.Object context = null)
@@ -310,7 +319,7 @@ namespace Quavinix
 
     public static void Assertion(string channel, string message, UnityEngine.Object context = null, LogChannelColor channelColor = LogChannelColor.White, LogChannelColor dataColor = LogChannelColor.Grey)
     {
-      
+      Debug.LogError(FormatLogText(channel, message, channelColor, dataColor), context);
     }
 
     public static void Assertion(LogChannelInfo info, string message, UnityEngine.Object context = null)
@@ -320,7 +329,7 @@ namespace Quavinix
 
     public static void Exception(string channel, Exception exception, UnityEngine.Object context = null, LogChannelColor channelColor = LogChannelColor.White, LogChannelColor dataColor = LogChannelColor.Grey)
     {
-      
+      Debug.LogError(FormatLogText(channel, exception.ToString(), channelColor, dataColor), context);
     }
 
     public static void Exception(LogChannelInfo info, Exception exception, UnityEngine.Object context = null)

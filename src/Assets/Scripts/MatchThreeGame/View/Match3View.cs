@@ -2,10 +2,6 @@
 
 using System;
 using System.Linq;
-using Quavinix.MatchThreeGame.AssetManagement;
-using Quavinix.MatchThreeGame.BoardLogic.Effects;
-using Quavinix.MatchThreeGame.Browser;
-using Quavinix.Steampunk;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 #region Using
 
-using Quavinix.MatchThreeGame.AssetManagement;
 using UnityEngine;
 
 #endregion

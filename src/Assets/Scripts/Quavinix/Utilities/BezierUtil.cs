@@ -6,7 +6,7 @@ namespace Quavinix
     public static class BezierUtil
     {
         [Serializable]
-        private class BezierEnvelope
+        public class BezierEnvelope
         {
             public Vector3 P0;
             public Vector3 P1;

@@ -1,5 +1,4 @@
-using HugoPlayerData;
-using Match3;
+using static Quavinix.MatchThreeGame.Match3;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -166,7 +166,7 @@ public class CameraController : MonoBehaviour
     public void UpdatePreset()
     {
         Presets.Sort(SortTaskDescending);
-        var playerModel = (BaseManager<PlayerDataManager>.Instance as MiderelPlayerDataManager).GetPlayerModel();
+        var playerModel = (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).GetPlayerModel();
 
         for (int i = 0; i < Presets.Count; ++i)
         {

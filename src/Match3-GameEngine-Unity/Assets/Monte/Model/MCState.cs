@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Match3;
-using Match3.Scripting;
-using Relics;
+using static Quavinix.MatchThreeGame.Match3;
 
 namespace Quavinix.MatchThreeGame.Monte
 {
@@ -560,7 +558,7 @@ namespace Quavinix.MatchThreeGame.Monte
                 for (int j = 0; j < Board.Columns; ++j)
                 {
 
-                    if (Board.Cells[i, j].CellType != CellType.None)
+                    if (Board.Cells[i, j].CellType != CellType.Container)
                     {
                         string text = "" + Board.Cells[i, j].CellType;
                         _cellInfo[i][j] = text.Substring(0, 1) + "X";
@@ -573,7 +571,7 @@ namespace Quavinix.MatchThreeGame.Monte
                         string modifiers = string.Empty;
                         if (gem != null)
                         {
-                            if (gem.Color > Match3.Color.BcdSentinel && gem.Color != Match3.Color.Inert)
+                            if (gem.Color > Match3.Color.Purple && gem.Color != Match3.Color.Inert)
                             {
                                 s = s.ToUpper();
                                 if (gem.Color == Match3.Color.RainbowBomb)
@@ -584,7 +582,7 @@ namespace Quavinix.MatchThreeGame.Monte
 
                             _cellInfo[i][j] = s.Substring(0, 2);
 
-                            if (gem.Color == Match3.Color.Inert && gem.Effect != Gems.GemEffect.None)
+                            if (gem.Color == Match3.Color.Inert && gem.Effect != Match3.GemEffect.None)
                             {
                                 string effectText = gem.Effect.ToString();
                                 _cellInfo[i][j] += effectText.Substring(effectText.Length - 1, 1);
@@ -773,7 +771,7 @@ namespace Quavinix.MatchThreeGame.Monte
                 for (int j = 0; j < board.Columns; ++j)
                 {
 
-                    if (board.Cells[i, j].CellType != CellType.None)
+                    if (board.Cells[i, j].CellType != CellType.Container)
                     {
                         string text = "" + board.Cells[i, j].CellType;
                         Logger.Inst.Write(text.Substring(0, 1) + "X\t");

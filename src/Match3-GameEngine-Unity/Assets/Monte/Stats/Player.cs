@@ -1,11 +1,11 @@
-using Match3;
+using static Quavinix.MatchThreeGame.Match3;
 
 namespace Quavinix.MatchThreeGame.Monte
 {
     public class Player : DisposableObject
     {
         public MCPlayerModel PlayerModel { get; private set; }
-        public Strat.Strat Strat { get; private set; }
+        public Strat Strat { get; private set; }
         public MCState CurrState { get; private set; }
         public float MaxDepth { get { return Strat.MaxDepth; } }
         public int SkillPercentile { get { return Strat.SkillPercentile; } }

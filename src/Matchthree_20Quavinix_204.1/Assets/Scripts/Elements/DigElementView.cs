@@ -1,4 +1,4 @@
-using Match3;
+using static Quavinix.MatchThreeGame.Match3;
 using UnityEngine;
 
 namespace Quavinix.MatchThreeGame

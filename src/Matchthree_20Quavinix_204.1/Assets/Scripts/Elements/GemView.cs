@@ -1,5 +1,5 @@
 using UnityEngine;
-using Match3;
+using static Quavinix.MatchThreeGame.Match3;
 
 namespace Quavinix.MatchThreeGame
 {

@@ -70,7 +70,7 @@ namespace Quavinix.MatchThreeGame
         {
             if (HitPoints > 0)
             {
-                if (Type == Match3.BlockerType.Standard || Type == Match3.BlockerType.Chain)
+                if (Type == Match3.BlockerType.Ice || Type == Match3.BlockerType.Chain)
                 {
                     if (Gem.Box != null)
                     {

@@ -146,7 +146,7 @@ namespace Quavinix.MatchThreeGame
                             Carpets[row, col] = new CarpetElement(this, row, col);
                         }
                     }
-                    if (Cells[row, col].IsContainer && Cells[row, col].Tag != Match3.CellTag.None)
+                    if (Cells[row, col].IsContainer && Cells[row, col].Tag != 0)
                     {
                         string gemName = Model.Cells[row, col].Gem[(int)Difficulty];
                         if (Match3Data.Gems[gemName].HasProperty(Match3.GemProperties.RandomStartup))

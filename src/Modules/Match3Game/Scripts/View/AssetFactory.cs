@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Match3;
-using Quavinix.CascadeFramework;
+using static Quavinix.MatchThreeGame.Match3;
 using UnityEngine;
 
 namespace Quavinix.MatchThreeGame

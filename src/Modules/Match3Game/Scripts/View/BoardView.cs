@@ -1,4 +1,4 @@
-using Quavinix.CascadeFramework;
+using static Quavinix.MatchThreeGame.Match3;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Quavinix.CascadeFramework;
 using UnityEngine;
 using UnityEngine.UI;
 

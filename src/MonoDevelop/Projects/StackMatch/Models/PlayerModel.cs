@@ -6,7 +6,7 @@ using Quavinix.MatchThreeGame;
 
 namespace Quavinix
 {
-    public class MiderelPlayerModel : BasePlayerModel
+    public class HugoPlayerModel : BasePlayerModel
     {
         public const int NUM_MAX_LIVES = 5;
         public const int LIFE_REFRESH_MINUTES = 30;
@@ -16,7 +16,7 @@ namespace Quavinix
         public bool HasPendingDailyBonusToConsume;
         public bool MigratedToLinear;
 
-        public MiderelPlayerModel()
+        public HugoPlayerModel()
         {
             this.CurrentTasks = new List<string>();
             this.CompletedTasks = new Dictionary<string, int>();
@@ -48,7 +48,7 @@ namespace Quavinix
             this.StarsCollected = 0;
             this.CurrentZone = 0;
             this.MigratedToLinear = false;
-            LivesRefreshTimestamp = DateTime.UtcNow.AddMinutes(MiderelPlayerModel.LIFE_REFRESH_MINUTES);
+            LivesRefreshTimestamp = DateTime.UtcNow.AddMinutes(HugoPlayerModel.LIFE_REFRESH_MINUTES);
             OnUpdateCoinReward = 0;
             this.AdsWatched = 0;
             this.FunnelAnalyticsSeen = new Dictionary<string, bool>();

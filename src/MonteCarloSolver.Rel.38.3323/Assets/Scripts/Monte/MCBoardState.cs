@@ -2,7 +2,7 @@ namespace Quavinix.MatchThreeGame.Monte {
 
 	using System.Collections.Generic;
 	using System.Linq;
-	using Match3;
+	using static Quavinix.MatchThreeGame.Match3;
     using System;
 
     public class MCBoardState : BoardState {
@@ -124,7 +124,7 @@ namespace Quavinix.MatchThreeGame.Monte {
 
                 for (int j = 0; j < Columns; ++j) {
 
-                    if (Cells[i, j].CellType != CellType.None) {
+                    if (Cells[i, j].CellType != CellType.Container) {
                         string s = Cells[i, j].CellType + string.Empty;
                         Logger.Inst.Write(s.Substring(0, 1) + "X" + '\t', logFileHandle);
                         continue;
@@ -135,7 +135,7 @@ namespace Quavinix.MatchThreeGame.Monte {
                     string name = gem == null ? "XX" : gem.Name;
                     string icevalue = string.Empty;
                     if (gem != null) {
-                        if (gem.Color > Match3.Color.Undefined) { // bitshift of 5
+                        if (gem.Color > Match3.Color.Purple) { // bitshift of 5
                             name = name.ToUpper();
                         }
 

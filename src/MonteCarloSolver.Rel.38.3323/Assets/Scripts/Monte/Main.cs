@@ -3,7 +3,7 @@ namespace Quavinix.MatchThreeGame.Monte {
 	using System.Collections.Generic;
 	using System.IO;
     using System.Linq;
-    using Match3;
+    using static Quavinix.MatchThreeGame.Match3;
     using UnityEngine;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;

@@ -19,9 +19,9 @@ namespace Quavinix
 
             LoadSceneTask task = new LoadSceneTask(
                 "App Load Scene Task", 
-                name: "AppLoadScene", 
-                sceneName: "apploadscene", 
-                sceneLoadMode: LoadSceneMode.Additive);
+                sceneName: "AppLoadScene", 
+                bundleId: "apploadscene", 
+                mode: LoadSceneMode.Additive);
             task.FinishedEvent += OnAppSceneLoadedComplete;
             task.Start();
         }
@@ -47,7 +47,7 @@ namespace Quavinix
                     obj.ExecutionComplete(true, string.Empty); 
                 }, 
                 true,
-                contribution: 1.0f);
+                progressWeight: 1.0f);
             loadingTasks.Add(initGlobalData);
 
             LoadBundlesTask startSessionBundles = new LoadBundlesTask("Start Session Bundles", "load_start_session");
@@ -62,7 +62,7 @@ namespace Quavinix
                     obj.ExecutionComplete(true, string.Empty); 
                 }, 
                 true,
-                contribution: 1.0f);
+                progressWeight: 1.0f);
             loadingTasks.Add(initDialogManager);            
 
             // Start session
@@ -101,7 +101,7 @@ namespace Quavinix
                 ActionTask metaSetup = new ActionTask("Meta Data Update",
                 (ActionTask obj) => { 
                     // Before load, update the current player's original zone
-                    GlobalGameDataManager.SetupMetaLoad(zoneKey, loadScreenScene: "IntroLoadScene"); 
+                    GlobalGameDataManager.SetupMetaLoad(zoneKey, sourceSceneKey: "IntroLoadScene"); 
 
                     obj.ExecutionComplete(true, string.Empty);                    
                 }, true);
@@ -196,7 +196,7 @@ namespace Quavinix
 
             // Initialize Network Manager
             if (gameObject.GetComponent<NetworkManager>() == null)
-                gameObject.AddComponent<NetworkManager>();
+                gameObject.AddComponent<HugoNetworkManager>();
             NetworkManager.Initialize();
 
             // Setup facebook manager

@@ -796,8 +796,8 @@ namespace Quavinix.MatchThreeGame {
 		public static ActionElement CreateVisualBezier( BoardState     state,
                                                        int            row,
                                                        int            col,
-                                                       float          delay,
-													   int 		  	  triggerRuid)
+                                                       float          delay = 0,
+													   int 		  	  triggerRuid = NO_RUID)
 		{
 			var action = Request(ActionType.VisualBezier, row, col, 0, BoardElement.GetNextRuid(), triggerRuid);
 

@@ -47,8 +47,8 @@ public class WatchToEarnView : MonoBehaviour
         switch (result)
         {
             case AdsManager.WatchResult.Watched:
-                MiderelPlayerDataManager instance = PlayerDataManager.Instance as MiderelPlayerDataManager;
-                MiderelPlayerModel model = instance.GetPlayerModel();
+                HugoPlayerDataManager instance = PlayerDataManager.Instance as HugoPlayerDataManager;
+                HugoPlayerModel model = instance.GetPlayerModel();
                 model.AdsWatched += 1;
                 model.AdWatchTimestamp = DateTime.Now;
 

@@ -46,10 +46,10 @@ namespace Quavinix.MatchThreeGame
     {
       Content = Model.Cells[row,col];
       Data = Match3Data.Cells[Content.Name];
-      CanSupplyGems = (CellType == Match3.CellType.Gem) ||
+      CanSupplyGems = (CellType == Match3.CellType.Container) ||
                       (CellType == Match3.CellType.Emitter) ||
                       (CellType == Match3.CellType.Export);
-      CanAcceptGems = (CellType == Match3.CellType.Gem) ||
+      CanAcceptGems = (CellType == Match3.CellType.Container) ||
                       (CellType == Match3.CellType.Consumer) ||
                       (CellType == Match3.CellType.Import);
       LastDiagonalExitedLeft = false;

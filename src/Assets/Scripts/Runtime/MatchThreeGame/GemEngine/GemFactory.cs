@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Match3;
+using static Quavinix.MatchThreeGame.Match3;
 
 using System;
 

@@ -5,7 +5,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Core;
+using static Quavinix.Core;
 
 namespace Quavinix
 {

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Core;
+using static Quavinix.Core;
 using Quavinix;
 
 namespace Quavinix

@@ -63,7 +63,7 @@ namespace Quavinix
 
         public override void StartOfflineSession()
         {
-            BaseManager<PlayerDataManager>.Instance.LoadData<HugoPlayerModel>();
+            BaseManager<PlayerDataManager>.Instance.LoadData<HugoPlayerModel>(null);
 
             base.StartOfflineSession();
         }

@@ -7,6 +7,8 @@ using TMPro;
 
 using Quavinix;
 using Quavinix.MatchThreeGame;
+using Toggle = UnityEngine.UI.Toggle;
+using ToggleGroup = UnityEngine.UI.ToggleGroup;
 
 public class GeneralDebugTab : DebugMenuTab
 {

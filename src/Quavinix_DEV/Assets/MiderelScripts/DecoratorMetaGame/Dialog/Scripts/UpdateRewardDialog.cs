@@ -48,8 +48,8 @@ public class UpdateRewardDialog : OverlayUIDialog
     }
     private void OnButtonPressed()
     {
-        MiderelPlayerDataManager inst = PlayerDataManager.Instance as MiderelPlayerDataManager;
-        MiderelPlayerModel model = inst.GetPlayerModel();
+        HugoPlayerDataManager inst = PlayerDataManager.Instance as HugoPlayerDataManager;
+        HugoPlayerModel model = inst.GetPlayerModel();
 
         model.OnUpdateCoinReward = 0;
 

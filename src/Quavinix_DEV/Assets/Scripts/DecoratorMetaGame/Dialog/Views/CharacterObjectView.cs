@@ -16,7 +16,7 @@ namespace Quavinix.DecoratorMetaGame
             // no logic to be added atm
         }
 
-        protected override void Internal_Setup(MiderelPlayerModel model)
+        protected override void Internal_Setup(HugoPlayerModel model)
         {
             if (Animator)
             {
@@ -61,7 +61,7 @@ namespace Quavinix.DecoratorMetaGame
             }
         }
 
-        protected override void Internal_Reset(MiderelPlayerModel model)
+        protected override void Internal_Reset(HugoPlayerModel model)
         {
             TryOverrideBaseIdle();
         }

@@ -12,7 +12,7 @@ namespace Quavinix.DecoratorMetaGame
             // no logic to be added atm
         }
 
-        protected override void Internal_Setup(MiderelPlayerModel model)
+        protected override void Internal_Setup(HugoPlayerModel model)
         {
             string ownerAssetKey = "DynamicObjects/" + Model.AssetFolder;
 
@@ -23,7 +23,7 @@ namespace Quavinix.DecoratorMetaGame
             UpdateAnimator();
         }
 
-        protected override void Internal_Reset(MiderelPlayerModel model)
+        protected override void Internal_Reset(HugoPlayerModel model)
         {
             UpdateAnimator();
             Animator.SetTrigger("Reset");

@@ -1,4 +1,3 @@
-using Quavinix.MatchThreeGame.MetaGame;
 using System;
 using System.Collections.Generic;
 using TMPro;

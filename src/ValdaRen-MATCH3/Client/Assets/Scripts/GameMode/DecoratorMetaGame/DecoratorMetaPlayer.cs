@@ -41,7 +41,7 @@ namespace Quavinix.DecoratorMetaGame
             SequenceHandler.Initialize(scene);
 
             TaskManager = gameObject.AddComponent<TaskManager>();
-            var playerDataManager = PlayerDataManager.Instance as MiderelPlayerDataManager;
+            var playerDataManager = PlayerDataManager.Instance as HugoPlayerDataManager;
             TaskManager.Initialize(gameObject, playerDataManager.GetPlayerModel(), GlobalGameDataManager.MetaTasksModel, SequenceHandler);
 
             UIDialogManager.UnloadBundlePreLoad(GlobalGameDataManager.M3GlobalData.DialogModels);
@@ -71,7 +71,7 @@ namespace Quavinix.DecoratorMetaGame
             AudioController.PlayMusic(Scene.BackgroundMusicName, 1f, 0f, 0f);
         }
 
-        public void LoadGame(MiderelPlayerModel setupInfo)
+        public void LoadGame(HugoPlayerModel setupInfo)
         {
             View.LoadScene(setupInfo);
             GiftingManager.Instance.Refresh();

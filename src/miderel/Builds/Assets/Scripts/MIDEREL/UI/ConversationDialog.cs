@@ -586,7 +586,7 @@ public class ConversationDialog : OverlayUIDialog
 
         if (BodyText)
         {
-            BodyText.text = currentLine.Text.Replace( "#PLAYER", (PlayerDataManager.Instance as MiderelPlayerDataManager).GetPlayerModel().PlayerName );
+            BodyText.text = currentLine.Text.Replace( "#PLAYER", (PlayerDataManager.Instance as HugoPlayerDataManager).GetPlayerModel().PlayerName );
             BodyText.color = characterTextColor;
         }
 
@@ -742,7 +742,7 @@ public class ConversationDialog : OverlayUIDialog
 
 		if ( !model.ManualOverride )
 		{
-			MiderelPlayerModel playerModel = (PlayerDataManager.Instance as MiderelPlayerDataManager).GetPlayerModel();
+			HugoPlayerModel playerModel = (PlayerDataManager.Instance as HugoPlayerDataManager).GetPlayerModel();
 			if ( ( model.Type == TaskBannerModel.BannerType.TaskComplete ) && ( playerModel.PendingCompletedTaskSequences.Count > 0 ) )
 			{
 				taskKey = GlobalGameDataManager.MetaTasksModel.FindTask( playerModel.PendingCompletedTaskSequences[ 0 ] ).TaskID;

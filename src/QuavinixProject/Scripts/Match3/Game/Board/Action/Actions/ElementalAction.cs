@@ -1,6 +1,5 @@
 namespace Quavinix.MatchThreeGame
 {
-    using Quavinix.MatchThreeGame.ActionElements;
     using UnityEngine;
 
     public abstract class ElementalAction : IAction

@@ -1,7 +1,6 @@
 namespace Quavinix.MatchThreeGame
 {
     using Quavinix.MatchThreeGame;
-    using Quavinix.MatchThreeGame.ActionElements;
     using UnityEngine;
 
     /// <summary>Groups together result components that should occur in the same tick.</summary>

@@ -1,7 +1,6 @@
 namespace Quavinix.MatchThreeGame
 {
     using Quavinix.MatchThreeGame;
-    using Quavinix.MatchThreeGame.ActionElements;
     using UnityEngine;
 
     public class SlingshotAction : ElementalAction

@@ -3,7 +3,6 @@ namespace Quavinix.MatchThreeGame
     using System.Collections.Generic;
     using System.Linq;
     using Quavinix.MatchThreeGame;
-    using Quavinix.MatchThreeGame.ActionElements;
 
     public class WidgetAction : ElementalAction
     {

@@ -45,7 +45,7 @@ public class BaseAction: PlayableBehaviour, IDisposable
 
     private void TryPlayAudioForSequence()
     {
-        GameObject obj = DecoratorMetaPlayer.Instance.View.Factory.RequestAudioObject("SFX_" + _data.Key);
+        GameObject obj = DecoratorMetaPlayer.Instance.View.Factory.RequestAudioObject("SFX_" + _data.Key, null);
         if (obj)
         {
             BundledAudioItem item = obj.GetComponent<BundledAudioItem>();

@@ -1,0 +1,131 @@
+// The host: does what Unity does for a built player, and no more (see DESIGN.md).
+// It sets the paths, builds the root object, runs frames and applies the commands read from standard input.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Host
+{
+	// scene name -> the root component types the code looks up in that scene after loading it
+	public static readonly Dictionary<string, string[]> SceneTable = new Dictionary<string, string[]>
+	{
+		{ "AppLoadScene", new[] { "AppLoadScreen" } },
+		{ "IntroLoadScene", new[] { "IntroSceneHandler" } },
+		{ "InterstitialLoadScene", new[] { "InterstitialLoadScreen" } },
+		{ "Match3", new[] { "Match3Player" } },
+		{ "Zone_1", new[] { "World_Anchor" } },
+		{ "BlankScene", new string[0] },
+	};
+
+	public static string RepoRoot()
+	{
+		foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+			for (string dir = start; dir != null; dir = Path.GetDirectoryName(dir))
+				if (File.Exists(Path.Combine(dir, "Program.sln")))
+					return dir;
+		return Directory.GetCurrentDirectory();
+	}
+
+	public static Type FindType(string name)
+	{
+		return typeof(Quavinix.HugoApp).Assembly.GetTypes().FirstOrDefault(t => t.Name == name);
+	}
+
+	// A root: from the stand-in prefab Assets/<Type>.prefab where there is one, else a new object carrying the type.
+	public static GameObject BuildRoot(string typeName)
+	{
+		string prefab = Path.Combine(Application.dataPath, typeName + ".prefab");
+		if (File.Exists(prefab))
+			return EngineHost.CreateSceneObjectFromPrefab(prefab);
+		Type type = FindType(typeName);
+		return type != null ? EngineHost.CreateSceneObject(typeName, type) : EngineHost.CreateSceneObject(typeName);
+	}
+
+	public static void Start(string persistentDataPath)
+	{
+		string repo = RepoRoot();
+		EngineHost.Reset(Path.Combine(repo, "Assets"), persistentDataPath);
+		foreach (KeyValuePair<string, string[]> scene in SceneTable)
+		{
+			string[] roots = scene.Value;
+			SceneManager.SceneBuilders[scene.Key] = () => { foreach (string root in roots) BuildRoot(root); };
+		}
+		BuildRoot(Environment.GetEnvironmentVariable("HOST_APP") ?? "HugoApp");
+		EngineHost.RunFrame();
+	}
+
+	static GameObject FindActive(string name)
+	{
+		return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+			.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+	}
+
+	public static void Click(string name)
+	{
+		GameObject go = FindActive(name);
+		if (go == null) { Console.WriteLine("no active object " + name); return; }
+		UnityEngine.UI.Button button = go.GetComponent<UnityEngine.UI.Button>();
+		UnityEngine.UI.Toggle toggle = go.GetComponent<UnityEngine.UI.Toggle>();
+		if (button != null) button.onClick.Invoke();
+		else if (toggle != null) toggle.isOn = !toggle.isOn;
+		else Console.WriteLine(name + " has no Button or Toggle");
+	}
+
+	public static void Drag(string from, string to)
+	{
+		GameObject a = FindActive(from), b = FindActive(to);
+		if (a == null || b == null) { Console.WriteLine("no active object " + (a == null ? from : to)); return; }
+		Camera cam = Camera.main;
+		Vector3 p0 = cam != null ? cam.WorldToScreenPoint(a.transform.position) : a.transform.position;
+		Vector3 p1 = cam != null ? cam.WorldToScreenPoint(b.transform.position) : b.transform.position;
+		Input.SetMouse(p0, true);
+		EngineHost.RunFrames(2);
+		for (int i = 1; i <= 4; i++)
+		{
+			Input.SetMouse(Vector3.Lerp(p0, p1, i / 4f), true);
+			EngineHost.RunFrame();
+		}
+		Input.SetMouse(p1, false);
+		EngineHost.RunFrame();
+	}
+
+	public static string Screen()
+	{
+		List<string> lines = new List<string>();
+		foreach (Component c in UnityEngine.Object.FindObjectsOfType<Component>())
+		{
+			string text = null;
+			if (c is TMPro.TMP_Text tmp) text = tmp.text;
+			else if (c is UnityEngine.UI.Text t) text = t.text;
+			if (text != null && c.gameObject.activeInHierarchy)
+				lines.Add(c.gameObject.name + ": " + text);
+		}
+		return string.Join(Environment.NewLine, lines);
+	}
+
+	public static void Main(string[] args)
+	{
+		string persistent = Environment.GetEnvironmentVariable("HOST_PERSISTENT_PATH")
+			?? Path.Combine(RepoRoot(), ".player");
+		Directory.CreateDirectory(persistent);
+		Start(persistent);
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0) continue;
+			switch (words[0])
+			{
+				case "wait": EngineHost.RunFrames(words.Length > 1 ? int.Parse(words[1]) : 1); break;
+				case "click": Click(words[1]); EngineHost.RunFrame(); break;
+				case "drag": Drag(words[1], words[2]); break;
+				case "screen": Console.WriteLine(Screen()); break;
+				case "quit": return;
+				default: Console.WriteLine("unknown command: " + words[0]); break;
+			}
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace Quavinix
+{
+	namespace DecoratorMetaGame
+	{
+		/// <summary>
+		/// Configuration of the meta game.
+		/// </summary>
+		[System.Serializable]
+		public class DecoratorMetaConfig
+		{
+		}
+	}
+}

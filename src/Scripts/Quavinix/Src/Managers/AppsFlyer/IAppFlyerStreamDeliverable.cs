@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace Quavinix
+{
+    /// <summary>
+    /// An event the AppsFlyerManager can hand to AppsFlyer: its name and its data.
+    /// </summary>
+    public interface IAppFlyerStreamDeliverable
+    {
+        string GetEventName();
+
+        Dictionary<string, string> GetEventData();
+    }
+}

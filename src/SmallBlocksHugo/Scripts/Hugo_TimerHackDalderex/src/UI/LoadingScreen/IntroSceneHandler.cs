@@ -1,0 +1,33 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Quavinix
+{
+    /// <summary>
+    /// Sits in the IntroLoadScene. Once the app has finished loading (OnLoadComplete) its Play button is live:
+    /// pressing it raises OnPlayAction, which the app answers by starting the game.
+    /// </summary>
+    public class IntroSceneHandler : MonoBehaviour
+    {
+        public Button PlayButton;
+
+        public event Action OnPlayAction;
+
+        public void OnLoadComplete()
+        {
+            PlayButton.onClick.AddListener(OnPlayClicked);
+            PlayButton.gameObject.SetActive(true);
+        }
+
+        private void OnPlayClicked()
+        {
+            PlayButton.onClick.RemoveListener(OnPlayClicked);
+
+            if (OnPlayAction != null)
+            {
+                OnPlayAction();
+            }
+        }
+    }
+}

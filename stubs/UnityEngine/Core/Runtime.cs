@@ -1,0 +1,254 @@
+// Stand-in for Unity's runtime services: Debug (Log/LogWarning to stdout, errors/asserts/exceptions to stderr),
+// Time (fixed 1/60 step, scaled by timeScale), Application (paths set by EngineHost.Reset), Random (seedable),
+// PlayerPrefs (kept in a file under persistentDataPath), SystemInfo (a device = a persistent data folder), Screen,
+// LayerMask.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+
+    public static class Debug
+    {
+        public static bool isDebugBuild { get { return true; } }
+
+        static string Str(object m) { return m == null ? "Null" : m.ToString(); }
+        static void Out(LogType type, string text)
+        {
+            if (type == LogType.Log) Console.Out.WriteLine(text);
+            else if (type == LogType.Warning) Console.Out.WriteLine("Warning: " + text);
+            else
+            {
+                EngineHost.ErrorLog.Add(text);
+                Console.Error.WriteLine((type == LogType.Exception ? "" : "Error: ") + text);
+            }
+        }
+
+        public static void Log(object message) { Out(LogType.Log, Str(message)); }
+        public static void Log(object message, Object context) { Out(LogType.Log, Str(message)); }
+        public static void LogFormat(string format, params object[] args) { Out(LogType.Log, string.Format(format, args)); }
+        public static void LogFormat(Object context, string format, params object[] args) { Out(LogType.Log, string.Format(format, args)); }
+        public static void LogWarning(object message) { Out(LogType.Warning, Str(message)); }
+        public static void LogWarning(object message, Object context) { Out(LogType.Warning, Str(message)); }
+        public static void LogWarningFormat(string format, params object[] args) { Out(LogType.Warning, string.Format(format, args)); }
+        public static void LogWarningFormat(Object context, string format, params object[] args) { Out(LogType.Warning, string.Format(format, args)); }
+        public static void LogError(object message) { Out(LogType.Error, Str(message)); }
+        public static void LogError(object message, Object context) { Out(LogType.Error, Str(message)); }
+        public static void LogErrorFormat(string format, params object[] args) { Out(LogType.Error, string.Format(format, args)); }
+        public static void LogErrorFormat(Object context, string format, params object[] args) { Out(LogType.Error, string.Format(format, args)); }
+        public static void LogException(Exception exception) { Out(LogType.Exception, exception.ToString()); }
+        public static void LogException(Exception exception, Object context) { LogException(exception); }
+        public static void Assert(bool condition) { if (!condition) Out(LogType.Assert, "Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) Out(LogType.Assert, Str(message)); }
+        public static void Assert(bool condition, string message) { if (!condition) Out(LogType.Assert, message); }
+        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Out(LogType.Assert, string.Format(format, args)); }
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
+        public static void Break() { }
+    }
+
+    public static class Time
+    {
+        public const float Step = 1f / 60f;
+        internal static float _time, _unscaledTime;
+        internal static Stopwatch _clock = Stopwatch.StartNew();
+        static float _timeScale = 1f;
+
+        public static float deltaTime { get { return Step * _timeScale; } }
+        public static float unscaledDeltaTime { get { return Step; } }
+        public static float smoothDeltaTime { get { return deltaTime; } }
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float time { get { return _time; } }
+        public static float unscaledTime { get { return _unscaledTime; } }
+        public static float timeSinceLevelLoad { get { return _time; } }
+        public static float fixedTime { get { return _time; } }
+        /// <summary>The frames started so far (1 during the first frame).</summary>
+        public static int frameCount { get { return Engine.Frame; } }
+        /// <summary>Wall-clock seconds since EngineHost.Reset.</summary>
+        public static float realtimeSinceStartup { get { return (float)_clock.Elapsed.TotalSeconds; } }
+        public static float timeScale
+        {
+            get { return _timeScale; }
+            set { if (value < 0f) throw new ArgumentException("timeScale must be >= 0"); _timeScale = value; }
+        }
+
+        internal static void Reset() { _time = 0f; _unscaledTime = 0f; _timeScale = 1f; _clock = Stopwatch.StartNew(); }
+        internal static void Advance() { _time += deltaTime; _unscaledTime += Step; }
+    }
+
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
+        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
+    }
+    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
+    public enum SystemLanguage
+    {
+        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
+        Faroese, Finnish, French, German, Greek, Hebrew, Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean,
+        Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
+        Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+    }
+
+    public static class Application
+    {
+        internal static string _dataPath = "", _persistentDataPath = "";
+
+        public static string dataPath { get { return _dataPath; } }
+        public static string streamingAssetsPath { get { return Path.Combine(_dataPath, "StreamingAssets"); } }
+        public static string persistentDataPath { get { return _persistentDataPath; } }
+        public static string temporaryCachePath { get { return Path.Combine(_persistentDataPath, "Cache"); } }
+        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        public static bool isEditor { get { return false; } }
+        public static bool isPlaying { get { return true; } }
+        public static bool isMobilePlatform { get { return false; } }
+        public static bool isFocused { get { return true; } }
+        public static string version { get { return "1.0.0"; } }
+        public static string identifier { get { return "com.quavinix.game"; } }
+        public static string productName { get { return "Game"; } }
+        public static string companyName { get { return "Quavinix"; } }
+        public static string unityVersion { get { return "2019.4"; } }
+        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
+        public static int targetFrameRate { get; set; } = -1;
+        public static bool runInBackground { get; set; }
+        /// <summary>Set by Quit: the host stops running frames when it sees it.</summary>
+        public static bool quitRequested { get; internal set; }
+        public static void Quit() { quitRequested = true; Debug.Log("Application.Quit"); }
+        public static void Quit(int exitCode) { Quit(); }
+        public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
+    }
+
+    /// <summary>Seedable: InitState(seed) or state makes a run repeat.</summary>
+    public static class Random
+    {
+        public struct State { internal int seed; internal long calls; }
+        static System.Random _rng = new System.Random();
+        static State _state = new State { seed = Environment.TickCount };
+
+        public static void InitState(int seed) { _state = new State { seed = seed }; _rng = new System.Random(seed); }
+        public static State state
+        {
+            get { return _state; }
+            set { _state = value; _rng = new System.Random(value.seed); for (long i = 0; i < value.calls; i++) _rng.NextDouble(); _state.calls = value.calls; }
+        }
+        static double Next() { _state.calls++; return _rng.NextDouble(); }
+
+        /// <summary>min inclusive, max exclusive (returns min when max &lt;= min).</summary>
+        public static int Range(int min, int max) { return max <= min ? min : min + (int)(Next() * (max - min)); }
+        /// <summary>min and max inclusive.</summary>
+        public static float Range(float min, float max) { return min + (float)Next() * (max - min); }
+        public static float value { get { return (float)Next(); } }
+        public static Vector2 insideUnitCircle
+        {
+            get { float a = (float)(Next() * 2 * Math.PI), r = Mathf.Sqrt((float)Next()); return new Vector2(r * Mathf.Cos(a), r * Mathf.Sin(a)); }
+        }
+        public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
+    }
+
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, object> _prefs;
+        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
+
+        internal static void Reset() { _prefs = null; }
+
+        static Dictionary<string, object> Prefs
+        {
+            get
+            {
+                if (_prefs != null) return _prefs;
+                _prefs = new Dictionary<string, object>();
+                if (File.Exists(FilePath))
+                    foreach (string line in File.ReadAllLines(FilePath))
+                    {
+                        string[] p = line.Split('\t');
+                        if (p.Length != 3) continue;
+                        string key = Uri.UnescapeDataString(p[1]), val = Uri.UnescapeDataString(p[2]);
+                        if (p[0] == "i") _prefs[key] = int.Parse(val, CultureInfo.InvariantCulture);
+                        else if (p[0] == "f") _prefs[key] = float.Parse(val, CultureInfo.InvariantCulture);
+                        else _prefs[key] = val;
+                    }
+                return _prefs;
+            }
+        }
+        static void Set(string key, object v) { Prefs[key] = v; Save(); }
+
+        public static void SetInt(string key, int value) { Set(key, value); }
+        public static void SetFloat(string key, float value) { Set(key, value); }
+        public static void SetString(string key, string value) { Set(key, value ?? ""); }
+        public static int GetInt(string key) { return GetInt(key, 0); }
+        public static int GetInt(string key, int defaultValue) { return Prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
+        public static float GetFloat(string key) { return GetFloat(key, 0f); }
+        public static float GetFloat(string key, float defaultValue) { return Prefs.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
+        public static string GetString(string key) { return GetString(key, ""); }
+        public static string GetString(string key, string defaultValue) { return Prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
+        public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
+        public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
+        public static void DeleteAll() { Prefs.Clear(); Save(); }
+        public static void Save()
+        {
+            if (_prefs == null || string.IsNullOrEmpty(Application.persistentDataPath)) return;
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllLines(FilePath, _prefs.Select(kv =>
+                (kv.Value is int ? "i" : kv.Value is float ? "f" : "s") + "\t" + Uri.EscapeDataString(kv.Key) + "\t" +
+                Uri.EscapeDataString(Convert.ToString(kv.Value, CultureInfo.InvariantCulture))));
+        }
+    }
+
+    public static class SystemInfo
+    {
+        /// <summary>One id per install: made once and kept in persistentDataPath.</summary>
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                string path = Path.Combine(Application.persistentDataPath, "device-id.txt");
+                if (File.Exists(path)) return File.ReadAllText(path).Trim();
+                string id = Guid.NewGuid().ToString("N");
+                Directory.CreateDirectory(Application.persistentDataPath);
+                File.WriteAllText(path, id);
+                return id;
+            }
+        }
+        public static string deviceModel { get { return "PC"; } }
+        public static string deviceName { get { return Environment.MachineName; } }
+        public static string operatingSystem { get { return System.Runtime.InteropServices.RuntimeInformation.OSDescription; } }
+        public static int systemMemorySize { get { return 4096; } }
+        public static int processorCount { get { return Environment.ProcessorCount; } }
+    }
+
+    public static class Screen
+    {
+        public static int width { get; internal set; } = 1080;
+        public static int height { get; internal set; } = 1920;
+        public static float dpi { get { return 326f; } }
+        public static bool fullScreen { get; set; } = true;
+        public static int sleepTimeout { get; set; }
+        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+        public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; }
+    }
+    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+
+    [Serializable]
+    public struct LayerMask
+    {
+        int m_Mask;
+        public int value { get { return m_Mask; } set { m_Mask = value; } }
+        public static implicit operator int(LayerMask m) { return m.m_Mask; }
+        public static implicit operator LayerMask(int i) { return new LayerMask { m_Mask = i }; }
+        /// <summary>Unity's built-in layers; other names are unknown (-1).</summary>
+        static readonly string[] Builtin = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+        public static int NameToLayer(string layerName) { return Array.IndexOf(Builtin, layerName); }
+        public static string LayerToName(int layer) { return layer >= 0 && layer < Builtin.Length ? Builtin[layer] : ""; }
+        public static int GetMask(params string[] layerNames) { int m = 0; foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
+    }
+}
