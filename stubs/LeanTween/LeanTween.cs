@@ -87,7 +87,7 @@ public class LeanTween
     {
         return Start(gameObject, time, (d, p) =>
         {
-            if (d._onUpdateColor != null) d._onUpdateColor(Color.Lerp(from, to, p));
+            if (d._onUpdateColor != null) d._onUpdateColor(new Color(from.r + (to.r - from.r) * p, from.g + (to.g - from.g) * p, from.b + (to.b - from.b) * p, from.a + (to.a - from.a) * p));
         });
     }
 

@@ -38,15 +38,8 @@ namespace UnityEngine
         [NonSerialized] string _current;
         [NonSerialized] bool _completes;
         [NonSerialized] int _lastTick = -10;
-        [NonSerialized] readonly Dictionary<int, float> _layerWeights = new Dictionary<int, float>();
 
         public RuntimeAnimatorController runtimeAnimatorController { get { return _controller; } set { _controller = value; } }
-        public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
-        public bool isInitialized { get { return _current != null; } }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public int layerCount { get { return 1; } }
 
         public static int StringToHash(string name)
         {
@@ -95,17 +88,10 @@ namespace UnityEngine
         public void ResetTrigger(int id) { Triggers.Remove(id); }
         public void SetBool(string name, bool value) { Params[StringToHash(name)] = value; }
         public void SetBool(int id, bool value) { Params[id] = value; }
-        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-        public bool GetBool(int id) { return Params.TryGetValue(id, out object v) && v is bool b && b; }
         public void SetInteger(string name, int value) { Params[StringToHash(name)] = value; }
         public void SetInteger(int id, int value) { Params[id] = value; }
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-        public int GetInteger(int id) { return Params.TryGetValue(id, out object v) && v is int i ? i : 0; }
         public void SetFloat(string name, float value) { Params[StringToHash(name)] = value; }
         public void SetFloat(int id, float value) { Params[id] = value; }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
-        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-        public float GetFloat(int id) { return Params.TryGetValue(id, out object v) && v is float f ? f : 0f; }
 
         /// <summary>Goes to the state on the next frame, as a trigger leading to it would.</summary>
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { Play(StringToHash(stateName), layer, normalizedTime); }
@@ -114,19 +100,11 @@ namespace UnityEngine
             if (_gameObject == null || !_gameObject.activeInHierarchy) return;
             Triggers.Add(StringToHash("\u0001play:" + NameOf(stateNameHash)));
         }
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) { Play(stateName, layer); }
-        public void Rebind() { _lastTick = -10; _current = null; }
-        public void Update(float deltaTime) { }
 
         public int GetLayerIndex(string layerName) { return layerName == "Base Layer" ? 0 : -1; }
-        public string GetLayerName(int layerIndex) { return layerIndex == 0 ? "Base Layer" : null; }
-        public void SetLayerWeight(int layerIndex, float weight) { _layerWeights[layerIndex] = weight; }
-        public float GetLayerWeight(int layerIndex) { return _layerWeights.TryGetValue(layerIndex, out float w) ? w : (layerIndex == 0 ? 1f : 0f); }
-        public bool HasState(int layerIndex, int stateID) { return true; }
+        public void SetLayerWeight(int layerIndex, float weight) { }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return Info(_current ?? entryState, !_completes); }
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return default(AnimatorStateInfo); }
-        public bool IsInTransition(int layerIndex) { return false; }
 
         AnimatorStateInfo Info(string state, bool done)
         {
@@ -134,7 +112,6 @@ namespace UnityEngine
             {
                 m_Name = state,
                 m_ShortNameHash = StringToHash(state),
-                m_FullPathHash = StringToHash("Base Layer." + state),
                 m_NormalizedTime = done ? 1f : 0f,
             };
         }
@@ -193,55 +170,26 @@ namespace UnityEngine
         }
     }
 
-    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
-
     public struct AnimatorStateInfo
     {
         internal string m_Name;
-        internal int m_ShortNameHash, m_FullPathHash, m_TagHash;
+        internal int m_ShortNameHash;
         internal float m_NormalizedTime;
 
         public bool IsName(string name) { return name == m_Name || name == "Base Layer." + m_Name; }
-        public bool IsTag(string tag) { return false; }
         public int shortNameHash { get { return m_ShortNameHash; } }
-        public int fullPathHash { get { return m_FullPathHash; } }
-        public int nameHash { get { return m_FullPathHash; } }
-        public int tagHash { get { return m_TagHash; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
-        public float length { get { return 0f; } }
-        public float speed { get { return 1f; } }
-        public float speedMultiplier { get { return 1f; } }
-        public bool loop { get { return false; } }
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
-        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
-        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
         public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash, AnimatorControllerPlayable controller) { }
         public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash, AnimatorControllerPlayable controller) { }
     }
 
-    public class Motion : Object { }
-
-    public class AnimationClip : Motion
-    {
-        public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
-        public bool legacy { get; set; }
-        public WrapMode wrapMode { get; set; }
-        public bool isLooping { get { return wrapMode == WrapMode.Loop; } }
-    }
-
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
+    public class AnimationClip : Object { }
 
     /// <summary>Holds the clips it was given (a placeholder controller loaded from a bundle holds none).</summary>
     public class RuntimeAnimatorController : Object
@@ -271,7 +219,6 @@ namespace UnityEngine
             }
         }
         public override AnimationClip[] animationClips { get { return _overrides.Select(p => p.Value ?? p.Key).ToArray(); } }
-        public int overridesCount { get { return _overrides.Count; } }
 
         public AnimationClip this[string name]
         {
@@ -282,33 +229,10 @@ namespace UnityEngine
                 if (i >= 0) _overrides[i] = new KeyValuePair<AnimationClip, AnimationClip>(_overrides[i].Key, value);
             }
         }
-        public AnimationClip this[AnimationClip clip]
-        {
-            get { int i = _overrides.FindIndex(p => p.Key == clip); return i < 0 ? null : _overrides[i].Value; }
-            set
-            {
-                int i = _overrides.FindIndex(p => p.Key == clip);
-                if (i >= 0) _overrides[i] = new KeyValuePair<AnimationClip, AnimationClip>(clip, value);
-            }
-        }
-        public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides) { overrides.Clear(); overrides.AddRange(_overrides); }
-        public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides)
-        {
-            foreach (var p in overrides) this[p.Key] = p.Value;
-        }
     }
 
     /// <summary>The legacy Animation component: plain (nothing plays).</summary>
-    public class Animation : Behaviour
-    {
-        public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
-        public bool isPlaying { get { return false; } }
-        public bool Play() { return false; }
-        public bool Play(string animation) { return false; }
-        public void Stop() { }
-        public void AddClip(AnimationClip clip, string newName) { }
-    }
+    public class Animation : Behaviour { }
 }
 
 namespace UnityEngine.Animations

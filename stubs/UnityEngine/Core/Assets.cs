@@ -26,7 +26,6 @@ namespace UnityEngine
             }
         }
         public byte[] bytes { get { return _bytes; } }
-        public long dataSize { get { return _bytes.Length; } }
         public override string ToString() { return text; }
     }
 
@@ -83,14 +82,6 @@ namespace UnityEngine
 
         static TextAsset ReadText(string path) { return new TextAsset(File.ReadAllBytes(path), Path.GetFileNameWithoutExtension(path)); }
 
-        internal string[] AllNames()
-        {
-            if (!Directory.Exists(Root)) return new string[0];
-            return Directory.GetFiles(Root, "*", SearchOption.AllDirectories)
-                .Where(f => !f.EndsWith(".meta", StringComparison.OrdinalIgnoreCase))
-                .Select(f => Path.GetRelativePath(Root, f).Replace('\\', '/').ToLowerInvariant()).ToArray();
-        }
-
         internal void Forget(bool destroyLoaded)
         {
             if (destroyLoaded) foreach (Object o in _loaded.Values) Object.DestroyImmediate(o);
@@ -113,36 +104,8 @@ namespace UnityEngine
         internal static void Reset() { _folder = null; }
 
         public static Object Load(string path) { return Folder.Load(path, null); }
-        public static Object Load(string path, Type systemTypeInstance) { return Folder.Load(path, systemTypeInstance); }
         public static T Load<T>(string path) where T : Object { return Folder.Load(path, typeof(T)) as T; }
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var req = new ResourceRequest();
-            req._work = () => req.asset = Folder.Load(path, type);
-            req._dueFrame = Engine.Frame + 1;
-            Engine.PendingOps.Add(req);
-            return req;
-        }
-        public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() { return AsyncOperation.Schedule(null); }
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-    }
-
-    public class AssetBundleRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-        public Object[] allAssets { get { return asset == null ? new Object[0] : new[] { asset }; } }
-    }
-
-    public class AssetBundleCreateRequest : AsyncOperation
-    {
-        public AssetBundle assetBundle { get; internal set; }
     }
 
     public class AssetBundle : Object
@@ -160,12 +123,8 @@ namespace UnityEngine
             Resources.Reset();
         }
 
-        public bool isStreamedSceneAssetBundle { get { return false; } }
-
         /// <summary>The folder at that path is the bundle (null, with an error, if it is missing or already open).</summary>
-        public static AssetBundle LoadFromFile(string path) { return LoadFromFile(path, 0u, 0ul); }
-        public static AssetBundle LoadFromFile(string path, uint crc) { return LoadFromFile(path, crc, 0ul); }
-        public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
+        public static AssetBundle LoadFromFile(string path)
         {
             string full = Path.GetFullPath(path);
             if (!Directory.Exists(full))
@@ -183,35 +142,10 @@ namespace UnityEngine
             _open[full] = b;
             return b;
         }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return LoadFromFileAsync(path, 0u, 0ul); }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) { return LoadFromFileAsync(path, crc, 0ul); }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc, ulong offset)
-        {
-            var req = new AssetBundleCreateRequest();
-            req._work = () => req.assetBundle = LoadFromFile(path, crc, offset);
-            req._dueFrame = Engine.Frame + 1;
-            Engine.PendingOps.Add(req);
-            return req;
-        }
-        public static AssetBundle[] GetAllLoadedAssetBundles() { return _open.Values.ToArray(); }
 
         public bool Contains(string name) { return _folder.Contains(name); }
-        public string[] GetAllAssetNames() { return _folder.AllNames(); }
         public Object LoadAsset(string name) { return _folder.Load(name, null); }
-        public Object LoadAsset(string name, Type type) { return _folder.Load(name, type); }
         public T LoadAsset<T>(string name) where T : Object { return _folder.Load(name, typeof(T)) as T; }
-        public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) { return LoadAssetAsync(name, typeof(T)); }
-        public AssetBundleRequest LoadAssetAsync(string name, Type type)
-        {
-            var req = new AssetBundleRequest();
-            req._work = () => req.asset = _folder.Load(name, type);
-            req._dueFrame = Engine.Frame + 1;
-            Engine.PendingOps.Add(req);
-            return req;
-        }
-        public Object[] LoadAllAssets() { return GetAllAssetNames().Select(n => LoadAsset(n)).Where(a => a != null).ToArray(); }
-        public T[] LoadAllAssets<T>() where T : Object { return GetAllAssetNames().Select(n => LoadAsset<T>(n)).Where(a => a != null).ToArray(); }
 
         /// <summary>Closes the bundle; with true its loaded assets are destroyed too.</summary>
         public void Unload(bool unloadAllLoadedObjects)
@@ -219,10 +153,6 @@ namespace UnityEngine
             _folder.Forget(unloadAllLoadedObjects);
             _open.Remove(_path);
             _destroyed = true;
-        }
-        public static void UnloadAllAssetBundles(bool unloadAllObjects)
-        {
-            foreach (AssetBundle b in _open.Values.ToArray()) b.Unload(unloadAllObjects);
         }
     }
 }

@@ -2,13 +2,10 @@
 // point (x, y) is the world point (x, y)); z is the distance from the camera, as in Unity. Physics.Raycast casts
 // along the camera's view (+z) and hits the collider whose box contains the ray's x, y (nearest first), on the
 // layers of the mask. Rigidbody is plain (no simulation).
-using System;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         public bool orthographic { get; set; } = true;
@@ -16,14 +13,9 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; } = Color.black;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public float aspect { get { return (float)pixelWidth / pixelHeight; } set { } }
+        public float aspect { get { return (float)pixelWidth / pixelHeight; } }
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
-        public Rect pixelRect { get { return new Rect(0, 0, pixelWidth, pixelHeight); } }
 
         /// <summary>The enabled camera tagged "MainCamera" (else the first enabled camera).</summary>
         public static Camera main
@@ -31,21 +23,13 @@ namespace UnityEngine
             get
             {
                 Camera[] cams = FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
-                return cams.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? cams.FirstOrDefault();
+                return cams.FirstOrDefault(c => c.gameObject.tag == "MainCamera") ?? cams.FirstOrDefault();
             }
         }
-        public static Camera[] allCameras { get { return FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
-        public static int allCamerasCount { get { return allCameras.Length; } }
 
         public Ray ScreenPointToRay(Vector3 pos) { return new Ray(new Vector3(pos.x, pos.y, transform.position.z), Vector3.forward); }
         public Vector3 ScreenToWorldPoint(Vector3 pos) { return new Vector3(pos.x, pos.y, transform.position.z + pos.z); }
         public Vector3 WorldToScreenPoint(Vector3 pos) { return new Vector3(pos.x, pos.y, pos.z - transform.position.z); }
-        public Vector3 ScreenToViewportPoint(Vector3 pos) { return new Vector3(pos.x / pixelWidth, pos.y / pixelHeight, pos.z); }
-        public Vector3 ViewportToScreenPoint(Vector3 pos) { return new Vector3(pos.x * pixelWidth, pos.y * pixelHeight, pos.z); }
-        public Vector3 WorldToViewportPoint(Vector3 pos) { return ScreenToViewportPoint(WorldToScreenPoint(pos)); }
-        public Vector3 ViewportToWorldPoint(Vector3 pos) { return ScreenToWorldPoint(ViewportToScreenPoint(pos)); }
-        public Ray ViewportPointToRay(Vector3 pos) { return ScreenPointToRay(ViewportToScreenPoint(pos)); }
-        public void Render() { }
     }
 
     public struct RaycastHit
@@ -53,19 +37,14 @@ namespace UnityEngine
         internal Collider m_Collider;
         public Collider collider { get { return m_Collider; } }
         public Transform transform { get { return m_Collider == null ? null : m_Collider.transform; } }
-        public Rigidbody rigidbody { get { return m_Collider == null ? null : m_Collider.attachedRigidbody; } }
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
+        public Vector3 point { get; internal set; }
+        public float distance { get; internal set; }
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers); }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers); }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
@@ -86,16 +65,7 @@ namespace UnityEngine
             hitInfo.m_Collider = best;
             hitInfo.distance = bestDist;
             hitInfo.point = new Vector3(ray.origin.x, ray.origin.y, ray.origin.z + bestDist);
-            hitInfo.normal = Vector3.back;
             return true;
-        }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
-        }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Raycast(new Ray(origin, direction), out RaycastHit _, maxDistance, layerMask);
         }
     }
 
@@ -103,7 +73,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
         /// <summary>The world box: the local box moved and scaled by the transform (rotation ignored).</summary>
         public Bounds bounds
         {
@@ -122,46 +91,28 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
         public Vector3 size { get; set; } = Vector3.one;
-        internal override Vector3 LocalCenter { get { return center; } }
         internal override Vector3 LocalSize { get { return size; } }
     }
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
         public float radius { get; set; } = 0.5f;
-        internal override Vector3 LocalCenter { get { return center; } }
         internal override Vector3 LocalSize { get { return Vector3.one * (2f * radius); } }
     }
 
+    /// <summary>Upright (along y).</summary>
     public class CapsuleCollider : Collider
     {
         public Vector3 center { get; set; } = Vector3.zero;
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        /// <summary>0 = x, 1 = y, 2 = z.</summary>
-        public int direction { get; set; } = 1;
         internal override Vector3 LocalCenter { get { return center; } }
-        internal override Vector3 LocalSize
-        {
-            get
-            {
-                float d = 2f * radius, h = Mathf.Max(height, d);
-                return direction == 0 ? new Vector3(h, d, d) : direction == 2 ? new Vector3(d, d, h) : new Vector3(d, h, d);
-            }
-        }
+        internal override Vector3 LocalSize { get { float d = 2f * radius; return new Vector3(d, Mathf.Max(height, d), d); } }
     }
-
-    public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
 
     public class Rigidbody : Component
     {
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
-        public Vector3 velocity { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
     }
 }

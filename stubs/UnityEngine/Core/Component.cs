@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Component, Behaviour (enabled: OnEnable/OnDisable), MonoBehaviour (coroutines, print)
+// Stand-in for UnityEngine.Component, Behaviour (enabled: OnEnable/OnDisable), MonoBehaviour (coroutines)
 // and ScriptableObject (CreateInstance runs Awake/OnEnable). The messages (Awake, OnEnable, Start, Update,
 // LateUpdate, OnDisable, OnDestroy) are found by name, private ones of base classes too, and sent by the engine.
 using System;
@@ -20,15 +20,11 @@ namespace UnityEngine
             set { if (_gameObject == null) base.name = value; else _gameObject.name = value; }
         }
 
-        public bool CompareTag(string t) { return _gameObject.CompareTag(t); }
-
         public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-        public Component GetComponent(string type) { return _gameObject.GetComponent(type); }
         public bool TryGetComponent<T>(out T component) { return _gameObject.TryGetComponent(out component); }
         public Component[] GetComponents(Type type) { return _gameObject.GetComponents(type); }
         public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
-        public void GetComponents<T>(List<T> results) { _gameObject.GetComponents(results); }
         public Component GetComponentInChildren(Type t) { return _gameObject.GetComponentInChildren(t); }
         public Component GetComponentInChildren(Type t, bool includeInactive) { return _gameObject.GetComponentInChildren(t, includeInactive); }
         public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
@@ -37,16 +33,11 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type t, bool includeInactive) { return _gameObject.GetComponentsInChildren(t, includeInactive); }
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
-        public void GetComponentsInChildren<T>(List<T> results) { _gameObject.GetComponentsInChildren(results); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { _gameObject.GetComponentsInChildren(includeInactive, results); }
         public Component GetComponentInParent(Type t) { return _gameObject.GetComponentInParent(t); }
         public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
         public T GetComponentInParent<T>(bool includeInactive) { return _gameObject.GetComponentInParent<T>(includeInactive); }
         public Component[] GetComponentsInParent(Type t, bool includeInactive = false) { return _gameObject.GetComponentsInParent(t, includeInactive); }
         public T[] GetComponentsInParent<T>(bool includeInactive = false) { return _gameObject.GetComponentsInParent<T>(includeInactive); }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _gameObject.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _gameObject.BroadcastMessage(methodName, parameter, options); }
     }
 
     public class Behaviour : Component
@@ -70,10 +61,6 @@ namespace UnityEngine
     {
         internal bool _awoken, _started, _onEnableCalled;
 
-        public bool useGUILayout { get; set; } = true;
-
-        public static void print(object message) { Debug.Log(message); }
-
         // ---- coroutines ----
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -83,24 +70,9 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
             }
-            return Coroutines.Start(this, routine, null);
-        }
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = Engine.FindMethod(GetType(), methodName, value == null ? 0 : 1);
-            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            var routine = (IEnumerator)m.Invoke(this, value == null ? null : new[] { value });
-            if (_gameObject == null || !_gameObject.IsLive)
-            {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
-                return null;
-            }
-            return Coroutines.Start(this, routine, methodName);
+            return Coroutines.Start(this, routine);
         }
         public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }
-        public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
-        public void StopCoroutine(string methodName) { Coroutines.Stop(this, methodName); }
         public void StopAllCoroutines() { Coroutines.StopAll(this); }
     }
 
@@ -110,8 +82,8 @@ namespace UnityEngine
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             so.name = string.Empty;
-            Engine.CallMessage(so, "Awake", null);
-            Engine.CallMessage(so, "OnEnable", null);
+            Engine.CallMessage(so, "Awake");
+            Engine.CallMessage(so, "OnEnable");
             return so;
         }
         public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }

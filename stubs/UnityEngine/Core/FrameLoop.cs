@@ -90,7 +90,7 @@ namespace UnityEngine
         internal static int Frame;
         static readonly List<GameObject> _objects = new List<GameObject>();
         static readonly List<(Object obj, float due)> _pendingDestroy = new List<(Object, float)>();
-        static readonly Dictionary<(Type, string, int), MethodInfo> _methods = new Dictionary<(Type, string, int), MethodInfo>();
+        static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
         internal static readonly List<AsyncOperation> PendingOps = new List<AsyncOperation>();
 
         internal static void Reset()
@@ -135,52 +135,51 @@ namespace UnityEngine
         }
 
         // ---- messages ----
-        internal static MethodInfo FindMethod(Type type, string name, int argCount)
+        /// <summary>The parameterless method of that name, private ones of base classes too (the most derived wins).</summary>
+        static MethodInfo FindMethod(Type type, string name)
         {
-            var key = (type, name, argCount);
+            var key = (type, name);
             if (_methods.TryGetValue(key, out MethodInfo m)) return m;
             for (Type t = type; t != null && t != typeof(Object); t = t.BaseType)
             {
-                m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                     .FirstOrDefault(mi => mi.Name == name && mi.GetParameters().Length == argCount && !mi.IsGenericMethodDefinition);
+                m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
                 if (m != null) break;
             }
             _methods[key] = m;
             return m;
         }
 
-        /// <summary>Calls the message if the object has it (no parameter; with arg given, one parameter or none); true if found.</summary>
-        internal static bool CallMessage(Object target, string name, object arg)
+        /// <summary>Calls the message if the object has it; a Start that returns an IEnumerator runs as a coroutine.</summary>
+        internal static void CallMessage(Object target, string name)
         {
-            MethodInfo m = arg == null ? FindMethod(target.GetType(), name, 0) : FindMethod(target.GetType(), name, 1) ?? FindMethod(target.GetType(), name, 0);
-            if (m == null) return false;
+            MethodInfo m = FindMethod(target.GetType(), name);
+            if (m == null) return;
             try
             {
-                object r = m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { arg });
+                object r = m.Invoke(target, null);
                 if (r is IEnumerator routine && target is MonoBehaviour mb && mb.gameObject.IsLive)
-                    Coroutines.Start(mb, routine, name);
+                    Coroutines.Start(mb, routine);
             }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
-            return true;
         }
 
         static void Awake(MonoBehaviour mb)
         {
             if (mb._awoken) return;
             mb._awoken = true;
-            CallMessage(mb, "Awake", null);
+            CallMessage(mb, "Awake");
         }
         static void Enable(MonoBehaviour mb)
         {
             if (mb._onEnableCalled || !mb._enabled) return;
             mb._onEnableCalled = true;
-            CallMessage(mb, "OnEnable", null);
+            CallMessage(mb, "OnEnable");
         }
         static void Disable(MonoBehaviour mb)
         {
             if (!mb._onEnableCalled) return;
             mb._onEnableCalled = false;
-            CallMessage(mb, "OnDisable", null);
+            CallMessage(mb, "OnDisable");
         }
 
         internal static void OnComponentAdded(Component c)
@@ -246,7 +245,7 @@ namespace UnityEngine
                 foreach (GameObject g in Tree(go).Reverse().ToArray())
                 {
                     foreach (Component c in g._components.ToArray())
-                        if (c is MonoBehaviour mb && mb._awoken && !mb._destroyed) CallMessage(mb, "OnDestroy", null);
+                        if (c is MonoBehaviour mb && mb._awoken && !mb._destroyed) CallMessage(mb, "OnDestroy");
                     foreach (Component c in g._components) { c._destroyed = true; if (c is MonoBehaviour mb) Coroutines.StopAll(mb); }
                     g._destroyed = true;   // dropped from _objects at the end of the frame
                 }
@@ -262,7 +261,7 @@ namespace UnityEngine
                 if (comp is MonoBehaviour mb)
                 {
                     if (comp._gameObject.IsLive) Disable(mb);
-                    if (mb._awoken) CallMessage(mb, "OnDestroy", null);
+                    if (mb._awoken) CallMessage(mb, "OnDestroy");
                     Coroutines.StopAll(mb);
                 }
                 comp._destroyed = true;
@@ -280,7 +279,7 @@ namespace UnityEngine
             Frame++;
             // scene loads and async operations that came due
             foreach (AsyncOperation op in PendingOps.ToArray())
-                if (op._dueFrame <= Frame && op.allowSceneActivation)
+                if (op._dueFrame <= Frame)
                 {
                     PendingOps.Remove(op);
                     op.Complete();
@@ -295,12 +294,12 @@ namespace UnityEngine
                 {
                     if (mb._started || mb._destroyed || !mb._enabled || !mb._gameObject.IsLive) continue;
                     mb._started = true;
-                    CallMessage(mb, "Start", null);
+                    CallMessage(mb, "Start");
                 }
             }
 
             foreach (MonoBehaviour mb in Behaviours().ToArray())
-                if (mb._started && mb._enabled && !mb._destroyed && mb._gameObject.IsLive) CallMessage(mb, "Update", null);
+                if (mb._started && mb._enabled && !mb._destroyed && mb._gameObject.IsLive) CallMessage(mb, "Update");
 
             Coroutines.RunPhase(false);
 
@@ -308,7 +307,7 @@ namespace UnityEngine
                 if (!a._destroyed && a._gameObject.IsLive && a.enabled) a.Tick();
 
             foreach (MonoBehaviour mb in Behaviours().ToArray())
-                if (mb._started && mb._enabled && !mb._destroyed && mb._gameObject.IsLive) CallMessage(mb, "LateUpdate", null);
+                if (mb._started && mb._enabled && !mb._destroyed && mb._gameObject.IsLive) CallMessage(mb, "LateUpdate");
 
             Coroutines.RunPhase(true);
 
@@ -345,7 +344,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -369,17 +367,14 @@ namespace UnityEngine
     /// <summary>Waits wall-clock seconds (Time.realtimeSinceStartup).</summary>
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        float _until;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; _until = Time.realtimeSinceStartup + time; }
+        readonly float _until;
+        public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
         public override bool keepWaiting { get { return Time.realtimeSinceStartup < _until; } }
     }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour _owner;
-        internal IEnumerator _root;
-        internal string _methodName;
         internal readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         internal bool _done;
         internal object _waitOn;      // what the top enumerator yielded
@@ -393,17 +388,9 @@ namespace UnityEngine
         internal int _dueFrame;
         internal Action _work;
         bool _isDone;
-        Action<AsyncOperation> _completed;
 
         public bool isDone { get { return _isDone; } }
         public float progress { get { return _isDone ? 1f : 0.9f; } }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (_isDone) value(this); else _completed += value; }
-            remove { _completed -= value; }
-        }
 
         /// <summary>An operation whose work runs at the start of a following frame (delayFrames later).</summary>
         internal static AsyncOperation Schedule(Action work, int delayFrames = 1)
@@ -417,8 +404,6 @@ namespace UnityEngine
             try { _work?.Invoke(); }
             catch (Exception e) { Debug.LogException(e); }
             _isDone = true;
-            try { _completed?.Invoke(this); }
-            catch (Exception e) { Debug.LogException(e); }
         }
     }
 
@@ -428,9 +413,9 @@ namespace UnityEngine
 
         internal static void Reset() { _running.Clear(); }
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { _owner = owner, _root = routine, _methodName = methodName };
+            var co = new Coroutine { _owner = owner };
             co._stack.Push(routine);
             _running.Add(co);
             Step(co);
@@ -440,16 +425,6 @@ namespace UnityEngine
         internal static void Stop(MonoBehaviour owner, Coroutine co)
         {
             if (co != null && co._owner == owner) Kill(co);
-        }
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in _running.ToArray())
-                if (co._owner == owner && ReferenceEquals(co._root, routine)) Kill(co);
-        }
-        internal static void Stop(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine co in _running.ToArray())
-                if (ReferenceEquals(co._owner, owner) && co._methodName == methodName) Kill(co);
         }
         internal static void StopAll(MonoBehaviour owner)
         {

@@ -63,9 +63,7 @@ namespace UnityEngine
         /// <summary>Live in a scene (not a prefab template) and active: the engine sends it messages.</summary>
         internal bool IsLive { get { return !_isTemplate && activeInHierarchy; } }
 
-        internal void SetSceneRecursive(SceneData s) { _sceneData = s; }
-
-        public bool CompareTag(string t) { return tag == t; }
+        internal void SetScene(SceneData s) { _sceneData = s; }
 
         public void SetActive(bool value)
         {
@@ -105,11 +103,11 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) { return LiveComponents.FirstOrDefault(c => type.IsInstanceOfType(c)); }
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component GetComponent(string type) { return LiveComponents.FirstOrDefault(c => c.GetType().Name == type); }
+        /// <summary>The first component whose type has that name (plain or full).</summary>
+        public Component GetComponent(string type) { return LiveComponents.FirstOrDefault(c => c.GetType().Name == type || c.GetType().FullName == type); }
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public Component[] GetComponents(Type type) { return LiveComponents.Where(c => type.IsInstanceOfType(c)).ToArray(); }
         public T[] GetComponents<T>() { return LiveComponents.OfType<T>().ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(LiveComponents.OfType<T>()); }
 
         public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
         public Component GetComponentInChildren(Type type, bool includeInactive) { return GetComponentsInChildren(type, includeInactive).FirstOrDefault(); }
@@ -124,8 +122,6 @@ namespace UnityEngine
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
 
         static void CollectInChildren(GameObject go, Type type, bool includeInactive, List<Component> list)
         {
@@ -152,21 +148,6 @@ namespace UnityEngine
             return list.ToArray();
         }
         public T[] GetComponentsInParent<T>(bool includeInactive = false) { return GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray(); }
-
-        // ---- messages ----
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool found = false;
-            foreach (Component c in LiveComponents.ToArray())
-                if (c is MonoBehaviour mb) found |= Engine.CallMessage(mb, methodName, value);
-            if (!found && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (MonoBehaviour mb in GetComponentsInChildren<MonoBehaviour>(false))
-                Engine.CallMessage(mb, methodName, parameter);
-        }
 
         /// <summary>A plain object named after the primitive, with a renderer and Unity's collider for that shape.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
@@ -203,12 +184,7 @@ namespace UnityEngine
             }
             return Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag) { return Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.LiveObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
     }
 
     public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
-
-    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 }

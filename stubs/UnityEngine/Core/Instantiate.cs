@@ -61,6 +61,7 @@ namespace UnityEngine
                 }
             }
             else if (position.HasValue) { t.localPosition = position.Value; t.localRotation = rotation.Value; }
+            else { t.localPosition = srcGo.transform.position; t.localRotation = srcGo.transform.rotation; }
 
             if (!asTemplate) Engine.MakeLive(root, SceneManagement.SceneManager.SceneForNewObjects);
             return (Object)map[original];
@@ -111,7 +112,7 @@ namespace UnityEngine
                     if (t == typeof(Transform) && (f.Name == "_parent" || f.Name == "_children")) continue;
                     if (IsEngineType(t)) { if (!typeof(Delegate).IsAssignableFrom(f.FieldType) && (f.Attributes & FieldAttributes.NotSerialized) == 0) list.Add(f); continue; }
                     if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
-                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true) && !f.IsDefined(typeof(SerializeReference), true)) continue;
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
                     if (!IsSerializableType(f.FieldType)) continue;
                     list.Add(f);
                 }

@@ -7,8 +7,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         static int s_nextId;
@@ -17,9 +15,7 @@ namespace UnityEngine
         string _name = string.Empty;
 
         public virtual string name { get { return _name; } set { _name = value; } }
-        public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() { return _instanceId; }
         public override int GetHashCode() { return _instanceId; }
         public override bool Equals(object other) { return ReferenceEquals(this, other) || (other == null && _destroyed); }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -68,7 +64,7 @@ namespace UnityEngine
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if (IsNull(go)) return;
             Transform root = go.transform.root;
-            root.gameObject.SetSceneRecursive(SceneManagement.SceneManager.DontDestroyScene);
+            root.gameObject.SetScene(SceneManagement.SceneManager.DontDestroyScene);
         }
 
         // ---- Find ----

@@ -6,12 +6,12 @@
 //                             that behaviour to the root's Animator (adding the Animator if there is none)
 //   field: value              sets a field (or settable property) of the latest component above that has it (else
 //                             the first that has it; else the object's own name/tag/layer/active). Values: numbers,
-//                             bool, text, enum names, "x, y[, z[, w]]" for vectors and colors; for a GameObject or
-//                             component field the prefab of that name in the same folder (built once, shared), "."
-//                             for the root object itself (or its component of the field's type); for a TextAsset
-//                             the file of that name in the same folder (any extension); for other assets (sprite,
-//                             clip...) a blank placeholder of that name. A list or array field takes several values
-//                             comma-separated.
+//                             bool, text, enum names, "x, y[, z]" for vectors, "r, g, b[, a]" for colors; for a
+//                             GameObject or component field the prefab of that name in the same folder (the asset:
+//                             built once, shared), or "." for the root object itself (or its component of the
+//                             field's type); for a TextAsset the file of that name (a path relative to the prefab's
+//                             folder, any extension); for other assets (sprite, clip...) a blank placeholder of that
+//                             name. A list or array field takes several values, comma-separated.
 // Auto-fill (for prefabs and for scene objects made by EngineHost.CreateSceneObject): every other serialized field
 // (public or [SerializeField]) of the game's components whose type is GameObject or a concrete Component and which
 // is still null gets a new child object named after the field, carrying that component; the child's own fields are
@@ -84,6 +84,8 @@ namespace UnityEngine
         internal static Type FindType(string name)
         {
             if (_types.TryGetValue(name, out Type cached)) return cached;
+            try { Assembly.Load("Assembly-CSharp"); } catch (Exception) { }   // the game's assembly loads on first use
+            try { Assembly.Load("Assembly-CSharp"); } catch (Exception) { }   // the game's assembly may not be loaded yet
             Assembly[] asms = AppDomain.CurrentDomain.GetAssemblies();
             IEnumerable<Assembly> ordered = asms.Where(a => a.GetName().Name == "Assembly-CSharp").Concat(asms.Where(a => a.GetName().Name != "Assembly-CSharp"));
             Type found = null;
@@ -150,13 +152,12 @@ namespace UnityEngine
             if (type.IsEnum) return Enum.Parse(type, text, true);
             if (type == typeof(bool)) return bool.Parse(text);
             if (type.IsPrimitive || type == typeof(decimal)) return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
-            if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Vector4) || type == typeof(Color))
+            if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Color))
             {
                 float[] n = text.Split(',').Select(s => float.Parse(s.Trim(), CultureInfo.InvariantCulture)).ToArray();
                 float g(int i, float d) { return i < n.Length ? n[i] : d; }
                 if (type == typeof(Vector2)) return new Vector2(g(0, 0), g(1, 0));
                 if (type == typeof(Vector3)) return new Vector3(g(0, 0), g(1, 0), g(2, 0));
-                if (type == typeof(Vector4)) return new Vector4(g(0, 0), g(1, 0), g(2, 0), g(3, 0));
                 return new Color(g(0, 0), g(1, 0), g(2, 0), g(3, 1));
             }
             if (typeof(Object).IsAssignableFrom(type))

@@ -15,8 +15,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
-
         static string Str(object m) { return m == null ? "Null" : m.ToString(); }
         static void Out(LogType type, string text)
         {
@@ -43,34 +41,17 @@ namespace UnityEngine
         public static void LogErrorFormat(Object context, string format, params object[] args) { Out(LogType.Error, string.Format(format, args)); }
         public static void LogException(Exception exception) { Out(LogType.Exception, exception.ToString()); }
         public static void LogException(Exception exception, Object context) { LogException(exception); }
-        public static void Assert(bool condition) { if (!condition) Out(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Out(LogType.Assert, Str(message)); }
-        public static void Assert(bool condition, string message) { if (!condition) Out(LogType.Assert, message); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Out(LogType.Assert, string.Format(format, args)); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
-        public static void Break() { }
     }
 
     public static class Time
     {
         public const float Step = 1f / 60f;
-        internal static float _time, _unscaledTime;
+        internal static float _time;
         internal static Stopwatch _clock = Stopwatch.StartNew();
         static float _timeScale = 1f;
 
         public static float deltaTime { get { return Step * _timeScale; } }
-        public static float unscaledDeltaTime { get { return Step; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time { get { return _time; } }
-        public static float unscaledTime { get { return _unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return _time; } }
-        public static float fixedTime { get { return _time; } }
-        /// <summary>The frames started so far (1 during the first frame).</summary>
-        public static int frameCount { get { return Engine.Frame; } }
         /// <summary>Wall-clock seconds since EngineHost.Reset.</summary>
         public static float realtimeSinceStartup { get { return (float)_clock.Elapsed.TotalSeconds; } }
         public static float timeScale
@@ -79,23 +60,13 @@ namespace UnityEngine
             set { if (value < 0f) throw new ArgumentException("timeScale must be >= 0"); _timeScale = value; }
         }
 
-        internal static void Reset() { _time = 0f; _unscaledTime = 0f; _timeScale = 1f; _clock = Stopwatch.StartNew(); }
-        internal static void Advance() { _time += deltaTime; _unscaledTime += Step; }
+        internal static void Reset() { _time = 0f; _timeScale = 1f; _clock = Stopwatch.StartNew(); }
+        internal static void Advance() { _time += deltaTime; }
     }
 
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
-    }
+    public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
     public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-    public enum SystemLanguage
-    {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
-        Faroese, Finnish, French, German, Greek, Hebrew, Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean,
-        Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
-        Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
-    }
+    public enum SystemLanguage { English = 10, Unknown = 42 }
 
     public static class Application
     {
@@ -104,25 +75,15 @@ namespace UnityEngine
         public static string dataPath { get { return _dataPath; } }
         public static string streamingAssetsPath { get { return Path.Combine(_dataPath, "StreamingAssets"); } }
         public static string persistentDataPath { get { return _persistentDataPath; } }
-        public static string temporaryCachePath { get { return Path.Combine(_persistentDataPath, "Cache"); } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return false; } }
-        public static bool isFocused { get { return true; } }
         public static string version { get { return "1.0.0"; } }
-        public static string identifier { get { return "com.quavinix.game"; } }
-        public static string productName { get { return "Game"; } }
-        public static string companyName { get { return "Quavinix"; } }
-        public static string unityVersion { get { return "2019.4"; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         /// <summary>Set by Quit: the host stops running frames when it sees it.</summary>
         public static bool quitRequested { get; internal set; }
         public static void Quit() { quitRequested = true; Debug.Log("Application.Quit"); }
-        public static void Quit(int exitCode) { Quit(); }
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
     }
 
@@ -146,11 +107,6 @@ namespace UnityEngine
         /// <summary>min and max inclusive.</summary>
         public static float Range(float min, float max) { return min + (float)Next() * (max - min); }
         public static float value { get { return (float)Next(); } }
-        public static Vector2 insideUnitCircle
-        {
-            get { float a = (float)(Next() * 2 * Math.PI), r = Mathf.Sqrt((float)Next()); return new Vector2(r * Mathf.Cos(a), r * Mathf.Sin(a)); }
-        }
-        public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
     }
 
     public static class PlayerPrefs
@@ -219,24 +175,16 @@ namespace UnityEngine
             }
         }
         public static string deviceModel { get { return "PC"; } }
-        public static string deviceName { get { return Environment.MachineName; } }
         public static string operatingSystem { get { return System.Runtime.InteropServices.RuntimeInformation.OSDescription; } }
-        public static int systemMemorySize { get { return 4096; } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
     }
 
     public static class Screen
     {
         public static int width { get; internal set; } = 1080;
         public static int height { get; internal set; } = 1920;
-        public static float dpi { get { return 326f; } }
-        public static bool fullScreen { get; set; } = true;
-        public static int sleepTimeout { get; set; }
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+        /// <summary>The host's way to set the screen size.</summary>
         public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; }
     }
-    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     [Serializable]
     public struct LayerMask
@@ -248,7 +196,5 @@ namespace UnityEngine
         /// <summary>Unity's built-in layers; other names are unknown (-1).</summary>
         static readonly string[] Builtin = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         public static int NameToLayer(string layerName) { return Array.IndexOf(Builtin, layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < Builtin.Length ? Builtin[layer] : ""; }
-        public static int GetMask(params string[] layerNames) { int m = 0; foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
     }
 }

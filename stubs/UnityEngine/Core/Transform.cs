@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Transform and RectTransform: the parent/children tree (SetParent, Find, GetChild,
-// childCount, sibling order, iteration) and local/world position, rotation and scale (world = parent's
+// childCount, iteration) and local/world position, rotation and scale (world = parent's
 // TRS applied to the local values). RectTransform keeps its layout values plainly (no layout pass runs).
 using System;
 using System.Collections;
@@ -16,8 +16,6 @@ namespace UnityEngine
         Vector3 _localScale = Vector3.one;
 
         internal Transform() { }
-
-        public bool hasChanged { get; set; } = true;
 
         // ---- hierarchy ----
         public Transform parent
@@ -54,22 +52,11 @@ namespace UnityEngine
                 Vector3 ps = p == null ? Vector3.one : p.lossyScale;
                 _localScale = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
             }
-            hasChanged = true;
             bool isLive = go.IsLive;
             if (!wasLive && isLive) Engine.ActivateTree(go);
             else if (wasLive && !isLive) Engine.DeactivateTree(go);
         }
         static float Div(float a, float b) { return b == 0f ? a : a / b; }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in _children.ToArray()) c.SetParent(null, true);
-        }
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t._parent) if (ReferenceEquals(t, p)) return true;
-            return false;
-        }
 
         public Transform Find(string n)
         {
@@ -84,25 +71,6 @@ namespace UnityEngine
             }
             return cur;
         }
-        public Transform FindChild(string n) { return Find(n); }
-
-        public int GetSiblingIndex() { return _parent == null ? RootIndex() : _parent._children.IndexOf(this); }
-        int RootIndex()
-        {
-            int i = 0;
-            foreach (GameObject g in gameObject.scene.GetRootGameObjects()) { if (ReferenceEquals(g, gameObject)) return i; i++; }
-            return 0;
-        }
-        public void SetSiblingIndex(int index)
-        {
-            if (_parent == null) return;
-            var list = _parent._children;
-            list.Remove(this);
-            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
         public IEnumerator GetEnumerator() { return _children.ToArray().GetEnumerator(); }
 
         /// <summary>Puts a RectTransform in place of this Transform on the same object (AddComponent&lt;RectTransform&gt;).</summary>
@@ -121,9 +89,9 @@ namespace UnityEngine
         }
 
         // ---- local values ----
-        public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; hasChanged = true; } }
-        public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; hasChanged = true; } }
-        public Vector3 localScale { get { return _localScale; } set { _localScale = value; hasChanged = true; } }
+        public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
+        public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; } }
+        public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
         public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
         // ---- world values ----
@@ -142,59 +110,29 @@ namespace UnityEngine
         {
             get { return _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale); }
         }
-        public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
-        public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+        public Vector3 right { get { return rotation * Vector3.right; } }
+        public Vector3 up { get { return rotation * Vector3.up; } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 local = _localPosition + _localRotation * Vector3.Scale(_localScale, p);
             return _parent == null ? local : _parent.TransformPoint(local);
         }
-        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 inParent = _parent == null ? p : _parent.InverseTransformPoint(p);
             Vector3 v = Quaternion.Inverse(_localRotation) * (inParent - _localPosition);
             return new Vector3(Div(v.x, _localScale.x), Div(v.y, _localScale.y), Div(v.z, _localScale.z));
         }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
-        public Vector3 InverseTransformVector(Vector3 v) { return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero); }
-
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void Translate(Vector3 t) { Translate(t, Space.Self); }
-        public void Translate(Vector3 t, Space relativeTo) { position += relativeTo == Space.World ? t : TransformDirection(t); }
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = _localRotation * q;
-            else rotation = q * rotation;
-        }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-        public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            if (relativeTo == Space.Self) localRotation = _localRotation * q;
-            else rotation = q * rotation;
-        }
-        public void LookAt(Transform target) { LookAt(target.position); }
-        public void LookAt(Vector3 worldPosition) { rotation = Quaternion.LookRotation(worldPosition - position); }
+        /// <summary>Turns by the Euler angles about the object's own axes.</summary>
+        public void Rotate(Vector3 eulers) { localRotation = _localRotation * Quaternion.Euler(eulers); }
+        public void LookAt(Vector3 worldPosition) { rotation = Quaternion.LookRotation(worldPosition - position, Vector3.up); }
     }
-
-    public enum Space { World = 0, Self = 1 }
 
     public sealed class RectTransform : Transform
     {
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100f, 100f);
 
@@ -205,41 +143,8 @@ namespace UnityEngine
             get { return new Vector2(localPosition.x, localPosition.y); }
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get { return localPosition; }
-            set { localPosition = value; }
-        }
         /// <summary>The rectangle in local space; with no layout pass its size is sizeDelta.</summary>
         public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
-        public Vector2 offsetMin
-        {
-            get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); }
-            set { Vector2 d = value - offsetMin; sizeDelta -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - pivot); }
-        }
-        public Vector2 offsetMax
-        {
-            get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); }
-            set { Vector2 d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
-        }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            if (axis == Axis.Horizontal) sizeDelta = new Vector2(size, sizeDelta.y); else sizeDelta = new Vector2(sizeDelta.x, size);
-        }
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            Rect r = rect;
-            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0));
-            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0));
-            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0));
-            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0));
-        }
-        public void GetLocalCorners(Vector3[] corners)
-        {
-            Rect r = rect;
-            corners[0] = new Vector3(r.xMin, r.yMin, 0); corners[1] = new Vector3(r.xMin, r.yMax, 0);
-            corners[2] = new Vector3(r.xMax, r.yMax, 0); corners[3] = new Vector3(r.xMax, r.yMin, 0);
-        }
     }
 
     public class UnityException : Exception

@@ -10,7 +10,6 @@ using System.Linq;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
-    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
 
     internal sealed class SceneData
     {
@@ -28,12 +27,9 @@ namespace UnityEngine.SceneManagement
         internal SceneData Data { get { return _data; } }
 
         public string name { get { return _data == null ? null : _data.name; } }
-        public string path { get { return _data == null ? "" : "Assets/Scenes/" + _data.name + ".unity"; } }
         public int buildIndex { get { return _data == null ? -1 : _data.buildIndex; } }
         public bool isLoaded { get { return _data != null && _data.isLoaded; } }
         public bool IsValid() { return _data != null && _data.isLoaded; }
-        public int handle { get { return _data == null ? 0 : _data.handle; } }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
 
         public GameObject[] GetRootGameObjects()
         {
@@ -41,12 +37,11 @@ namespace UnityEngine.SceneManagement
             SceneData d = _data;
             return Engine.LiveObjects().Where(g => g._transform.parent == null && g._sceneData == d).ToArray();
         }
-        public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
 
         public static bool operator ==(Scene a, Scene b) { return ReferenceEquals(a._data, b._data); }
         public static bool operator !=(Scene a, Scene b) { return !(a == b); }
         public override bool Equals(object o) { return o is Scene s && s == this; }
-        public override int GetHashCode() { return handle; }
+        public override int GetHashCode() { return _data == null ? 0 : _data.handle; }
     }
 
     public static class SceneManager
@@ -60,9 +55,6 @@ namespace UnityEngine.SceneManagement
         static SceneData _active, _building;
         internal static SceneData DontDestroyScene;
 
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
         internal static void Reset()
         {
@@ -71,21 +63,17 @@ namespace UnityEngine.SceneManagement
             DontDestroyScene = new SceneData { name = "DontDestroyOnLoad", isLoaded = true };
             _active = new SceneData { name = "Main", buildIndex = 0, isLoaded = true };
             _loaded.Add(_active);
-            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
         }
 
         /// <summary>The scene a new root object goes to: the one being built, else the active one.</summary>
         internal static SceneData SceneForNewObjects { get { return _building ?? _active; } }
 
         public static int sceneCount { get { return _loaded.Count; } }
-        public static int sceneCountInBuildSettings { get { return BuildIndices.Count; } }
         public static Scene GetActiveScene() { return new Scene(_active); }
         public static bool SetActiveScene(Scene scene)
         {
             if (!scene.IsValid()) return false;
-            Scene old = GetActiveScene();
             _active = scene.Data;
-            activeSceneChanged?.Invoke(old, scene);
             return true;
         }
         public static Scene GetSceneAt(int index) { return new Scene(_loaded[index]); }
@@ -93,36 +81,20 @@ namespace UnityEngine.SceneManagement
         {
             return new Scene(_loaded.FirstOrDefault(s => s.name == name || (s.name != null && s.name.Equals(name, StringComparison.OrdinalIgnoreCase))));
         }
-        public static Scene GetSceneByBuildIndex(int buildIndex) { return new Scene(_loaded.FirstOrDefault(s => s.buildIndex == buildIndex)); }
 
-        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadSceneAsync(sceneName, mode); }
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { LoadScene(NameOf(sceneBuildIndex), mode); }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             return AsyncOperation.Schedule(() => Load(sceneName, mode));
         }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            return LoadSceneAsync(NameOf(sceneBuildIndex), mode);
-        }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             if (!scene.IsValid()) return null;
             SceneData d = scene.Data;
             return AsyncOperation.Schedule(() => Unload(d));
-        }
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) { return UnloadSceneAsync(scene); }
-
-        static string NameOf(int buildIndex)
-        {
-            foreach (var kv in BuildIndices) if (kv.Value == buildIndex) return kv.Key;
-            throw new ArgumentException("Scene with build index " + buildIndex + " is not in the build");
         }
 
         static void Load(string sceneName, LoadSceneMode mode)
@@ -144,7 +116,6 @@ namespace UnityEngine.SceneManagement
             {
                 Debug.LogWarning("Scene '" + sceneName + "' has no builder: it loads empty");
             }
-            sceneLoaded?.Invoke(new Scene(data), mode);
         }
 
         static void Unload(SceneData d)
@@ -154,7 +125,6 @@ namespace UnityEngine.SceneManagement
             d.isLoaded = false;
             _loaded.Remove(d);
             if (_active == d) _active = _loaded.FirstOrDefault();
-            sceneUnloaded?.Invoke(new Scene(d));
         }
     }
 }

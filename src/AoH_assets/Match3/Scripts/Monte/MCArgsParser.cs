@@ -25,7 +25,7 @@ namespace Quavinix.MatchThreeGame.Monte
 
         public static bool ArgExists(string[] args, string argName)
         {
-            for (int i = 0; i < args.Length - 1; ++i)
+            for (int i = 0; i < args.Length; ++i)
             {
                 if (args[i] == argName)
                 {

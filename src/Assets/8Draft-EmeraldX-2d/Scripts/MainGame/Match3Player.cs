@@ -37,7 +37,7 @@ namespace Quavinix.MatchThreeGame
         public static event Action<GameResults> GameOverEvent;
         public static event Action ExitEvent;
 
-        public static bool IsEndOfGameInProcess => Instance.State == null || Instance.State.IsEndOfGameInProcess;
+        public static bool IsEndOfGameInProcess => Instance != null && (Instance.State == null || Instance.State.IsEndOfGameInProcess);
 
         public Match3.Difficulty Difficulty { get; private set; }
         public Match3State State { get; private set; }

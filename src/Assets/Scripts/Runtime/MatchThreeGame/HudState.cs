@@ -81,8 +81,11 @@ namespace Quavinix.MatchThreeGame
             ForceWinSet = false;
             
             HugoPlayerDataManager dataManager = PlayerDataManager.Instance as HugoPlayerDataManager;
-            SlingshotBoosts.Value = Convert.ToInt32(dataManager.GetPlayerModel().Amount(InventoryDataModel.InventoryItemType.Slingshot_Boost));
-            ShuffleBoosts.Value = Convert.ToInt32(dataManager.GetPlayerModel().Amount(InventoryDataModel.InventoryItemType.Shuffle_Boost));
+            if (dataManager != null)
+            {
+                SlingshotBoosts.Value = Convert.ToInt32(dataManager.GetPlayerModel().Amount(InventoryDataModel.InventoryItemType.Slingshot_Boost));
+                ShuffleBoosts.Value = Convert.ToInt32(dataManager.GetPlayerModel().Amount(InventoryDataModel.InventoryItemType.Shuffle_Boost));
+            }
             HugoStoreManager.OnAnyPurchaseFinalized += HugoStoreManager_OnAnyPurchaseFinalized;
 		}
         #endregion

@@ -33,6 +33,7 @@ namespace Quavinix.MatchThreeGame.Monte
         public MCState(BoardModel board, Difficulty difficulty, GemList gemList, int relicSet = -1)
         {
             Model = board;
+            Difficulty = difficulty;
             Board = new MCBoardState(board, difficulty, gemList, relicSet);
             Board.BeginSimulation();
 

@@ -360,7 +360,7 @@ namespace Quavinix.MatchThreeGame
 
             ActiveDropperCount = that.ActiveDropperCount;
             DroppersRemaining = that.DroppersRemaining;
-            EmitterWithDropperToken.CopyData(that.EmitterWithDropperToken);
+            EmitterWithDropperToken = that.EmitterWithDropperToken == null ? null : Cells[that.EmitterWithDropperToken.Row, that.EmitterWithDropperToken.Col] as EmitterElement;
         }
 
         public void BeginSimulation()

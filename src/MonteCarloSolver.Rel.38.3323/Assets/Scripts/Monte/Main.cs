@@ -29,7 +29,7 @@ namespace Quavinix.MatchThreeGame.Monte {
             var gemListFile = string.Empty;
 
             // file info file
-            var fileInfoFile = string.Empty;
+            var fileInfoFile = "FileInfo.json";
 
             // sim folder
             var simFolder = "Simulation";

@@ -60,7 +60,7 @@ namespace Quavinix.MatchThreeGame
 
     public GemElement MCEmit(string gemName = "")
     {
-      GemElement gem = Emit(string.Empty);
+      GemElement gem = Emit(gemName);
 
       if(gem != null)
       {
