@@ -123,9 +123,10 @@ public static class Host
 				case "click": Click(words[1]); EngineHost.RunFrame(); break;
 				case "drag": Drag(words[1], words[2]); break;
 				case "screen": Console.WriteLine(Screen()); break;
-				case "quit": return;
+				case "quit": EngineHost.Quit(); return;
 				default: Console.WriteLine("unknown command: " + words[0]); break;
 			}
 		}
+		EngineHost.Quit();
 	}
 }

@@ -14,6 +14,8 @@
 //  - The StateMachineBehaviours are named by type in behaviourTypes (a prefab line naming one adds it); each animator
 //    makes its own instances. entryState, triggerStates and followStates can be set by prefab lines.
 //  - SetTrigger on an animator that is not active in the hierarchy is ignored (Unity's does nothing either).
+//  - Clip events: a "State>Method" entry of stateEvents (a prefab line) calls Method on the object's behaviours
+//    (each that has it, as Unity's animation events do) when that state's clip completes, entries in order.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,6 +32,7 @@ namespace UnityEngine
         public List<string> triggerStates = new List<string>();
         public List<string> followStates = new List<string> { "Outro>Idle_Out" };
         public List<string> behaviourTypes = new List<string>();
+        public List<string> stateEvents = new List<string>();
         [SerializeField] RuntimeAnimatorController _controller;
 
         [NonSerialized] List<StateMachineBehaviour> _behaviours;
@@ -141,6 +144,7 @@ namespace UnityEngine
             else if (_completes)
             {
                 _completes = false;
+                FireEvents(_current);
                 Move(Lookup(followStates, _current) ?? entryState);
                 return;
             }
@@ -152,6 +156,21 @@ namespace UnityEngine
                 string state = name.StartsWith("\u0001play:") ? name.Substring(6) : Lookup(triggerStates, name) ?? name;
                 Move(state);
                 _completes = true;
+            }
+        }
+
+        void FireEvents(string state)
+        {
+            foreach (string e in stateEvents.ToArray())
+            {
+                int i = e.IndexOf('>');
+                if (i <= 0 || e.Substring(0, i).Trim() != state) continue;
+                string method = e.Substring(i + 1).Trim();
+                foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
+                {
+                    var m = mb.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                    if (m != null) Call(() => m.Invoke(mb, null));
+                }
             }
         }
 

@@ -42,6 +42,15 @@ namespace UnityEngine
 
         public static int FrameCount { get { return Engine.Frame; } }
 
+        /// <summary>The player quits: every live behaviour gets OnApplicationQuit (as Unity sends it), then quitRequested is set.</summary>
+        public static void Quit()
+        {
+            foreach (GameObject g in Engine.LiveObjects())
+                foreach (Component c in g._components.ToArray())
+                    if (c is MonoBehaviour mb && !mb._destroyed) Engine.CallMessage(mb, "OnApplicationQuit");
+            Application.quitRequested = true;
+        }
+
         public static void RunFrame() { Engine.RunFrame(); }
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) Engine.RunFrame(); }
         /// <summary>Runs frames until cond holds (checked before each frame); false if maxFrames ran out first.</summary>

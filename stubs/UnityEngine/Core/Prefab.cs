@@ -4,14 +4,20 @@
 //   Some.Namespace.TypeName   a component on the root (the type is looked up in Assembly-CSharp first, then in all
 //                             loaded assemblies, by full name or plain name); a StateMachineBehaviour type adds
 //                             that behaviour to the root's Animator (adding the Animator if there is none)
+//   +Name                     a child of the root: a copy of the prefab Name.prefab (a nested prefab)
 //   field: value              sets a field (or settable property) of the latest component above that has it (else
 //                             the first that has it; else the object's own name/tag/layer/active). Values: numbers,
-//                             bool, text, enum names, "x, y[, z]" for vectors, "r, g, b[, a]" for colors; for a
+//                             bool, text, enum names, "x, y[, z]" for vectors, "r, g, b[, a]" for colors, "time,
+//                             value, time, value..." keyframes for an AnimationCurve; for a
 //                             GameObject or component field the prefab of that name in the same folder (the asset:
 //                             built once, shared), or "." for the root object itself (or its component of the
 //                             field's type); for a TextAsset the file of that name (a path relative to the prefab's
 //                             folder, any extension); for other assets (sprite, clip...) a blank placeholder of that
-//                             name. A list or array field takes several values, comma-separated.
+//                             name. A list or array field takes several values, comma-separated. "+Name" for a
+//                             GameObject or component field nests a copy of Name.prefab as a child of the root
+//                             (as a scene or prefab holds a nested prefab instance) and points the field at it.
+//                             A UnityEvent field (a Button's onClick...) takes persistent calls as text, e.g.
+//                             "onClick: Type.Method(arg)" (see Events/UnityEvent.cs).
 // Auto-fill (for prefabs and for scene objects made by EngineHost.CreateSceneObject): every other serialized field
 // (public or [SerializeField]) of the game's components whose type is GameObject or a concrete Component and which
 // is still null gets a new child object named after the field, carrying that component; the child's own fields are
@@ -56,6 +62,14 @@ namespace UnityEngine
                     string line = raw.Trim();
                     if (line.Length == 0 || line.StartsWith("#") || line.StartsWith("//")) continue;
                     int colon = line.IndexOf(':');
+                    if (colon < 0 && line.StartsWith("+"))
+                    {
+                        // a nested prefab as a child of the root (a button of a dialog...)
+                        string child = new AssetFolder(folder).FindFile(line.Substring(1).Trim(), true);
+                        if (child == null) { Debug.LogError(full + ":" + lineNo + ": no prefab '" + line + "'"); continue; }
+                        Build(child, false)._transform.SetParent(go._transform, false);
+                        continue;
+                    }
                     if (colon < 0)
                     {
                         Type t = FindType(line);
@@ -85,7 +99,6 @@ namespace UnityEngine
         {
             if (_types.TryGetValue(name, out Type cached)) return cached;
             try { Assembly.Load("Assembly-CSharp"); } catch (Exception) { }   // the game's assembly loads on first use
-            try { Assembly.Load("Assembly-CSharp"); } catch (Exception) { }   // the game's assembly may not be loaded yet
             Assembly[] asms = AppDomain.CurrentDomain.GetAssemblies();
             IEnumerable<Assembly> ordered = asms.Where(a => a.GetName().Name == "Assembly-CSharp").Concat(asms.Where(a => a.GetName().Name != "Assembly-CSharp"));
             Type found = null;
@@ -118,6 +131,13 @@ namespace UnityEngine
             }
             MemberInfo m = FindMember(target.GetType(), key);
             Type type = m is FieldInfo f ? f.FieldType : ((PropertyInfo)m).PropertyType;
+            if (typeof(Events.UnityEventBase).IsAssignableFrom(type))
+            {
+                // an event wired in the editor: persistent calls as text (see Events/UnityEvent.cs)
+                var ev = (Events.UnityEventBase)(m is FieldInfo fe ? fe.GetValue(target) : ((PropertyInfo)m).GetValue(target));
+                ev.AddPersistentCalls(go, value);
+                return;
+            }
             object v = Convert(value, type, folder, go);
             if (m is FieldInfo fi) fi.SetValue(target, v); else ((PropertyInfo)m).SetValue(target, v);
         }
@@ -160,6 +180,12 @@ namespace UnityEngine
                 if (type == typeof(Vector3)) return new Vector3(g(0, 0), g(1, 0), g(2, 0));
                 return new Color(g(0, 0), g(1, 0), g(2, 0), g(3, 1));
             }
+            if (type == typeof(AnimationCurve))
+            {
+                // keyframes as "time, value, time, value, ..."
+                float[] n = text.Split(',').Select(x => float.Parse(x.Trim(), CultureInfo.InvariantCulture)).ToArray();
+                return new AnimationCurve(Enumerable.Range(0, n.Length / 2).Select(i => new Keyframe(n[2 * i], n[2 * i + 1])).ToArray());
+            }
             if (typeof(Object).IsAssignableFrom(type))
             {
                 if (text.Length == 0 || text == "null") return null;
@@ -168,6 +194,14 @@ namespace UnityEngine
                 {
                     GameObject go;
                     if (text == ".") go = root;
+                    else if (text.StartsWith("+"))
+                    {
+                        // a nested prefab: a new child object of the root built from that prefab (its own copy)
+                        string path = assets.FindFile(text.Substring(1).Trim(), true);
+                        if (path == null) throw new FileNotFoundException("no prefab '" + text + "' in " + folder);
+                        go = Build(path, false);
+                        go._transform.SetParent(root._transform, false);
+                    }
                     else
                     {
                         string path = assets.FindFile(text, true);

@@ -38,6 +38,7 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, _parent)) return;
+            for (Transform a = p; a != null; a = a._parent) if (ReferenceEquals(a, this)) return;   // itself or its own child: no cycle, the parent stays
             Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;
             GameObject go = gameObject;
             bool wasLive = go.IsLive;

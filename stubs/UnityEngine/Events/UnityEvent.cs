@@ -5,7 +5,7 @@
 // A stand-in prefab wires calls as text (AddPersistentCalls): "Type.Method", "Type.Method(.)" or "Type.Method(name)",
 // several separated by ';'. The target is the component of that type on the event's object or its nearest parent
 // holding one, found when the event fires (the prefab may be built before the one it is put under); "." passes the
-// event's object, a name the object of that name in the same tree.
+// event's object, a number or true/false or "text" that value, a name the object of that name in the same tree.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -38,10 +38,14 @@ namespace UnityEngine.Events
             return null;
         }
 
-        internal Object Argument()
+        internal object Argument()
         {
             if (argumentName == null) return objectArgument;
             if (argumentName == ".") return owner;
+            if (int.TryParse(argumentName, out int i)) return i;   // Unity's int/float/bool/string arguments
+            if (float.TryParse(argumentName, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float x)) return x;
+            if (bool.TryParse(argumentName, out bool b)) return b;
+            if (argumentName.Length >= 2 && argumentName[0] == '"' && argumentName[argumentName.Length - 1] == '"') return argumentName.Substring(1, argumentName.Length - 2);
             foreach (Transform t in owner.transform.root.GetComponentsInChildren<Transform>(true))
             {
                 if (t.name == argumentName) return t.gameObject;

@@ -36,7 +36,8 @@ namespace Quavinix.MatchThreeGame.Monte
                 }
             }
 
-            int moves = after.IsEndOfGame ? 0 : after.FindValidMoves().Moves.Count;
+            ValidMoveList moveList = after.IsEndOfGame ? null : after.FindValidMoves();
+            int moves = moveList == null || moveList.Moves == null ? 0 : moveList.Moves.Count;
 
             return _matchValue * matched + _bombValue * bombs + _moveValue * moves;
         }

@@ -36,6 +36,7 @@ namespace Quavinix
         InternalManifest.BundleEntry internalEntry = new InternalManifest.BundleEntry(entry.FullBundleID, entry.Priority, entry.IsInternal, entry.Url);
         internalEntry.Hash = entry.Hash;        
         internalManifest.AddBundleEntry(internalEntry);
+        internalManifest.TryGetBundle(internalEntry.BundleID).Dependencies = entry.Dependencies;
       }
       internalManifest.SortAll();
 

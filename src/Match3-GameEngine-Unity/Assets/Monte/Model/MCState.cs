@@ -819,6 +819,13 @@ namespace Quavinix.MatchThreeGame.Monte
             Logger.Inst.Write("\n\n");
         }
 
+        public void FallDebug()
+        {
+            logBoard();
+            doFallSequence(false);
+            logBoard();
+        }
+
         public void CheckDynamicMatchesDebug()
         {
             logBoard();

@@ -57,7 +57,7 @@ namespace Quavinix.MatchThreeGame.Monte {
                     numSims = int.Parse(ArgsParser.GetArgParam(args, "-numSims", true));
                     playUntilWin = ArgsParser.ArgExists(args, "-playUntilWin") ? true : false;
                 } catch (System.Exception e) {
-                    throw new System.Exception(e.Message + "\nIncorrect arguments. Usage: -boardFilePath <boardFilePath>" +
+                    throw new System.Exception(e.Message + "\nIncorrect arguments. Usage: -boardFileName <boardFileName>" +
                         "-simFilePath <simFilePath>" +
                         "-zoneFolder <zoneFolder>" +
                         "-levelFolder <levelFolder>" +
@@ -293,6 +293,9 @@ namespace Quavinix.MatchThreeGame.Monte {
                     }
 
                     int goalsRemaining = 0;
+                    foreach (var colorGoal in player.CurrState.Board.Hud.ColorToGoalIndex) {
+                        goalsRemaining += (int)player.CurrState.Board.Hud.GoalAmounts[colorGoal.Value];
+                    }
                     foreach (var goalIndex in player.CurrState.Board.Hud.TypeToGoalIndex) {
                         goalsRemaining += (int)player.CurrState.Board.Hud.GoalAmounts[goalIndex.Value];
                     }
@@ -398,6 +401,7 @@ namespace Quavinix.MatchThreeGame.Monte {
             Logger.Inst.Write("\n", FileInfo.Inst.ResultsLogHandle);
 
             Record.Inst.PrintMapRecord(moveWinDistRecord, FileInfo.Inst.ResultsLogHandle);
+            Record.Inst.PrintMapRecord(scoreWinRecord, FileInfo.Inst.ResultsLogHandle);
 
             foreach (var colorGoal in player.CurrState.Board.Hud.ColorToGoalIndex) {
 
@@ -483,7 +487,7 @@ namespace Quavinix.MatchThreeGame.Monte {
             // play until win max moves
             int playUntilWinMaxMoves = 50;
 
-            if (args.Length > 3) {
+            if (args.Length > 1) {
                 try {
 
                     // simulation ends up going through a lot of arguments
@@ -625,16 +629,50 @@ namespace Quavinix.MatchThreeGame.Monte {
         }
 
         //////////// debug methods ///////////
+        // state of a board file (relative to the boards folder), as MCPlayerModel loads it
+        private static MCState loadDebugState(string boardFileName) {
+            var jsonText = File.ReadAllText(Path.Combine(Path.Combine(Application.dataPath, FileInfo.Inst.BoardsPath), boardFileName));
+            checkTypeNames(JObject.Parse(jsonText), typeof(BoardModel).Assembly);
+            var model = JsonConvert.DeserializeObject<BoardModel>(jsonText, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
+            return new MCState(model, Difficulty.Normal, null);
+        }
+
         public static void FallDebug(string boardFileName, string stratFileName) {
+            var state = loadDebugState(boardFileName);
+            state.FallDebug();
+            state.Dispose();
         }
 
         public static void CheckDynamicMatchesDebug(string boardFileName, string stratFilePath, string stratFileName) {
+            var state = loadDebugState(boardFileName);
+            state.CheckDynamicMatchesDebug();
+            state.Dispose();
         }
 
         public static void PlayMoveDebug(string boardFileName, string stratFilePath, string stratFileName) {
+            var state = loadDebugState(boardFileName);
+            var moveList = state.FindValidMoves();
+            state.logBoard("Initial Board", FileInfo.Inst.GameLogHandle, true);
+            if (moveList.Moves != null) {
+                state.logMove(moveList.Moves[0], "Move", FileInfo.Inst.GameLogHandle);
+                state.PlayMove(moveList.Moves[0]);
+            }
+            state.logBoard("End Board", FileInfo.Inst.GameLogHandle, true);
+            state.logHud("End Hud", FileInfo.Inst.GameLogHandle);
+            moveList.Dispose();
+            state.Dispose();
         }
 
         public static void FindMoveDebug(string boardFileName, string stratFileName) {
+            var state = loadDebugState(boardFileName);
+            var moveList = state.FindValidMoves();
+            state.logBoard("Board", FileInfo.Inst.ResultsLogHandle, true);
+            Logger.Inst.DebugWrite("Num Available Moves: " + (moveList.Moves == null ? 0 : moveList.Moves.Count) + "\n", FileInfo.Inst.ResultsLogHandle);
+            if (moveList.Moves != null) {
+                MCState.logMoves(moveList, state.Board, 10, FileInfo.Inst.ResultsLogHandle);
+            }
+            moveList.Dispose();
+            state.Dispose();
         }
 
     }

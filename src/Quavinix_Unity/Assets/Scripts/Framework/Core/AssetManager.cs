@@ -231,6 +231,8 @@ namespace Quavinix
         /// <param name="bundleIDs">The list of bundle IDs.</param>
         private static void LoadDependencies(List<string> bundleIDs)
         {
+            foreach (string bundleID in bundleIDs)
+                LoadBundle(bundleID);
         }
         /// <summary>
         /// Unloads dependencies of a bundle in the priority order given by the list.
@@ -238,6 +240,8 @@ namespace Quavinix
         /// <param name="bundleIDs">The list of bundle IDs.</param>
         private static void UnloadDependencies(List<string> bundleIDs)
         {
+            foreach (string bundleID in bundleIDs)
+                UnloadBundle(bundleID);
         }
 
         /// <summary>

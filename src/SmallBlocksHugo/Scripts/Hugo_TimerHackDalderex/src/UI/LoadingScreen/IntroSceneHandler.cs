@@ -24,6 +24,10 @@ namespace Quavinix
         {
             PlayButton.onClick.RemoveListener(OnPlayClicked);
 
+            // the funnel's step between loading the meta (00400/00500) and starting it (00700); a player who has
+            // seen it is asked before a conflicting server save replaces the device's (SessionRESTFactory)
+            FunnelAnalyticsManager.FireFunnelEvent(FunnelAnalyticsManager.FUNNEL_EVENT_INTRO_CLICK);
+
             if (OnPlayAction != null)
             {
                 OnPlayAction();
