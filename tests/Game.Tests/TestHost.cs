@@ -68,7 +68,8 @@ namespace Game.Tests
         static MethodInfo _hostStart;
 
         /// The player starts as the host starts it (root HugoApp, the host's scene table), with its server at
-        /// backendUrl. What a new process would hold fresh (the network toggles, the funnel's session) is set back first.
+        /// backendUrl. What a new process would hold fresh (the network toggles, the funnel's session, the payload
+        /// handlers) is set back first.
         public static void StartGame(string persistentPath, string backendUrl)
         {
             NetworkManager.InternetConnected.SetValue(false);
@@ -77,6 +78,8 @@ namespace Game.Tests
             NetworkManager.Session = NetworkManager.SessionType.None;
             foreach (FieldInfo f in typeof(FunnelAnalyticsManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
                 (f.GetValue(null) as System.Collections.IDictionary)?.Clear();   // the funnel events sent this session
+            foreach (FieldInfo f in typeof(DataManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+                (f.GetValue(null) as System.Collections.IDictionary)?.Clear();   // the payload handlers (a start that did not quit)
             if (_hostStart == null)
                 _hostStart = Assembly.LoadFrom(Built("host", "Host")).GetType("Host").GetMethod("Start");
             Directory.SetCurrentDirectory(Repo);     // where the host looks for the repository when its build is outside it
@@ -111,6 +114,9 @@ namespace Game.Tests
         {
             return SceneLoaded("IntroLoadScene") && !SceneLoaded("AppLoadScene") && FindObject<IntroSceneHandler>() != null;
         }
+
+        /// The dialog is showing (asked of this start's dialog manager: until it wakes, the last start's is still named).
+        public static bool Showing(string dialogKey) { return UIDialogManager.Instance != null && UIDialogManager.IsDialogShowing(dialogKey); }
 
         public static T FindObject<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
 

@@ -57,6 +57,11 @@ namespace Quavinix.MatchThreeGame
         {
             Match3GlobalModel model = JsonConvert.DeserializeObject<Match3GlobalModel>(global.text);
             Match3Data.Initialize(model);
+            GlobalGameDataManager.LoadCommonGlobalData();
+            GlobalGameDataManager.LoadMatch3GlobalData();
+            UIDialogManager.Initialize();
+            UIDialogManager.LoadBundlePreLoad(GlobalGameDataManager.M3GlobalData.DialogModels);
+            StoreManager.Initialize(GetComponent<UnityIAPStoreBridge>());
             Text0.text = Slot0.name;
             Text1.text = Slot1.name;
             Text2.text = Slot2.name;
@@ -144,6 +149,12 @@ namespace Quavinix.MatchThreeGame
                     break;
                 }
             }
+
+            SplashRoot.SetActive(false);
+            MainCamera.enabled = false;
+            Match3Player.GameOverEvent += OnGameOver;
+            Match3Player.CreatePlayer(JsonConvert.DeserializeObject<BoardModel>(currentBoard), Match3.Difficulty.Normal);
+            Match3Player.StartGame(false, 0, null, false);
         }
 
         //called when player is over

@@ -15,7 +15,8 @@
 //                             folder, any extension); for other assets (sprite, clip...) a blank placeholder of that
 //                             name. A list or array field takes several values, comma-separated. "+Name" for a
 //                             GameObject or component field nests a copy of Name.prefab as a child of the root
-//                             (as a scene or prefab holds a nested prefab instance) and points the field at it.
+//                             (as a scene or prefab holds a nested prefab instance) and points the field at it;
+//                             "~Name" points it at the object of that name already in the tree (a nested one's child).
 //                             A UnityEvent field (a Button's onClick...) takes persistent calls as text, e.g.
 //                             "onClick: Type.Method(arg)" (see Events/UnityEvent.cs).
 // Auto-fill (for prefabs and for scene objects made by EngineHost.CreateSceneObject): every other serialized field
@@ -194,6 +195,13 @@ namespace UnityEngine
                 {
                     GameObject go;
                     if (text == ".") go = root;
+                    else if (text.StartsWith("~"))
+                    {
+                        // an object already in this prefab's tree (e.g. inside a nested prefab), by name
+                        string name = text.Substring(1).Trim();
+                        go = root.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+                        if (go == null) throw new ArgumentException("no object '" + name + "' in " + root.name);
+                    }
                     else if (text.StartsWith("+"))
                     {
                         // a nested prefab: a new child object of the root built from that prefab (its own copy)

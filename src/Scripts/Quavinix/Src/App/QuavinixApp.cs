@@ -34,9 +34,6 @@ namespace Quavinix
             // The Updater comes first: tasks are run through it.
             GetOrAddComponent<Updater>().Initialize();
 
-            // The seeded generators of the game (gem factories, shuffles) come from the random service.
-            RandomService.Inst.Initialize();
-
             // The seeded generators the match-3 board and the level entry draw from.
             RandomService.Inst.Initialize();
 
