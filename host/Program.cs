@@ -63,15 +63,35 @@ public static class Host
 			.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 	}
 
+	// A press, as the EventSystem would: it goes to the nearest pointer-click handler from the object up (a Button, a
+	// Toggle or the game's own handler); of several active objects of that name, the first whose control takes presses.
 	public static void Click(string name)
+	{
+		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+			.Where(g => g.name == name && g.activeInHierarchy))
+		{
+			UnityEngine.EventSystems.IPointerClickHandler handler = null;
+			for (Transform t = go.transform; t != null && handler == null; t = t.parent)
+				handler = t.GetComponents<Component>().OfType<UnityEngine.EventSystems.IPointerClickHandler>().FirstOrDefault();
+			UnityEngine.UI.Selectable control = handler as UnityEngine.UI.Selectable;
+			if (handler == null || (control != null && !(control.enabled && control.IsInteractable())))
+				continue;
+			handler.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			return;
+		}
+		Console.WriteLine("no active object " + name + " that takes a press");
+	}
+
+	// the player types into the input field on the active object of that name (its whole text)
+	public static void Type(string name, string text)
 	{
 		GameObject go = FindActive(name);
 		if (go == null) { Console.WriteLine("no active object " + name); return; }
-		UnityEngine.UI.Button button = go.GetComponent<UnityEngine.UI.Button>();
-		UnityEngine.UI.Toggle toggle = go.GetComponent<UnityEngine.UI.Toggle>();
-		if (button != null) button.onClick.Invoke();
-		else if (toggle != null) toggle.isOn = !toggle.isOn;
-		else Console.WriteLine(name + " has no Button or Toggle");
+		TMPro.TMP_InputField tmp = go.GetComponent<TMPro.TMP_InputField>();
+		UnityEngine.UI.InputField field = go.GetComponent<UnityEngine.UI.InputField>();
+		if (tmp != null) tmp.text = text;
+		else if (field != null) field.text = text;
+		else Console.WriteLine(name + " has no input field");
 	}
 
 	public static void Drag(string from, string to)
@@ -117,15 +137,20 @@ public static class Host
 		{
 			string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			if (words.Length == 0) continue;
-			switch (words[0])
+			try
 			{
-				case "wait": EngineHost.RunFrames(words.Length > 1 ? int.Parse(words[1]) : 1); break;
-				case "click": Click(words[1]); EngineHost.RunFrame(); break;
-				case "drag": Drag(words[1], words[2]); break;
-				case "screen": Console.WriteLine(Screen()); break;
-				case "quit": EngineHost.Quit(); return;
-				default: Console.WriteLine("unknown command: " + words[0]); break;
+				switch (words[0])
+				{
+					case "wait": EngineHost.RunFrames(words.Length > 1 ? int.Parse(words[1]) : 1); break;
+					case "click": Click(words[1]); EngineHost.RunFrame(); break;
+					case "drag": Drag(words[1], words[2]); break;
+					case "type": Type(words[1], string.Join(" ", words.Skip(2))); EngineHost.RunFrame(); break;
+					case "screen": Console.WriteLine(Screen()); break;
+					case "quit": EngineHost.Quit(); return;
+					default: Console.WriteLine("unknown command: " + words[0]); break;
+				}
 			}
+			catch (Exception e) { Debug.LogException(e); }     // as Unity would: logged, and the player goes on
 		}
 		EngineHost.Quit();
 	}

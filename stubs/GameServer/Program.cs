@@ -198,7 +198,8 @@ v1.MapPost("/events", async (HttpContext ctx) =>
     }
 });
 
-// Gifts and requests: the same shape, told apart by kind. Answering a request sends its item back as a gift.
+// Gifts and requests: the same shape, told apart by kind. DELETE takes an accepted gift or an answered request out of
+// the inbox (the client answers a request by POSTing a gift of its own).
 foreach (var kind in new[] { "gift", "request" })
 {
     string route = "/" + kind + "s";
@@ -241,8 +242,6 @@ foreach (var kind in new[] { "gift", "request" })
             var g = gifts.FirstOrDefault(x => x.Kind == kind && x.Id.ToString() == id && x.Recipient == u.Id);
             if (g == null) return Error(ctx, 404, "NOT_FOUND", $"No {kind} {id} for this user.");
             gifts.Remove(g);
-            if (kind == "request")
-                gifts.Add(new Gift { Id = nextGiftId++, Kind = "gift", Sender = u.Id, Recipient = g.Sender, Item = g.Item, Quantity = g.Quantity, Message = "", Created = DateTime.UtcNow });
             ctx.Items["summary"] = $"accepted {kind} {id} ({g.Quantity} x {g.Item} from user {g.Sender})";
             return Answer(ctx, 200, GiftList(u, kind, true));
         }

@@ -65,7 +65,6 @@ namespace Game.Tests
             return port;
         }
 
-        static MethodInfo _hostStart;
 
         /// The player starts as the host starts it (root HugoApp, the host's scene table), with its server at
         /// backendUrl. What a new process would hold fresh (the network toggles, the funnel's session, the payload
@@ -80,10 +79,8 @@ namespace Game.Tests
                 (f.GetValue(null) as System.Collections.IDictionary)?.Clear();   // the funnel events sent this session
             foreach (FieldInfo f in typeof(DataManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
                 (f.GetValue(null) as System.Collections.IDictionary)?.Clear();   // the payload handlers (a start that did not quit)
-            if (_hostStart == null)
-                _hostStart = Assembly.LoadFrom(Built("host", "Host")).GetType("Host").GetMethod("Start");
             Directory.SetCurrentDirectory(Repo);     // where the host looks for the repository when its build is outside it
-            _hostStart.Invoke(null, new object[] { persistentPath });
+            Host.Start(persistentPath);
             DataManager.AppConfigModel.DefaultBackendUrl = backendUrl;
         }
 

@@ -398,7 +398,7 @@ public class TaskManager : BaseManager<TaskManager>
 	private void ShowLetterbox()
 	{
 		ConversationDialog d = UIDialogManager.GetLoadedDialog<ConversationDialog>("ConversationDialog");
-		if(!d.IsDialogShowing())
+		if(d == null || !d.IsDialogShowing())
 		{
 			UIDialogManager.ShowDialog("ConversationDialog");
 		}

@@ -4,7 +4,8 @@
 //  - When the animator starts running (its object becomes active; again after each re-activation) it is in
 //    entryState ("Idle"), and its behaviours get OnStateEnter for it.
 //  - SetTrigger(T) (or Play(S)) takes the animator to T's state on its next frame: the state named by a
-//    "T>State" entry of triggerStates, else the state named T. Parameters (bool/int/float) are only kept.
+//    "T>State" entry of triggerStates, else the state named T (a "T>" entry: the controller has no trigger T, which
+//    does nothing). Parameters (bool/int/float) are only kept.
 //  - A state reached by a trigger has completed by the frame after: the animator then moves to its follow state:
 //    the "State>Next" entry of followStates (default: Outro>Idle_Out, the dialogs' closing state that
 //    OverlayUIDialog checks), else back to entryState (ConversationDialog expects "Idle" after "Intro"). Follow
@@ -13,6 +14,8 @@
 //    behaviour's OnStateExit(A), then OnStateEnter(B) (so code run by the exit of "Outro" sees "Idle_Out").
 //  - The StateMachineBehaviours are named by type in behaviourTypes (a prefab line naming one adds it); each animator
 //    makes its own instances. entryState, triggerStates and followStates can be set by prefab lines.
+//  - A behaviour's serialized field set in the controller asset: a "Type.field=value" entry of behaviourFields (a
+//    prefab line, e.g. "behaviourFields: AnimationCallback.StateName=Outro"), applied to each new instance.
 //  - SetTrigger on an animator that is not active in the hierarchy is ignored (Unity's does nothing either).
 //  - Clip events: a "State>Method" entry of stateEvents (a prefab line) calls Method on the object's behaviours
 //    (each that has it, as Unity's animation events do) when that state's clip completes, entries in order.
@@ -33,6 +36,7 @@ namespace UnityEngine
         public List<string> followStates = new List<string> { "Outro>Idle_Out" };
         public List<string> behaviourTypes = new List<string>();
         public List<string> stateEvents = new List<string>();
+        public List<string> behaviourFields = new List<string>();
         [SerializeField] RuntimeAnimatorController _controller;
 
         [NonSerialized] List<StateMachineBehaviour> _behaviours;
@@ -69,8 +73,20 @@ namespace UnityEngine
             get
             {
                 if (_behaviours == null)
+                {
                     _behaviours = behaviourTypes.Select(n => Prefab.FindType(n)).Where(t => t != null)
                         .Select(t => (StateMachineBehaviour)ScriptableObject.CreateInstance(t)).ToList();
+                    foreach (string e in behaviourFields)
+                    {
+                        int dot = e.IndexOf('.'), eq = e.IndexOf('=');
+                        if (dot <= 0 || eq < dot) continue;
+                        foreach (StateMachineBehaviour b in _behaviours.Where(x => x.GetType().Name == e.Substring(0, dot)))
+                        {
+                            var f = b.GetType().GetField(e.Substring(dot + 1, eq - dot - 1), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                            if (f != null) f.SetValue(b, System.Convert.ChangeType(e.Substring(eq + 1), f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                        }
+                    }
+                }
                 return _behaviours;
             }
         }
@@ -154,6 +170,7 @@ namespace UnityEngine
                 Triggers.RemoveAt(0);
                 string name = NameOf(t);
                 string state = name.StartsWith("\u0001play:") ? name.Substring(6) : Lookup(triggerStates, name) ?? name;
+                if (state.Length == 0) return;   // a "T>" entry: the controller has no trigger T
                 Move(state);
                 _completes = true;
             }

@@ -1,7 +1,9 @@
 // Stand-in for Unity's asset loading: TextAsset, Resources (files under Application.dataPath/Resources) and
 // AssetBundle (a bundle is the folder streamingAssetsPath/<bundle id>; an asset is a file in it named as asked, with
 // any extension, case-insensitive). A <name>.prefab asset loads as the stand-in prefab (see Prefab.cs), any other file
-// as a TextAsset; asked for another asset type (Sprite, AnimationClip...), an existing file gives a blank placeholder.
+// as a TextAsset (untyped, a .anim, .controller/.overrideController, .playable or .png file as a blank clip, override
+// controller, timeline or texture); asked for another asset type (Sprite, AnimationClip...), an existing file gives a
+// blank placeholder.
 // The same asset is handed out each time it is asked for, until its bundle is unloaded.
 using System;
 using System.Collections.Generic;
@@ -70,6 +72,7 @@ namespace UnityEngine
             string path = FindFile(name, wantsObject);
             if (path == null) return null;
             bool isPrefab = path.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase);
+            if (type == null && !isPrefab) ByExtension.TryGetValue(Path.GetExtension(path), out type);   // the file's kind
             if (type == null) return isPrefab ? (Object)Prefab.Build(path) : ReadText(path);
             if (type == typeof(TextAsset)) return isPrefab ? null : ReadText(path);
             if (type == typeof(GameObject)) return Prefab.Build(path);
@@ -79,6 +82,16 @@ namespace UnityEngine
             placeholder.name = Path.GetFileNameWithoutExtension(path);
             return placeholder;
         }
+
+        // what an untyped load gives for these files (as Unity knows an asset's type from the asset itself)
+        static readonly Dictionary<string, Type> ByExtension = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase)
+        {
+            { ".anim", typeof(AnimationClip) },
+            { ".controller", typeof(AnimatorOverrideController) },
+            { ".overrideController", typeof(AnimatorOverrideController) },
+            { ".playable", typeof(Timeline.TimelineAsset) },
+            { ".png", typeof(Texture2D) },
+        };
 
         static TextAsset ReadText(string path) { return new TextAsset(File.ReadAllBytes(path), Path.GetFileNameWithoutExtension(path)); }
 

@@ -3,8 +3,9 @@
 // end-of-frame destroys, and the coroutine scheduler with its yield instructions.
 // The host's API: EngineHost.Reset/RunFrame/RunFrames/RunUntil, CreateSceneObject(FromPrefab), LoadPrefab, ErrorLog;
 // SceneManager.SceneBuilders (what a scene holds); Input.SetMouse/SetTouches/SetKey; Application.quitRequested.
-// One frame: pending scene loads/async operations -> Start (objects not started yet) -> Update -> coroutines ->
-// animators -> LateUpdate -> WaitForEndOfFrame coroutines -> destroys due -> Time advances by 1/60 (scaled).
+// One frame: pending scene loads/async operations -> Start (objects not started yet) -> trigger stays -> Update ->
+// coroutines -> animators (and OnAnimatorMove) -> LateUpdate -> WaitForEndOfFrame coroutines -> destroys due ->
+// Time advances by 1/60 (scaled).
 // An exception thrown by a message or coroutine is logged (Debug.LogException) and the frame goes on, as in Unity.
 using System;
 using System.Collections;
@@ -307,13 +308,21 @@ namespace UnityEngine
                 }
             }
 
+            SendTriggerStay();
+
             foreach (MonoBehaviour mb in Behaviours().ToArray())
                 if (mb._started && mb._enabled && !mb._destroyed && mb._gameObject.IsLive) CallMessage(mb, "Update");
 
             Coroutines.RunPhase(false);
 
             foreach (Animator a in LiveObjects().Where(g => g.IsLive).SelectMany(g => g._components.OfType<Animator>()).ToArray())
-                if (!a._destroyed && a._gameObject.IsLive && a.enabled) a.Tick();
+                if (!a._destroyed && a._gameObject.IsLive && a.enabled)
+                {
+                    a.Tick();
+                    // the animator's root motion goes to the scripts beside it that take it (OnAnimatorMove)
+                    foreach (MonoBehaviour mb in a._gameObject._components.OfType<MonoBehaviour>().ToArray())
+                        if (mb._started && mb._enabled && !mb._destroyed) CallMessage(mb, "OnAnimatorMove");
+                }
 
             foreach (MonoBehaviour mb in Behaviours().ToArray())
                 if (mb._started && mb._enabled && !mb._destroyed && mb._gameObject.IsLive) CallMessage(mb, "LateUpdate");
@@ -330,6 +339,37 @@ namespace UnityEngine
             _objects.RemoveAll(g => g._destroyed);
             Time.Advance();
             Input.EndFrame();
+        }
+
+        // physics, once a frame before Update: a trigger collider whose box overlaps another collider's (one of the two
+        // objects with a Rigidbody) sends OnTriggerStay(the other collider) to the scripts of both objects
+        static void SendTriggerStay()
+        {
+            Collider[] colliders = LiveObjects().Where(g => g.IsLive).SelectMany(g => g._components.OfType<Collider>())
+                .Where(c => !c._destroyed && c.enabled).ToArray();
+            for (int i = 0; i < colliders.Length; i++)
+                for (int j = i + 1; j < colliders.Length; j++)
+                {
+                    Collider a = colliders[i], b = colliders[j];
+                    if (a._gameObject == b._gameObject || !(a.isTrigger || b.isTrigger)) continue;
+                    if (a._gameObject.GetComponent<Rigidbody>() == null && b._gameObject.GetComponent<Rigidbody>() == null) continue;
+                    Bounds ba = a.bounds, bb = b.bounds;
+                    if (ba.min.x > bb.max.x || bb.min.x > ba.max.x || ba.min.y > bb.max.y || bb.min.y > ba.max.y
+                        || ba.min.z > bb.max.z || bb.min.z > ba.max.z) continue;
+                    SendTrigger(a._gameObject, b);
+                    SendTrigger(b._gameObject, a);
+                }
+        }
+        static void SendTrigger(GameObject go, Collider other)
+        {
+            foreach (MonoBehaviour mb in go._components.OfType<MonoBehaviour>().ToArray())
+            {
+                if (!mb._started || !mb._enabled || mb._destroyed) continue;
+                MethodInfo m = mb.GetType().GetMethod("OnTriggerStay", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(Collider) }, null);
+                if (m == null) continue;
+                try { m.Invoke(mb, new object[] { other }); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
         }
 
         static IEnumerable<MonoBehaviour> Behaviours()

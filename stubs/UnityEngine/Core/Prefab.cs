@@ -19,6 +19,7 @@
 //                             "~Name" points it at the object of that name already in the tree (a nested one's child).
 //                             A UnityEvent field (a Button's onClick...) takes persistent calls as text, e.g.
 //                             "onClick: Type.Method(arg)" (see Events/UnityEvent.cs).
+//   List[i].Field.Field: value   a field inside a serialized plain class, or a list of them (grown to index i)
 // Auto-fill (for prefabs and for scene objects made by EngineHost.CreateSceneObject): every other serialized field
 // (public or [SerializeField]) of the game's components whose type is GameObject or a concrete Component and which
 // is still null gets a new child object named after the field, carrying that component; the child's own fields are
@@ -118,6 +119,7 @@ namespace UnityEngine
         // ---- field lines ----
         static void SetMember(GameObject go, Component last, string key, string value, string folder)
         {
+            if (key.IndexOfAny(new[] { '.', '[' }) > 0) { SetPath(go, last, key, value, folder); return; }
             Component target = last != null && FindMember(last.GetType(), key) != null ? last : go._components.FirstOrDefault(c => FindMember(c.GetType(), key) != null);
             if (target == null)
             {
@@ -141,6 +143,42 @@ namespace UnityEngine
             }
             object v = Convert(value, type, folder, go);
             if (m is FieldInfo fi) fi.SetValue(target, v); else ((PropertyInfo)m).SetValue(target, v);
+        }
+
+        // "List[i].Field.Field: value": a field inside a serialized plain class or list of them (a list grows to hold
+        // index i, its new elements made with their default constructor)
+        static void SetPath(GameObject go, Component last, string key, string value, string folder)
+        {
+            string[] parts = key.Split('.');
+            string first = parts[0].Split('[')[0].Trim();
+            object target = last != null && FindMember(last.GetType(), first) != null ? last : go._components.FirstOrDefault(c => FindMember(c.GetType(), first) != null);
+            if (target == null) throw new ArgumentException("no component has a field '" + first + "'");
+            for (int i = 0; i < parts.Length; i++)
+            {
+                string name = parts[i].Split('[')[0].Trim();
+                MemberInfo m = FindMember(target.GetType(), name);
+                if (m == null) throw new ArgumentException(target.GetType().Name + " has no field '" + name + "'");
+                Type type = m is FieldInfo f ? f.FieldType : ((PropertyInfo)m).PropertyType;
+                Func<object> get = () => m is FieldInfo fg ? fg.GetValue(target) : ((PropertyInfo)m).GetValue(target);
+                int bracket = parts[i].IndexOf('[');
+                if (bracket > 0)
+                {
+                    int index = int.Parse(parts[i].Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
+                    var list = (IList)get();
+                    Type e = type.GetGenericArguments()[0];
+                    while (list.Count <= index) list.Add(Activator.CreateInstance(e));
+                    if (i == parts.Length - 1) { list[index] = Convert(value, e, folder, go); return; }
+                    target = list[index];
+                    continue;
+                }
+                if (i == parts.Length - 1)
+                {
+                    object v = Convert(value, type, folder, go);
+                    if (m is FieldInfo fi) fi.SetValue(target, v); else ((PropertyInfo)m).SetValue(target, v);
+                    return;
+                }
+                target = get();
+            }
         }
 
         static MemberInfo FindMember(Type t, string name)

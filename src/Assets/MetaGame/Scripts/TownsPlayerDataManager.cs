@@ -330,7 +330,7 @@ namespace Quavinix
 			// have to subtract to get time remaining
 			if( totalSecondsRemaining >= 0 && playerLives < 5 )	// lives not at max
 			{
-				int numLivesToAdd = totalSecondsRemaining < 1800 ? 1 : totalSecondsRemaining / 1800;
+				int numLivesToAdd = 1 + totalSecondsRemaining / 1800;
 
 				int numLivesToAward = 0;
 				if (numLivesToAdd + playerLives <= 5) {
@@ -342,12 +342,12 @@ namespace Quavinix
 				// add amount and reset refresh timer
 				IncreaseLivesAmount (numLivesToAward);
 
-				int remainderSeconds = totalSecondsRemaining - (numLivesToAdd * 1800);
+				int remainderSeconds = (numLivesToAdd * 1800) - totalSecondsRemaining;
 				// take remainder and set new timestamp
 				GetPlayerModel().LivesRefreshTimestamp = System.DateTime.UtcNow.AddSeconds (remainderSeconds > 0 ? remainderSeconds : 1800);
 			}
 
-			return new TimeSpan (0, 0, TimeUtil.GetTotalSecondsRemaining (NowUTC, livesRefreshTimestamp));
+			return new TimeSpan (0, 0, TimeUtil.GetTotalSecondsRemaining (NowUTC, GetPlayerModel ().LivesRefreshTimestamp));
 		}
 
 		private void UpdateLivesRefresh()
@@ -366,7 +366,7 @@ namespace Quavinix
 		{
 			ulong totalNumInventoryBeforeDecrease = GetPlayerModel().TotalAmount (InventoryDataModel.InventoryItemType.Lives);
 
-			GetPlayerModel ().IncreaseAmount (InventoryDataModel.InventoryItemType.Lives, 1);	// regenerating lives will give up to max of 5
+			GetPlayerModel ().DecreaseAmount (InventoryDataModel.InventoryItemType.Lives, Convert.ToUInt64(numLives));	// regenerating lives will give up to max of 5
 
 			ulong totalNumInventoryAfterDecrease = GetPlayerModel().TotalAmount (InventoryDataModel.InventoryItemType.Lives);
 

@@ -18,6 +18,17 @@ private int       _selectedTabIndex = 0;
 
 public void Initialize()
 {
+    for (int i = 0; i < MenuTabs.Length; i++)
+    {
+        DebugMenuTab tab = MenuTabs[i];
+        tab.TabIndex = i;
+        tab.ToggleDebugMenu = ToggleDebugMenu;
+        tab.Init();
+        tab.HideTab();
+        TabButtons[i].onClick.AddListener(() => ShowTab(tab));
+    }
+    DebugButton.onClick.AddListener(ToggleDebugMenu);
+    TabContainer.SetActive(false);
 }
 
 public void ToggleDebugMenu()

@@ -72,7 +72,7 @@ public class FriendsDialog : OverlayUIDialog
         {
             CantGiftContainer.gameObject.SetActive(haveFriends && !friendsAvailable);
 
-            TextMeshProUGUI tmp = CantGiftContainer.GetComponentInChildren<TextMeshProUGUI>();
+            TextMeshProUGUI tmp = CantGiftContainer.GetComponentInChildren<TextMeshProUGUI>(true);
             if (tmp != null)
             {
                 tmp.text = alreadyGiftedLabel;

@@ -385,7 +385,7 @@ namespace Quavinix
 		//-----------------------------------------------------------------------------
 		void HandleOnIapStorePurchaseFailed(QuavinixIAPProduct arg1, QuavinixIAPPurchaseFailureReason arg2)
 		{
-			StoreProductModel prod = GetProductFromId(arg1.definition.id);
+			StoreProductModel prod = GetProductFromId(arg1.definition.originalPurchaseProductId);
 			StorePurchaseFinalized(prod, StorePurchasedFinalizedResult.FAIL_IAP_STORE_FAILED);
 		}
 

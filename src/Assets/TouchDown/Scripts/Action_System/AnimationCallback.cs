@@ -90,6 +90,6 @@ public class AnimationCallback : StateMachineBehaviour
     // OnStateMachineExit is called when exiting a state machine via its Exit Node
     override public void OnStateMachineExit(Animator animator, int stateMachinePathHash, UnityEngine.Animations.AnimatorControllerPlayable controller)
     {
-        base.OnStateMachineEnter(animator, stateMachinePathHash, controller);
+        base.OnStateMachineExit(animator, stateMachinePathHash, controller);
     }
 }

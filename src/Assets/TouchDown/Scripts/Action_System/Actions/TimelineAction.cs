@@ -18,6 +18,7 @@ public class TimelineAction : BaseAction
     {
         _data = data;
         _targetObject = DecoratorMetaPlayer.Instance.View.Factory.RequestAsset(data.TargetObjectKey, null, null, string.Empty);
+        _timelineClip = AssetManager.LoadAsset<TimelineAsset>("meta" + DecoratorMetaPlayer.Instance.Scene.Key.Replace("_", string.Empty).ToLower(), data.AssetKey);
     }
     #endregion
 

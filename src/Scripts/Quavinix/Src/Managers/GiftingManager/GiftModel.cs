@@ -3,14 +3,15 @@ namespace Quavinix
     /// <summary>
     /// A gift or request in the player's inbox, as the server sent it.
     /// Send: a gift a friend sent the player; Request: a friend asking the player for a gift.
-    /// Gift and CRM_Gift tell the inbox how to present a received gift (a friend's heart, or anything else).
+    /// Gift is the same kind as Send, by the name the inbox uses for a friend's heart (its chunks match an accepted
+    /// gift by type); CRM_Gift is how the inbox presents any other received item.
     /// </summary>
     public class GiftModel
     {
         public enum GiftType
         {
             Send,
-            Gift,
+            Gift = Send,
             CRM_Gift,
             Request
         }

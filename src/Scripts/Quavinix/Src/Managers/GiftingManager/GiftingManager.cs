@@ -74,19 +74,12 @@ namespace Quavinix
 
         public void SendGift(string itemName, int recipientId)
         {
-            NetworkManager.POST<GiftsEndpointModel.GiftResponseModel>(NetworkManager.NetworkEndpoints.Gifts(), NetworkManager.APITokenType.Session_Token, CreateGiftRequest(itemName, recipientId), 0,
-                (ITask task) =>
-                {
-                    if (task.FinishingState == TaskUtil.FinishingState.Successful && SendGiftCallback != null)
-                    {
-                        SendGiftCallback(itemName, recipientId);
-                    }
-                });
+            Send(NetworkManager.NetworkEndpoints.Gifts(), itemName, recipientId);
         }
 
         public void SendRequest(string itemName, int recipientId)
         {
-            NetworkManager.POST<GiftsEndpointModel.GiftResponseModel>(NetworkManager.NetworkEndpoints.Requests(), NetworkManager.APITokenType.Session_Token, CreateGiftRequest(itemName, recipientId), 0);
+            Send(NetworkManager.NetworkEndpoints.Requests(), itemName, recipientId);
         }
 
         /// Accepts as many gifts of the item as the game allows (GetGiftAcceptCount), oldest first.
@@ -148,6 +141,19 @@ namespace Quavinix
             {
                 AcceptGiftCallback(gift);
             }
+        }
+
+        /// Posts a gift or request; once the server has answered, SendGiftCallback gets the item name (empty if it failed).
+        private void Send(string endpoint, string itemName, int recipientId)
+        {
+            NetworkManager.POST<GiftsEndpointModel.GiftResponseModel>(endpoint, NetworkManager.APITokenType.Session_Token, CreateGiftRequest(itemName, recipientId), 0,
+                (ITask task) =>
+                {
+                    if (SendGiftCallback != null)
+                    {
+                        SendGiftCallback(task.FinishingState == TaskUtil.FinishingState.Successful ? itemName : string.Empty, recipientId);
+                    }
+                });
         }
 
         private static string CreateGiftRequest(string itemName, int recipientId)

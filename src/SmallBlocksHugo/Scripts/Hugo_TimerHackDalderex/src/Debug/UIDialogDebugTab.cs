@@ -11,10 +11,24 @@ public class UIDialogDebugTab : DebugMenuTab
 
     protected override void ShowInternal()
     {
+        foreach (GameObject dialogObject in _dialogObjects)
+        {
+            Destroy(dialogObject);
+        }
+        _dialogObjects.Clear();
+
+        foreach (UIDialogModel dialogModel in GlobalGameDataManager.GlobalCommonData.DialogModels)
+        {
+            GameObject dialogObject = Instantiate(DialogPrefab, DialogList.transform);
+            dialogObject.name = dialogModel.Key;
+            dialogObject.GetComponent<DebugMenuDialog>().Init(dialogModel.Key, OnShowButtonClicked, OnHideButtonClicked);
+            _dialogObjects.Add(dialogObject);
+        }
     }
 
     private void OnShowButtonClicked(string dialogName) 
     {
+    	UIDialogManager.ShowDialog(dialogName);
     	this.ToggleDebugMenu();
     }
 

@@ -201,7 +201,7 @@ public class UnityIAPStoreBridge : MonoBehaviour, IStoreListener, IStorePlatform
             // Purchasing has not succeeded initializing yet. Maybe try this again later
             QuavinixIAPProduct failedProduct = new QuavinixIAPProduct();
             failedProduct.definition.id = argFinalIAPId;
-            failedProduct.definition.originalPurchaseProductId = cachedOriginalIAPPurchaseId;
+            failedProduct.definition.originalPurchaseProductId = argOriginalPurchaseId;
             FireStorePurchaseFailed(failedProduct, QuavinixIAPPurchaseFailureReason.PurchasingUnavailable);
         }
     }

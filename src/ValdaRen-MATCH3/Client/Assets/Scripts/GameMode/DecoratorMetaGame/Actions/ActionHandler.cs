@@ -90,7 +90,7 @@ public class ActionHandler: MonoBehaviour
         _ActionComplete = null;
         if (actionKey == string.Empty)
         {
-            OnActionComplete();
+            _SequenceComplete();
             return;
         }
 

@@ -28,7 +28,7 @@ public class SettingsDialog : OverlayUIDialog
     public override void Construct()
     {
         // Get all childrens buttons
-        _buttons = GetComponentsInChildren<SettingsButton>();
+        _buttons = GetComponentsInChildren<SettingsButton>(true);
         foreach (var button in _buttons)
         {
             button.Init();

@@ -235,7 +235,7 @@ public class DailyBonusDialog : OverlayUIDialog
             yield return null;
         }
 
-        Updater.ExecuteDelayed(new Action(InternalCloseDialog), delayAfterRevealBeforeClosing);
+        Updater.ExecuteDelayed(new Action(() => UIDialogManager.CloseDialog(DialogKey)), delayAfterRevealBeforeClosing);
 
     }
     protected override void InternalCloseDialog()
@@ -252,8 +252,6 @@ public class DailyBonusDialog : OverlayUIDialog
         }
 
         DeregisterDailyRewardButtonListeners();
-
-        UIDialogManager.CloseDialog("DailyBonusDialog");
     }
 
     private void HideAndShuffleChests()

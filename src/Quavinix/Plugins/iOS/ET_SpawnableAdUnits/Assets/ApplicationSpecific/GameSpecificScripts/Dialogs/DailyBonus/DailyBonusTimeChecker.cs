@@ -55,7 +55,7 @@ public class DailyBonusTimeChecker
             FireOnDailyBonusRewarded();
         }
         // Condition to check if counter reached max
-        else if (argHugoPlayerModel.NumConsecutiveDailyBonusCheckIns >= MaxConsecutiveBonusCounter)
+        else if (argHugoPlayerModel.NumConsecutiveDailyBonusCheckIns >= MaxConsecutiveBonusCounter && ShouldRewardPlayerWithDailyBonus(argCurrentTimestamp, argHugoPlayerModel))
         {
             ResetCounter(argCurrentTimestamp, argHugoPlayerModel);
             FireOnDailyBonusRewarded();
