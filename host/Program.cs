@@ -135,7 +135,9 @@ public static class Host
 		string line;
 		while ((line = Console.ReadLine()) != null)
 		{
-			string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			// words split on spaces; a name with spaces goes in double quotes ("GemSpot [2,3]")
+			string[] words = System.Text.RegularExpressions.Regex.Matches(line, "\"([^\"]*)\"|(\\S+)")
+				.Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value).ToArray();
 			if (words.Length == 0) continue;
 			try
 			{
