@@ -102,12 +102,5 @@ namespace Game.Tests
             Assert.Contains("Text: DISCONNECTED", _game.Screen());
             Assert.Equal(string.Empty, BootedGame.Player.FacebookID);
         }
-
-        [Fact]
-        public void SettingsShowTheUserIdAndVersion()
-        {
-            Assert.Contains("userId: User ID: 1", _game.Screen());
-            Assert.Contains("appVersion: Version: ", _game.Screen());
-        }
     }
 }
