@@ -94,6 +94,20 @@ namespace Game.Tests
             Match3State state = Match3Player.Instance.State;
             Assert.Contains(Enumerable.Range(0, state.Board.Columns), c => state.Board.GetGemAt(1, c).Data.IsBomb);
         }
+
+        [Fact]
+        public void SwapOfTwoAlikeGemsInAStandingMatchDuringACascadeDoesNotHangTheBoard()
+        {
+            // the Reds of row 3 go; the Yellows of column 0 fall onto the one at row 4: Y Y Y stands until its dynamic check
+            _game.Start(Match3Game.Level(5, "Red:30", "YGBOP", "YOGBO", "RRBGP", "YORGB"));
+            Match3State state = Match3Player.Instance.State;
+            _game.Drag(4, 2, 3, 2, false);
+            _game.RunUntil(() => Enumerable.Range(2, 3).All(r => state.Board.GetGemAt(r, 0) != null && state.Board.GetGemAt(r, 0).Name == "Yellow"
+                && state.Board.GetGemAt(r, 0).IsStatic && !state.Board.Cells[r, 0].IsLocked));
+            _game.Drag(3, 0, 4, 0);          // two Yellows of that match swapped: no move of its own, it swaps back
+            Assert.Equal(Match3State.PlayPhase.WaitingForStaticMove, state.Phase.Value);
+            Assert.Equal(4, state.Board.Hud.Moves.Value);
+        }
     }
 
     /// <summary>G2 in the booted game: from the meta zone the level entry's Play loads level 1 in the Match3 scene; it is
@@ -247,7 +261,7 @@ namespace Game.Tests
         }
 
         /// <summary>A touch dragged from one gem to the other, as the host's drag does it; then the board settles.</summary>
-        public void Drag(int row1, int col1, int row2, int col2)
+        public void Drag(int row1, int col1, int row2, int col2, bool settle = true)
         {
             Vector3 p0 = GemAt(row1, col1).transform.position, p1 = GemAt(row2, col2).transform.position;
             Input.SetMouse(p0, true);
@@ -258,6 +272,7 @@ namespace Game.Tests
                 EngineHost.RunFrame();
             }
             Input.SetMouse(p1, false);
+            if (!settle) return;
             EngineHost.RunFrames(30);
             Settle();
         }

@@ -163,6 +163,7 @@ namespace Quavinix.MatchThreeGame
             //destroy everything
             Match3Player.GameOverEvent -= OnGameOver;
             Match3Player.DestroyPlayer();
+            UIDialogManager.CloseAllOpenDialogs();
             SplashRoot.SetActive(true);
             MainCamera.enabled = true; 
         }

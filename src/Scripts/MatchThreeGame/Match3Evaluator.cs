@@ -108,7 +108,7 @@ namespace Quavinix.MatchThreeGame {
                 MoveResult comboResult = CheckForMatch(state, coord2.Row, coord2.Col, false);
                 ColorSwap(state, coord1.Row, coord1.Col, coord2.Row, coord2.Col);
 
-                if (result != null || comboResult != null) {
+                if ((result != null || comboResult != null) && state.ColorGrid[coord1.Row, coord1.Col] != state.ColorGrid[coord2.Row, coord2.Col]) {
                     move = ValidMove.Create(coord1.Row, coord1.Col, coord2.Row, coord2.Col);
                     if (result != null) {
                         move.AddResult(result);
