@@ -22,7 +22,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-        public bool TryGetComponent<T>(out T component) { return _gameObject.TryGetComponent(out component); }
         public Component[] GetComponents(Type type) { return _gameObject.GetComponents(type); }
         public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
         public Component GetComponentInChildren(Type t) { return _gameObject.GetComponentInChildren(t); }
@@ -73,7 +72,6 @@ namespace UnityEngine
             return Coroutines.Start(this, routine);
         }
         public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }
-        public void StopAllCoroutines() { Coroutines.StopAll(this); }
     }
 
     public class ScriptableObject : Object

@@ -34,7 +34,6 @@ namespace UnityEngine
             Engine.Reset();
             Coroutines.Reset();
             Time.Reset();
-            PlayerPrefs.Reset();
             Input.Reset();
             Prefab.Reset();
             AssetBundle.Reset();
@@ -400,25 +399,6 @@ namespace UnityEngine
         public object Current { get { return null; } }
         public bool MoveNext() { return keepWaiting; }
         public virtual void Reset() { }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> _predicate;
-        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting { get { return !_predicate(); } }
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting { get { return _predicate(); } }
-    }
-    /// <summary>Waits wall-clock seconds (Time.realtimeSinceStartup).</summary>
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float _until;
-        public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < _until; } }
     }
 
     public sealed class Coroutine : YieldInstruction

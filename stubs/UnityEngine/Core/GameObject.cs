@@ -105,7 +105,6 @@ namespace UnityEngine
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         /// <summary>The first component whose type has that name (plain or full).</summary>
         public Component GetComponent(string type) { return LiveComponents.FirstOrDefault(c => c.GetType().Name == type || c.GetType().FullName == type); }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public Component[] GetComponents(Type type) { return LiveComponents.Where(c => type.IsInstanceOfType(c)).ToArray(); }
         public T[] GetComponents<T>() { return LiveComponents.OfType<T>().ToArray(); }
 

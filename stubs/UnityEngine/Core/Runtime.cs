@@ -1,6 +1,6 @@
 // Stand-in for Unity's runtime services: Debug (Log/LogWarning to stdout, errors/asserts/exceptions to stderr),
 // Time (fixed 1/60 step, scaled by timeScale), Application (paths set by EngineHost.Reset), Random (seedable),
-// PlayerPrefs (kept in a file under persistentDataPath), SystemInfo (a device = a persistent data folder), Screen,
+// SystemInfo (a device = a persistent data folder), Screen,
 // LayerMask.
 using System;
 using System.Collections.Generic;
@@ -87,14 +87,13 @@ namespace UnityEngine
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
     }
 
-    /// <summary>Seedable: InitState(seed) or state makes a run repeat.</summary>
+    /// <summary>Seedable: setting state makes a run repeat.</summary>
     public static class Random
     {
         public struct State { internal int seed; internal long calls; }
         static System.Random _rng = new System.Random();
         static State _state = new State { seed = Environment.TickCount };
 
-        public static void InitState(int seed) { _state = new State { seed = seed }; _rng = new System.Random(seed); }
         public static State state
         {
             get { return _state; }
@@ -107,56 +106,6 @@ namespace UnityEngine
         /// <summary>min and max inclusive.</summary>
         public static float Range(float min, float max) { return min + (float)Next() * (max - min); }
         public static float value { get { return (float)Next(); } }
-    }
-
-    public static class PlayerPrefs
-    {
-        static Dictionary<string, object> _prefs;
-        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
-
-        internal static void Reset() { _prefs = null; }
-
-        static Dictionary<string, object> Prefs
-        {
-            get
-            {
-                if (_prefs != null) return _prefs;
-                _prefs = new Dictionary<string, object>();
-                if (File.Exists(FilePath))
-                    foreach (string line in File.ReadAllLines(FilePath))
-                    {
-                        string[] p = line.Split('\t');
-                        if (p.Length != 3) continue;
-                        string key = Uri.UnescapeDataString(p[1]), val = Uri.UnescapeDataString(p[2]);
-                        if (p[0] == "i") _prefs[key] = int.Parse(val, CultureInfo.InvariantCulture);
-                        else if (p[0] == "f") _prefs[key] = float.Parse(val, CultureInfo.InvariantCulture);
-                        else _prefs[key] = val;
-                    }
-                return _prefs;
-            }
-        }
-        static void Set(string key, object v) { Prefs[key] = v; Save(); }
-
-        public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
-        public static void SetString(string key, string value) { Set(key, value ?? ""); }
-        public static int GetInt(string key) { return GetInt(key, 0); }
-        public static int GetInt(string key, int defaultValue) { return Prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { return Prefs.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
-        public static string GetString(string key) { return GetString(key, ""); }
-        public static string GetString(string key, string defaultValue) { return Prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-        public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
-        public static void DeleteAll() { Prefs.Clear(); Save(); }
-        public static void Save()
-        {
-            if (_prefs == null || string.IsNullOrEmpty(Application.persistentDataPath)) return;
-            Directory.CreateDirectory(Application.persistentDataPath);
-            File.WriteAllLines(FilePath, _prefs.Select(kv =>
-                (kv.Value is int ? "i" : kv.Value is float ? "f" : "s") + "\t" + Uri.EscapeDataString(kv.Key) + "\t" +
-                Uri.EscapeDataString(Convert.ToString(kv.Value, CultureInfo.InvariantCulture))));
-        }
     }
 
     public static class SystemInfo

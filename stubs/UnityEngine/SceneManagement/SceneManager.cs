@@ -70,12 +70,6 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount { get { return _loaded.Count; } }
         public static Scene GetActiveScene() { return new Scene(_active); }
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.IsValid()) return false;
-            _active = scene.Data;
-            return true;
-        }
         public static Scene GetSceneAt(int index) { return new Scene(_loaded[index]); }
         public static Scene GetSceneByName(string name)
         {
