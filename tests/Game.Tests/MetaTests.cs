@@ -8,6 +8,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using Quavinix;
 using Quavinix.DecoratorMetaGame;
+using Quavinix.MatchThreeGame;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -284,6 +285,37 @@ namespace Game.Tests
             Assert.False(TestHost.Showing("QuestCompleteDialog"));
             Assert.Equal("quest_zone1_1", TestHost.Player.CurrentActiveQuestGUID);
             Assert.Equal(6UL, Amount(InventoryDataModel.InventoryItemType.Crystals));
+        }
+
+        [Fact]
+        public void G7_WinningTheLastPlayableBoardShowsCompletedAllLevelsDialogOnceBackInTheZone()
+        {
+            Seed(5, "\"1.0\"", "");
+            _server = new GameServer();
+            TestHost.StartGame(_persistent, _server.Url);
+            Assert.True(TestHost.RunUntil(TestHost.AtIntro));
+            TestHost.Player.CurrentActiveBoardGUID = GlobalGameDataManager.M3GlobalData.PlayableBoards.Last();
+            foreach (string step in new[] { "Crystals", "Tasks", "DailyBonus" }) TestHost.Player.CompleteFTUEStep(step);
+            TestHost.FindObject<IntroSceneHandler>().PlayButton.onClick.Invoke();
+            Assert.True(TestHost.RunUntil(MetaIdle));
+            Assert.False(TestHost.RunUntil(() => TestHost.Showing("CompletedAllLevels_Dialog"), 120));
+
+            // the last board, played from the meta and won; Next goes back to the zone
+            Press("MetaPlayButton(Clone)");
+            Press("LevelEntryPlayButton");
+            Assert.True(TestHost.RunUntil(() => Match3Player.Instance != null && Match3Player.Instance.State != null));
+            Match3Player.Instance.State.DevOnlyForceWin();
+            PressWhenActive("NextButton");
+            Assert.True(TestHost.RunUntil(() => TestHost.Showing("CompletedAllLevels_Dialog")));
+            Assert.Equal("You have played every level! More are on the way.", Text("CompletedAllLevels_Dialog(Clone)"));
+            Press("FTUEDialogConfirmButton");
+            Assert.True(TestHost.RunUntil(() => !TestHost.Showing("CompletedAllLevels_Dialog")));
+            Assert.True(TestHost.Player.IsFTUEStepCompleted("CompletedAllLevels_Dialog"));
+
+            // the meta UI comes back after a bought subtask's sequence: the dialog does not
+            BuyAndPlay();
+            Assert.True(TestHost.RunUntil(MetaIdle));
+            Assert.False(TestHost.RunUntil(() => TestHost.Showing("CompletedAllLevels_Dialog"), 120));
         }
     }
 }
