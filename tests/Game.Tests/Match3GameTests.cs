@@ -96,6 +96,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FourInARowOnAnIcedSpawnPointDoesNotHangTheBoard()
+        {
+            // the iced Red moved up completes R R R R on row 1; the ice takes the hit, the gem stays: no bomb
+            BoardModel level = Match3Game.Level(5, "Red:30", "RRRGBY", "GBYRGB", "YGBGYG", "BYGBGY");
+            level.Cells[2, 3].Ice = new BlockerInstanceModel { Name = "Ice", HP = 2 };
+            _game.Start(level);
+            _game.Drag(2, 3, 1, 3);
+            Assert.Equal(4, Match3Player.Instance.State.Board.Hud.Moves.Value);
+        }
+
+        [Fact]
         public void SwapOfTwoAlikeGemsInAStandingMatchDuringACascadeDoesNotHangTheBoard()
         {
             // the Reds of row 3 go; the Yellows of column 0 fall onto the one at row 4: Y Y Y stands until its dynamic check

@@ -220,12 +220,6 @@ namespace Quavinix.MatchThreeGame
 
             if (result.Type == Match3.MatchType.Spawn)
             {
-                // a blocker at the spawn point took the hit, its gem stays: spawn on a removed target instead (none: no spawn)
-                for (int i = 0; i < result.TargetCount && !state.Cells[result.SpawnPoint.Row, result.SpawnPoint.Col].Gem.IsPendingDestruction; i++)
-                {
-                    result.SpawnPoint = result.Targets[i];
-                }
-
                 ActionElement spawn = state.Cells[result.SpawnPoint.Row, result.SpawnPoint.Col].Gem.IsPendingDestruction ? ActionElement.CreateMatchSpawn(state, result) : null;
                 if (spawn != null)
                 {
