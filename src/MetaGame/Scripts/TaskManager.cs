@@ -59,8 +59,6 @@ public class TaskManager : BaseManager<TaskManager>
 	{
 		HugoPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
 
-		// the boot has already stamped ClientSaveDataVersion with Application.version (migration, UpdateClientVersion),
-		// and a client the server still refuses never gets here: a pending reward is the update's
 		if(dataManager.GetPlayerModel().OnUpdateCoinReward > 0)
 		{
 			_showAwardCoinDialog = true;

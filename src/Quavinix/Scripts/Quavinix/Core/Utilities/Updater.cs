@@ -110,7 +110,6 @@ namespace Quavinix
 
             ProcesingAction = true;  // this causes new actions to be created opposed to being reused from the pool
 
-            _actionsThisFrame.Clear();  // an action that threw last frame left the list filled
             int count = (list.Count < MAX_ACTIONS_PER_FRAME) ? list.Count : MAX_ACTIONS_PER_FRAME;
             for (int i = 0; i < count; i++)
             {
