@@ -88,14 +88,21 @@ namespace Game.Tests
         [Fact]
         public void OlderSaveIsMigratedAtBoot()
         {
-            Directory.CreateDirectory(_persistent);
-            File.WriteAllText(SaveFile, @"{
-  ""PlayerID"": ""42"", ""quavinixAccessToken"": ""token-42"", ""ClientSaveDataVersion"": ""0.5"",
-  ""CurrentTasks"": [""1.1""], ""CompletedTasks"": { ""1.0"": 2 }
-}");
+            using (var server = new GameServer())
+            {
+                TestHost.StartGame(_persistent, server.Url);
+                Assert.True(TestHost.RunUntil(TestHost.AtIntro));
+                TestHost.Quit();
+                // the device's save as the 0.5 client left it; the server has no copy yet
+                JObject save = JObject.Parse(File.ReadAllText(SaveFile));
+                save["ClientSaveDataVersion"] = "0.5";
+                save["CurrentTasks"] = new JArray("1.1");
+                save["CompletedTasks"] = new JObject { ["1.0"] = 2 };
+                File.WriteAllText(SaveFile, save.ToString());
 
-            TestHost.StartGame(_persistent, "http://127.0.0.1:" + TestHost.FreePort());
-            Assert.True(TestHost.RunUntil(TestHost.AtIntro));
+                TestHost.StartGame(_persistent, server.Url);
+                Assert.True(TestHost.RunUntil(TestHost.AtIntro));
+            }
 
             HugoPlayerModel player = TestHost.Player;
             Assert.Equal(UnityEngine.Application.version, player.ClientSaveDataVersion);

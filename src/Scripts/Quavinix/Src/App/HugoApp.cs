@@ -161,7 +161,6 @@ namespace Quavinix
             HugoPlayerDataManager dataManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
             HugoPlayerModel playerModel = dataManager.GetPlayerModel();
             BaseManager<HugoSaveDataMigrationManager>.Instance.MigratePlayerData(ref playerModel);
-            dataManager.SaveToLocal(); // keep the migrated save: an offline start reloads it from the device
 
             HugoAnalyticsHelper.TryLogSessionStart(playerModel, NetworkManager.InternetConnected.Value);
 
