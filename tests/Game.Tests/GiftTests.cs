@@ -166,7 +166,7 @@ namespace Game.Tests
                     Gifting.Refresh();
                     Assert.True(TestHost.WaitFor(() => Gifting.GiftCount.Value == 1 && Gifting.RequestCount.Value == 1));
                     Assert.Equal("2", InboxCount());
-                    (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).DecreaseLivesAmount(1);   // a level started
+                    (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).SubtractLives(1);   // a level started
                     Assert.Equal(4UL, Lives);
 
                     OpenInbox();                          // a gift is waiting: the inbox opens at once
@@ -209,7 +209,7 @@ namespace Game.Tests
                     friend.Gift(1, "Coins");
                     Gifting.Refresh();
                     Assert.True(TestHost.WaitFor(() => Gifting.GiftCount.Value == 5));
-                    (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).DecreaseLivesAmount(2);
+                    (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).SubtractLives(2);
                     ulong coins = TestHost.Player.TotalAmount(InventoryDataModel.InventoryItemType.Coins);
 
                     OpenInbox();

@@ -366,7 +366,7 @@ namespace Quavinix
 		{
 			ulong totalNumInventoryBeforeDecrease = GetPlayerModel().TotalAmount (InventoryDataModel.InventoryItemType.Lives);
 
-			GetPlayerModel ().DecreaseAmount (InventoryDataModel.InventoryItemType.Lives, Convert.ToUInt64(numLives));	// regenerating lives will give up to max of 5
+			GetPlayerModel ().IncreaseAmount (InventoryDataModel.InventoryItemType.Lives, 1);	// regenerating lives will give up to max of 5
 
 			ulong totalNumInventoryAfterDecrease = GetPlayerModel().TotalAmount (InventoryDataModel.InventoryItemType.Lives);
 
