@@ -122,13 +122,12 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
 
+        // The object the call is made on is searched whatever its state; below it a child set inactive is skipped.
         static void CollectInChildren(GameObject go, Type type, bool includeInactive, List<Component> list)
         {
-            if (!includeInactive && !go.activeInHierarchy && !go._isTemplate) return;
-            if (!includeInactive && go._isTemplate && !go._activeSelf) return;
             list.AddRange(go.LiveComponents.Where(c => type.IsInstanceOfType(c)));
             foreach (Transform child in go._transform._children.ToArray())
-                if (!child._destroyed) CollectInChildren(child.gameObject, type, includeInactive, list);
+                if (!child._destroyed && (includeInactive || child.gameObject._activeSelf)) CollectInChildren(child.gameObject, type, includeInactive, list);
         }
 
         public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }

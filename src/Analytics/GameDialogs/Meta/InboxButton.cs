@@ -23,7 +23,7 @@ public class InboxButton : MonoBehaviour
 	{
 		if (_button == null)
 		{
-			_button = GetComponentInChildren<Button>(true);
+			_button = GetComponentInChildren<Button>();
 		}
 
 		if (_button != null)

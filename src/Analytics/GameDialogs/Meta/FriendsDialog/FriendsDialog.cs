@@ -72,7 +72,7 @@ public class FriendsDialog : OverlayUIDialog
         {
             CantGiftContainer.gameObject.SetActive(haveFriends && !friendsAvailable);
 
-            TextMeshProUGUI tmp = CantGiftContainer.GetComponentInChildren<TextMeshProUGUI>(true);
+            TextMeshProUGUI tmp = CantGiftContainer.GetComponentInChildren<TextMeshProUGUI>();
             if (tmp != null)
             {
                 tmp.text = alreadyGiftedLabel;

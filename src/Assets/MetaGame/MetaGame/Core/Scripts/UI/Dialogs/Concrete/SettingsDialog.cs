@@ -28,7 +28,7 @@ public class SettingsDialog : OverlayUIDialog
     public override void Construct()
     {
         // Get all childrens buttons
-        _buttons = GetComponentsInChildren<SettingsButton>(true);
+        _buttons = GetComponentsInChildren<SettingsButton>();
         foreach (var button in _buttons)
         {
             button.Init();
