@@ -63,7 +63,7 @@ namespace Game.Tests
             double p = double.Parse(pWin, CultureInfo.InvariantCulture);
             Assert.InRange(p, 0.0, 1.0);
             foreach (string line in new[] { "E[Moves]:", "SD: ", "95% Confidence Interval: (", "Moves|WinDistribution:",
-                                             "Score|WinDistribution:", "P(GreenGoalCompletion|Loss):", "P(PurpleGoalCompletion|Loss):" })
+                                             "P(GreenGoalCompletion|Loss):", "P(PurpleGoalCompletion|Loss):" })
                 Assert.Contains(line, log);
         }
 

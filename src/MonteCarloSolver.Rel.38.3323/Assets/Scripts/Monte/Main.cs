@@ -293,9 +293,6 @@ namespace Quavinix.MatchThreeGame.Monte {
                     }
 
                     int goalsRemaining = 0;
-                    foreach (var colorGoal in player.CurrState.Board.Hud.ColorToGoalIndex) {
-                        goalsRemaining += (int)player.CurrState.Board.Hud.GoalAmounts[colorGoal.Value];
-                    }
                     foreach (var goalIndex in player.CurrState.Board.Hud.TypeToGoalIndex) {
                         goalsRemaining += (int)player.CurrState.Board.Hud.GoalAmounts[goalIndex.Value];
                     }
@@ -401,7 +398,6 @@ namespace Quavinix.MatchThreeGame.Monte {
             Logger.Inst.Write("\n", FileInfo.Inst.ResultsLogHandle);
 
             Record.Inst.PrintMapRecord(moveWinDistRecord, FileInfo.Inst.ResultsLogHandle);
-            Record.Inst.PrintMapRecord(scoreWinRecord, FileInfo.Inst.ResultsLogHandle);
 
             foreach (var colorGoal in player.CurrState.Board.Hud.ColorToGoalIndex) {
 
