@@ -35,8 +35,6 @@ namespace UnityEngine
         public Component GetComponentInParent(Type t) { return _gameObject.GetComponentInParent(t); }
         public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
         public T GetComponentInParent<T>(bool includeInactive) { return _gameObject.GetComponentInParent<T>(includeInactive); }
-        public Component[] GetComponentsInParent(Type t, bool includeInactive = false) { return _gameObject.GetComponentsInParent(t, includeInactive); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return _gameObject.GetComponentsInParent<T>(includeInactive); }
     }
 
     public class Behaviour : Component

@@ -1,8 +1,8 @@
 // Stand-in for Unity's player loop: EngineHost (the host's and the tests' handle: Reset, RunFrame, RunFrames,
 // RunUntil), the object registry and messages (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy),
 // end-of-frame destroys, and the coroutine scheduler with its yield instructions.
-// The host's API: EngineHost.Reset/RunFrame/RunFrames/RunUntil, CreateSceneObject(FromPrefab), LoadPrefab, ErrorLog;
-// SceneManager.SceneBuilders (what a scene holds); Input.SetMouse/SetTouches/SetKey; Application.quitRequested.
+// The host's API: EngineHost.Reset/RunFrame/RunFrames/RunUntil, CreateSceneObject(FromPrefab), ErrorLog;
+// SceneManager.SceneBuilders (what a scene holds); Input.SetMouse; Application.quitRequested.
 // One frame: pending scene loads/async operations -> Start (objects not started yet) -> trigger stays -> Update ->
 // coroutines -> animators (and OnAnimatorMove) -> LateUpdate -> WaitForEndOfFrame coroutines -> destroys due ->
 // Time advances by 1/60 (scaled).
@@ -39,8 +39,6 @@ namespace UnityEngine
             AssetBundle.Reset();
             SceneManager.Reset();
         }
-
-        public static int FrameCount { get { return Engine.Frame; } }
 
         /// <summary>The player quits: every live behaviour gets OnApplicationQuit (as Unity sends it), then quitRequested is set.</summary>
         public static void Quit()
@@ -80,9 +78,6 @@ namespace UnityEngine
             Engine.MakeLive(go, SceneManager.SceneForNewObjects);
             return go;
         }
-
-        /// <summary>The prefab asset (a template: no scene, no Awake) built from a stand-in prefab file.</summary>
-        public static GameObject LoadPrefab(string prefabPath) { return Prefab.Build(prefabPath); }
 
         /// <summary>Builds a scene object from a stand-in prefab file (its name without the extension), then wakes it.</summary>
         public static GameObject CreateSceneObjectFromPrefab(string prefabPath)

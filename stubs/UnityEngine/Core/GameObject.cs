@@ -131,21 +131,21 @@ namespace UnityEngine
         }
 
         public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
-        public Component GetComponentInParent(Type type, bool includeInactive) { return GetComponentsInParent(type, includeInactive).FirstOrDefault(); }
-        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T), false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
+        public Component GetComponentInParent(Type type, bool includeInactive)
         {
-            var list = new List<Component>();
             for (Transform t = _transform; t != null; t = t.parent)
             {
                 GameObject go = t.gameObject;
                 if (includeInactive || go.activeInHierarchy || go._isTemplate)
-                    list.AddRange(go.LiveComponents.Where(c => type.IsInstanceOfType(c)));
+                {
+                    Component found = go.LiveComponents.FirstOrDefault(c => type.IsInstanceOfType(c));
+                    if (found != null) return found;
+                }
             }
-            return list.ToArray();
+            return null;
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray(); }
+        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T), false); }
+        public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
 
         /// <summary>A plain object named after the primitive, with a renderer and Unity's collider for that shape.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)

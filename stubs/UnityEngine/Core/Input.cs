@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input: it reports what the host feeds it between frames (SetMouse, SetTouches, SetKey).
+// Stand-in for UnityEngine.Input: it reports what the host feeds it between frames (SetMouse); no touches, no keys.
 // A button or key is "Down"/"Up" during the first frame after it changed (the change is seen at the end of that frame).
 using System.Collections.Generic;
 
@@ -26,8 +26,6 @@ namespace UnityEngine
         // ---- the host's side ----
         /// <summary>Moves the mouse and sets the left button (button 0).</summary>
         public static void SetMouse(Vector3 position, bool leftButtonDown) { _mousePosition = position; _mouse[0] = leftButtonDown; }
-        public static void SetKey(KeyCode key, bool down) { if (down) _keys.Add(key); else _keys.Remove(key); }
-        public static void SetTouches(params Touch[] touches) { _touches = touches ?? new Touch[0]; }
 
         internal static void Reset()
         {
@@ -49,8 +47,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) { return !_mouse[button] && _mousePrev[button]; }
         public static bool GetKey(KeyCode key) { return _keys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return _keys.Contains(key) && !_keysPrev.Contains(key); }
-        public static int touchCount { get { return _touches.Length; } }
         public static Touch[] touches { get { return (Touch[])_touches.Clone(); } }
-        public static Touch GetTouch(int index) { return _touches[index]; }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's value types and math: Vector2, Vector3, Quaternion, Color, Color32, Rect, Bounds, Ray, Plane,
+// Stand-in for Unity's value types and math: Vector2, Vector3, Quaternion, Color, Rect, Bounds, Ray, Plane,
 // Mathf, ColorUtility (the members the game calls). Plain float arithmetic as the names say.
 using System;
 
@@ -283,19 +283,6 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Color32
-    {
-        public byte r, g, b, a;
-        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
-        public static implicit operator Color32(Color c)
-        {
-            return new Color32((byte)Mathf.RoundToInt(Mathf.Clamp01(c.r) * 255f), (byte)Mathf.RoundToInt(Mathf.Clamp01(c.g) * 255f),
-                               (byte)Mathf.RoundToInt(Mathf.Clamp01(c.b) * 255f), (byte)Mathf.RoundToInt(Mathf.Clamp01(c.a) * 255f));
-        }
-    }
-
-    [Serializable]
     public struct Rect
     {
         public float x, y, width, height;
@@ -374,13 +361,13 @@ namespace UnityEngine
             if (hex.Length != 6 && hex.Length != 8) return false;
             if (!uint.TryParse(hex, System.Globalization.NumberStyles.HexNumber, null, out uint v)) return false;
             if (hex.Length == 6) v = (v << 8) | 0xFF;
-            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+            color = new Color((v >> 24) / 255f, (v >> 16 & 0xFF) / 255f, (v >> 8 & 0xFF) / 255f, (v & 0xFF) / 255f);
             return true;
         }
         public static string ToHtmlStringRGBA(Color color)
         {
-            Color32 c = color;
-            return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2") + c.a.ToString("X2");
+            return Hex(color.r) + Hex(color.g) + Hex(color.b) + Hex(color.a);
         }
+        static string Hex(float x) { return Mathf.RoundToInt(Mathf.Clamp01(x) * 255f).ToString("X2"); }
     }
 }

@@ -65,7 +65,6 @@ namespace UnityEngine
     }
 
     public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
     public enum SystemLanguage { English = 10, Unknown = 42 }
 
     public static class Application
@@ -76,11 +75,8 @@ namespace UnityEngine
         public static string streamingAssetsPath { get { return Path.Combine(_dataPath, "StreamingAssets"); } }
         public static string persistentDataPath { get { return _persistentDataPath; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static bool isEditor { get { return false; } }
         public static string version { get { return "1.0.0"; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-        public static int targetFrameRate { get; set; } = -1;
         /// <summary>Set by Quit: the host stops running frames when it sees it.</summary>
         public static bool quitRequested { get; internal set; }
         public static void Quit() { quitRequested = true; Debug.Log("Application.Quit"); }
@@ -131,8 +127,6 @@ namespace UnityEngine
     {
         public static int width { get; internal set; } = 1080;
         public static int height { get; internal set; } = 1920;
-        /// <summary>The host's way to set the screen size.</summary>
-        public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; }
     }
 
     [Serializable]

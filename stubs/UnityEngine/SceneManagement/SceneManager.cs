@@ -16,7 +16,6 @@ namespace UnityEngine.SceneManagement
         internal static int _nextHandle;
         internal readonly int handle = ++_nextHandle;
         internal string name;
-        internal int buildIndex = -1;
         internal bool isLoaded;
     }
 
@@ -27,7 +26,6 @@ namespace UnityEngine.SceneManagement
         internal SceneData Data { get { return _data; } }
 
         public string name { get { return _data == null ? null : _data.name; } }
-        public int buildIndex { get { return _data == null ? -1 : _data.buildIndex; } }
         public bool isLoaded { get { return _data != null && _data.isLoaded; } }
         public bool IsValid() { return _data != null && _data.isLoaded; }
 
@@ -48,8 +46,6 @@ namespace UnityEngine.SceneManagement
     {
         /// <summary>The host hook: what a scene of that name holds is made by this action when it loads.</summary>
         public static Dictionary<string, Action> SceneBuilders = new Dictionary<string, Action>();
-        /// <summary>Optional: scene name -> build index (the order of the player's build list); others get -1.</summary>
-        public static Dictionary<string, int> BuildIndices = new Dictionary<string, int>();
 
         static readonly List<SceneData> _loaded = new List<SceneData>();
         static SceneData _active, _building;
@@ -61,7 +57,7 @@ namespace UnityEngine.SceneManagement
             _loaded.Clear();
             _building = null;
             DontDestroyScene = new SceneData { name = "DontDestroyOnLoad", isLoaded = true };
-            _active = new SceneData { name = "Main", buildIndex = 0, isLoaded = true };
+            _active = new SceneData { name = "Main", isLoaded = true };
             _loaded.Add(_active);
         }
 
@@ -96,7 +92,6 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single)
                 foreach (SceneData s in _loaded.ToArray()) Unload(s);
             var data = new SceneData { name = sceneName, isLoaded = true };
-            if (BuildIndices.TryGetValue(sceneName, out int index)) data.buildIndex = index;
             _loaded.Add(data);
             if (mode == LoadSceneMode.Single || _active == null) _active = data;
             if (SceneBuilders.TryGetValue(sceneName, out Action build) && build != null)
