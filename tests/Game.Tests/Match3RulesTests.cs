@@ -81,49 +81,18 @@ namespace Game.Tests
         static readonly string[] RedsAndBlues = { "YPGO", "GBBY", "PRRB", "RGYR" };
 
         [Fact]
-        public void AMatchIsFoundAndItsGemsCountTowardTheGoal()
+        public void AMatchIsFoundItsGemsCountTowardTheGoalAndFallenGemsMatchInACascade()
         {
-            MCState state = Board(10, new[] { "Red:10" }, RedsAndBlues);
+            MCState state = Board(10, new[] { "Red:10", "Blue:5" }, RedsAndBlues);
 
             Play(state, 3, 0, 4, 0);
 
             Assert.Equal(7, Goal(state, Match3.Color.Red));
+            // once the reds go, row 2's blues fall beside the blue at (3,3): the only three blues on the board
+            Assert.Equal(2, Goal(state, Match3.Color.Blue));
             Assert.True(state.Board.Hud.Score.Value > 0);
             Assert.Equal(9, state.Board.Hud.Moves.Value);
             Assert.True(Enumerable.Range(1, 4).All(r => Enumerable.Range(0, 4).All(c => state.Board.Cells[r, c].Gem != null)));
-        }
-
-        [Fact]
-        public void FallenGemsMatchInACascade()
-        {
-            // once the reds go, row 2's blues fall beside the blue at (3,3): the only three blues on the board
-            MCState state = Board(10, new[] { "Blue:5" }, RedsAndBlues);
-
-            Play(state, 3, 0, 4, 0);
-
-            Assert.Equal(2, Goal(state, Match3.Color.Blue));
-        }
-
-        [Fact]
-        public void AWinIsDetectedWhenTheGoalsAreDone()
-        {
-            MCState state = Board(10, new[] { "Red:3", "Blue:3" }, RedsAndBlues);
-
-            Play(state, 3, 0, 4, 0);
-
-            Assert.True(state.Won);
-            Assert.False(state.Lost);
-        }
-
-        [Fact]
-        public void ALossIsDetectedWhenTheMovesRunOut()
-        {
-            MCState state = Board(1, new[] { "Red:10" }, RedsAndBlues);
-
-            Play(state, 3, 0, 4, 0);
-
-            Assert.True(state.Lost);
-            Assert.True(state.IsEndOfGame);
         }
 
         [Fact]

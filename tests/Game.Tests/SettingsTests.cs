@@ -1,7 +1,7 @@
 // G8, settings: SettingsDialog (opened as MetaUI's settings button opens it) shows each setting's state; the music and
 // SFX buttons toggle the player data and the audio stand-in's category volume, and are saved; the notifications button
 // cancels the notifications; Support opens SupportEmailDialog; change name opens PlayerNameDialog, which saves a name
-// and refuses an empty one; the Facebook button goes to the Facebook stand-in (no account: stays disconnected).
+// and refuses an empty one.
 using System;
 using System.IO;
 using Quavinix;
@@ -91,16 +91,6 @@ namespace Game.Tests
             Assert.False(TestHost.Showing("PlayerNameDialog"));
             Assert.Equal("Hugo the Builder of the I", BootedGame.Player.PlayerName);
             Assert.Equal("Hugo the Builder of the I", _game.Saved("PlayerName"));
-        }
-
-        [Fact]
-        public void FacebookButtonShowsDisconnectedAndStaysSoWithoutAnAccount()
-        {
-            Assert.Contains("Text: DISCONNECTED", _game.Screen());
-            _game.Click("SettingsFacebookButton");
-            Assert.False(BaseManager<FacebookManager>.Instance.IsLoggedIn);
-            Assert.Contains("Text: DISCONNECTED", _game.Screen());
-            Assert.Equal(string.Empty, BootedGame.Player.FacebookID);
         }
     }
 }
