@@ -13,7 +13,7 @@
 //  - One move per frame; triggers wait in order. A move from A to B makes B current first, then calls every
 //    behaviour's OnStateExit(A), then OnStateEnter(B) (so code run by the exit of "Outro" sees "Idle_Out").
 //  - The StateMachineBehaviours are named by type in behaviourTypes (a prefab line naming one adds it); each animator
-//    makes its own instances. entryState, triggerStates and followStates can be set by prefab lines.
+//    makes its own instances, and new ones once its object has been deactivated (as Unity's do). entryState, triggerStates and followStates can be set by prefab lines.
 //  - A behaviour's serialized field set in the controller asset: a "Type.field=value" entry of behaviourFields (a
 //    prefab line, e.g. "behaviourFields: AnimationCallback.StateName=Outro"), applied to each new instance.
 //  - SetTrigger on an animator that is not active in the hierarchy is ignored (Unity's does nothing either).
@@ -68,6 +68,7 @@ namespace UnityEngine
 
         // ---- behaviours ----
         internal void AddBehaviourType(Type t) { behaviourTypes.Add(t.FullName); _behaviours = null; }
+        internal void DropBehaviours() { _behaviours = null; }
         List<StateMachineBehaviour> Behaviours
         {
             get

@@ -225,6 +225,7 @@ namespace UnityEngine
                     Disable(mb);
                     Coroutines.StopAll(mb);
                 }
+                else if (c is Animator animator) animator.DropBehaviours();
             foreach (Transform child in go._transform._children.ToArray())
                 if (!child._destroyed && child.gameObject._activeSelf) DeactivateTree(child.gameObject);
         }
