@@ -122,31 +122,30 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
 
+        // The object the call is made on is searched whatever its state; below it a child set inactive is skipped.
         static void CollectInChildren(GameObject go, Type type, bool includeInactive, List<Component> list)
         {
-            if (!includeInactive && !go.activeInHierarchy && !go._isTemplate) return;
-            if (!includeInactive && go._isTemplate && !go._activeSelf) return;
             list.AddRange(go.LiveComponents.Where(c => type.IsInstanceOfType(c)));
             foreach (Transform child in go._transform._children.ToArray())
-                if (!child._destroyed) CollectInChildren(child.gameObject, type, includeInactive, list);
+                if (!child._destroyed && (includeInactive || child.gameObject._activeSelf)) CollectInChildren(child.gameObject, type, includeInactive, list);
         }
 
         public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
-        public Component GetComponentInParent(Type type, bool includeInactive) { return GetComponentsInParent(type, includeInactive).FirstOrDefault(); }
-        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T), false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
+        public Component GetComponentInParent(Type type, bool includeInactive)
         {
-            var list = new List<Component>();
             for (Transform t = _transform; t != null; t = t.parent)
             {
                 GameObject go = t.gameObject;
                 if (includeInactive || go.activeInHierarchy || go._isTemplate)
-                    list.AddRange(go.LiveComponents.Where(c => type.IsInstanceOfType(c)));
+                {
+                    Component found = go.LiveComponents.FirstOrDefault(c => type.IsInstanceOfType(c));
+                    if (found != null) return found;
+                }
             }
-            return list.ToArray();
+            return null;
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray(); }
+        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T), false); }
+        public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
 
         /// <summary>A plain object named after the primitive, with a renderer and Unity's collider for that shape.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
