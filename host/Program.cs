@@ -17,6 +17,7 @@ public static class Host
 		{ "InterstitialLoadScene", new[] { "InterstitialLoadScreen" } },
 		{ "Match3", new[] { "Match3Player" } },
 		{ "Zone_1", new[] { "World_Anchor" } },
+		{ "Zone_2", new[] { "World_Anchor" } },
 		{ "BlankScene", new string[0] },
 	};
 

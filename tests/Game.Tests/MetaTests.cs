@@ -1,13 +1,14 @@
 // G4-G7, the meta game in Zone_1 as the program joins it: the first run (the intro sequence, FTUEComplete, the FTUE
 // step dialogs), tasks bought with crystals and their sequences (ActionHandler and the actions), conversations with
-// task banners, quests completed with their rewards; then the rules: a task unlocks its dependants, a quest completes
-// only when all its tasks do, too few crystals.
+// task banners, quests completed with their rewards, each board won once buying the zone through to the next zone;
+// then the rules: a task unlocks its dependants, a quest completes only when all its tasks do, too few crystals.
 using System;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Quavinix;
 using Quavinix.DecoratorMetaGame;
+using Quavinix.MatchThreeGame;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -283,7 +284,47 @@ namespace Game.Tests
             Assert.True(TestHost.RunUntil(MetaIdle));
             Assert.False(TestHost.Showing("QuestCompleteDialog"));
             Assert.Equal("quest_zone1_1", TestHost.Player.CurrentActiveQuestGUID);
-            Assert.Equal(6UL, Amount(InventoryDataModel.InventoryItemType.Crystals));
+            Assert.Equal(7UL, Amount(InventoryDataModel.InventoryItemType.Crystals));
+        }
+
+        [Fact]
+        public void G6_EachBoardWonOnceBuysTheZoneThroughAndTheLastQuestLoadsTheNextZone()
+        {
+            Seed(1, "\"1.0\"", "", name: "Ana");     // the quick-play board's crystal
+            StartAndPlay();
+            while (!TestHost.Player.HasCompletedBoard(TestHost.Player.CurrentActiveBoardGUID))
+            {
+                Assert.True(TestHost.RunUntil(MetaIdle));
+                Press("MetaPlayButton(Clone)");
+                PressWhenActive("LevelEntryPlayButton");
+                Assert.True(TestHost.RunUntil(() => Match3Player.Instance != null && Match3Player.Instance.State != null));
+                Match3Player.Instance.State.DevOnlyForceWin();
+                PressWhenActive("NextButton");
+            }
+            Assert.Equal(4UL, Amount(InventoryDataModel.InventoryItemType.Crystals));
+
+            // every subtask bought in turn (once the done task's chunk has gone), through its sequence, conversation and quest
+            Assert.True(TestHost.RunUntil(() =>
+            {
+                if (MetaIdle() && !TestHost.Showing("TaskDialog") && DecoratorMetaPlayer.Instance.Scene.Key == "Zone_1")
+                    Press("MetaTasksButton(Clone)");
+                else if (TestHost.Showing("TaskDialog") && TestHost.Player.PendingCompletedTaskUI.Count == 0)
+                    Press("TaskActionButton");
+                foreach (string name in new[] { "FullScreenButton", "PlayerNameOkayButton", "QuestCompleteDialog(Clone)" })
+                    if (Active(name) != null) Press(name);
+                return TestHost.SceneLoaded("Zone_2") && MetaIdle();
+            }, 30000));
+            Assert.Equal(0UL, Amount(InventoryDataModel.InventoryItemType.Crystals));
+            Assert.Equal(4, TestHost.Player.CompletedTasks.Values.Sum());
+            Assert.Equal("quest_zone2_1", TestHost.Player.CurrentActiveQuestGUID);
+            Assert.Equal("Zone_2", TestHost.Player.LastLoadedZone);
+
+            EngineHost.RunFrames(330);     // the save reaches the server; the next start boots into the new zone
+            TestHost.Quit();
+            TestHost.StartGame(_persistent, _server.Url);
+            Assert.True(TestHost.RunUntil(TestHost.AtIntro));
+            TestHost.FindObject<IntroSceneHandler>().PlayButton.onClick.Invoke();
+            Assert.True(TestHost.RunUntil(() => MetaIdle() && DecoratorMetaPlayer.Instance.Scene.Key == "Zone_2"));
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Game.Tests
             UIDialogManager.ShowDialog("ReplayDialog");
             EngineHost.RunFrames(2);
             ReplayLevelChunk[] rows = Rows();
-            Assert.Equal(new[] { "1", "2" }, rows.Select(r => r.LevelNumber.text));
+            Assert.Equal(new[] { "1", "2", "3", "4" }, rows.Select(r => r.LevelNumber.text));
             Assert.True(rows[1].StateAnimator.GetCurrentAnimatorStateInfo(0).IsName("Locked"));
             rows[1].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.False(UIDialogManager.IsDialogShowing("LevelEntryDialog"));

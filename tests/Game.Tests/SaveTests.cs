@@ -101,8 +101,8 @@ namespace Game.Tests
             Assert.Equal(UnityEngine.Application.version, player.ClientSaveDataVersion);
             Assert.True(player.CompletedBoards.ContainsKey("zone01-level01"));        // the first board counts as beaten
             Assert.Equal("zone01-level01", player.CurrentActiveBoardGUID);
-            Assert.Equal(1, player.CompletedTasks["1.0"]);                            // 2 crystals paid for subtask 0 (cost 1) only
-            Assert.Equal(1UL, player.TotalAmount(InventoryDataModel.InventoryItemType.Crystals));  // the one left over comes back
+            Assert.Equal(2, player.CompletedTasks["1.0"]);                            // 2 crystals paid for both subtasks (cost 1 each)
+            Assert.Equal(0UL, player.TotalAmount(InventoryDataModel.InventoryItemType.Crystals));  // none left over
             Assert.Equal("quest_zone1_1", player.CurrentActiveQuestGUID);
         }
     }
