@@ -1,7 +1,7 @@
 // G11, the store: StoreManager.Show (as MetaUI's coins and lives buttons call it) opens CombinedStoreDialog with a tab
-// per store context and the products of the store data; a coin product asks PurchaseConfirmDialog and OK spends the
-// coins and grants the product; a cash product goes through UnityIAPStoreBridge to the billing stand-in, which answers
-// unpaid, and PurchaseErrorDialog shows.
+// per store context and the products of the store data; a coin product asks PurchaseConfirmDialog (a new one for each
+// purchase, naming its product) and OK spends the coins and grants the product; a cash product goes through
+// UnityIAPStoreBridge to the billing stand-in, which answers unpaid, and PurchaseErrorDialog shows.
 using System;
 using System.IO;
 using System.Linq;
@@ -134,6 +134,13 @@ namespace Game.Tests
             _game.Click("PurchaseOkButton");
             Assert.False(TestHost.Showing("PurchaseConfirmDialog"));
             Assert.Equal(coins - 300, BootedGame.Player.TotalAmount(InventoryItemType.Coins));
+            Assert.Equal(3UL, BootedGame.Player.TotalAmount(InventoryItemType.Linear_Boost));
+
+            _game.Click("Radials");          // a second purchase asks about its own product, and buys it once
+            _game.Click("radial_boost_03(_1x2)");
+            Assert.Contains("Buy 3 Radial Boosts?", _game.Screen());
+            _game.Click("PurchaseOkButton");
+            Assert.Equal(3UL, BootedGame.Player.TotalAmount(InventoryItemType.Radial_Boost));
             Assert.Equal(3UL, BootedGame.Player.TotalAmount(InventoryItemType.Linear_Boost));
             Assert.Equal("3", _game.Saved("InventoryData.Linear_Boost._amount"));
         }
