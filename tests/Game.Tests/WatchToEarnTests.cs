@@ -1,6 +1,7 @@
 // G17, watch to earn: TaskDialog (as MetaUI's tasks button opens it) shows the watch-to-earn chunk while an ad may be
 // shown (WatchToEarnData: 3 ads, an hour apart); its Play button shows a rewarded ad through AdsManager and the ads
-// stand-in, and grants the ad's coins; the chunk is not offered again within the hour; the coins are kept.
+// stand-in, and grants the ad's coins, and the watched chunk hides; reopened, the dialog holds one chunk, and none
+// within the hour; the coins are kept.
 using System;
 using System.Linq;
 using Quavinix;
@@ -22,6 +23,15 @@ namespace Game.Tests
             get { return UnityEngine.Object.FindObjectsOfType<WatchToEarnView>().Any(v => v.PlayButton.gameObject.activeInHierarchy); }
         }
 
+        // closed and opened again (the chunks of its last showing go as it closes)
+        void Reopen()
+        {
+            UIDialogManager.CloseDialog("TaskDialog");
+            _game.RunUntil(() => !TestHost.Showing("TaskDialog"), 120);
+            UIDialogManager.ShowDialog("TaskDialog");
+            _game.Frames(2);
+        }
+
         [Fact]
         public void TheAdGrantsItsCoinsAndIsNotOfferedAgainWithinTheHour()
         {
@@ -33,19 +43,18 @@ namespace Game.Tests
 
             UIDialogManager.ShowDialog("TaskDialog");
             _game.Frames(2);
+            Reopen();
             Assert.True(TestHost.Showing("TaskDialog"));
-            Assert.True(ChunkShown);
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<WatchToEarnView>());
             Assert.Contains("CoinRewardText: 50", _game.Screen());
 
             _game.Click("WatchToEarnPlayButton");
             Assert.Equal(coins + 50, BootedGame.Player.TotalAmount(InventoryItemType.Coins));
             Assert.Equal(1, BootedGame.Player.AdsWatched);
-            Assert.False(ChunkShown);
+            _game.Frames(3);
+            Assert.DoesNotContain("CoinRewardText", _game.Screen());      // the watched chunk's Outro hides it
 
-            UIDialogManager.CloseDialog("TaskDialog");
-            _game.RunUntil(() => !TestHost.Showing("TaskDialog"), 120);
-            UIDialogManager.ShowDialog("TaskDialog");
-            _game.Frames(2);
+            Reopen();
             Assert.False(ChunkShown);
 
             _game.Restart();

@@ -19,6 +19,8 @@
 //  - SetTrigger on an animator that is not active in the hierarchy is ignored (Unity's does nothing either).
 //  - Clip events: a "State>Method" entry of stateEvents (a prefab line) calls Method on the object's behaviours
 //    (each that has it, as Unity's animation events do) when that state's clip completes, entries in order.
+//  - A state named in hideStates (a prefab line) has a clip that keys the object's "Is Active" off: when the clip
+//    completes, the object is set inactive.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,6 +39,7 @@ namespace UnityEngine
         public List<string> behaviourTypes = new List<string>();
         public List<string> stateEvents = new List<string>();
         public List<string> behaviourFields = new List<string>();
+        public List<string> hideStates = new List<string>();
         [SerializeField] RuntimeAnimatorController _controller;
 
         [NonSerialized] List<StateMachineBehaviour> _behaviours;
@@ -161,7 +164,9 @@ namespace UnityEngine
             {
                 _completes = false;
                 FireEvents(_current);
+                string done = _current;
                 Move(Lookup(followStates, _current) ?? entryState);
+                if (hideStates.Contains(done)) _gameObject.SetActive(false);
                 return;
             }
             if (Triggers.Count > 0)

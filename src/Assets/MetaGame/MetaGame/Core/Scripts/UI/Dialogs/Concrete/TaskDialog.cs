@@ -98,6 +98,7 @@ public class TaskDialog : OverlayUIDialog
         if (adsManager.CanShowAd(playerModel.AdsWatched, playerModel.AdWatchTimestamp))
         {
             WatchToEarnView newView = Instantiate(WatchToEarnPrefab, TaskContainer.transform).GetComponent<WatchToEarnView>();
+            _taskChunks.Add(newView.gameObject);
             newView.Initialize();
         }
     }
