@@ -1,7 +1,7 @@
 // G19, the debug menu (GlobalGameDataManager.Debug, set up at boot): DebugButton opens it on the General tab (the
-// zone's tasks, the inventory, the test levels of m3global/TestLevels); a test level's toggle and PlayLevelButton load
-// that board; SaveButton writes the inventory fields to the player data; the UI Dialogs tab (its rows are the
-// DebugMenuDialog of DebugMenuTabCampfire.cs) shows a dialog by its key and hides it again.
+// zone's tasks, the inventory, the test levels of m3global/TestLevels, shown only on that tab); a test level's toggle
+// and PlayLevelButton load that board; SaveButton writes the inventory fields to the player data; the UI Dialogs tab
+// (its rows are the DebugMenuDialog of DebugMenuTabCampfire.cs) shows a dialog by its key and hides it again.
 using System;
 using System.Linq;
 using Quavinix;
@@ -30,7 +30,10 @@ namespace Game.Tests
             Assert.True(MenuOpen);
             string screen = _game.Screen();
             Assert.Contains("Label: 1.0 - ", screen);
-            Assert.Contains("DebugTestLevelLabel: Level02 - BundleID 'm3bzone01'", screen);
+            Assert.Contains("Level02: Level02 - BundleID 'm3bzone01'", screen);
+            _game.Click("UIDialogsTabButton");
+            Assert.DoesNotContain("Label: 1.0 - ", _game.Screen());      // the General tab's objects show only on their tab
+            _game.Click("GeneralTabButton");
 
             _game.Click("Level02");
             _game.Click("PlayLevelButton");
@@ -44,8 +47,9 @@ namespace Game.Tests
         [Fact]
         public void GeneralTabSavesTheInventoryItShows()
         {
-            _game.Click("DebugButton");
             GeneralDebugTab general = GlobalGameDataManager.Instance.Debug.MenuTabs.OfType<GeneralDebugTab>().Single();
+            Assert.False(general.SaveButton.gameObject.activeInHierarchy);    // not before the menu shows the tab
+            _game.Click("DebugButton");
             Assert.Equal(BootedGame.Player.TotalAmount(InventoryItemType.Coins).ToString(), general.Coins.text);
 
             general.Coins.text = "5000";                         // as typed into the field
@@ -54,6 +58,8 @@ namespace Game.Tests
             Assert.Equal(5000UL, BootedGame.Player.TotalAmount(InventoryItemType.Coins));
             Assert.Equal(2UL, BootedGame.Player.TotalAmount(InventoryItemType.Lives));
             Assert.Equal("5000", _game.Saved("InventoryData.Coins._amount"));
+            _game.Click("DebugButton");
+            Assert.False(general.SaveButton.gameObject.activeInHierarchy);
         }
 
         [Fact]

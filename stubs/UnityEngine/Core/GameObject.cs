@@ -116,16 +116,17 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             var list = new List<Component>();
-            CollectInChildren(this, type, includeInactive, list);
+            CollectInChildren(this, type, includeInactive, list, true);
             return list.ToArray();
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
 
-        static void CollectInChildren(GameObject go, Type type, bool includeInactive, List<Component> list)
+        // the object the call is made on is searched whatever its active state; its inactive children only with includeInactive
+        static void CollectInChildren(GameObject go, Type type, bool includeInactive, List<Component> list, bool called = false)
         {
-            if (!includeInactive && !go.activeInHierarchy && !go._isTemplate) return;
-            if (!includeInactive && go._isTemplate && !go._activeSelf) return;
+            if (!called && !includeInactive && !go.activeInHierarchy && !go._isTemplate) return;
+            if (!called && !includeInactive && go._isTemplate && !go._activeSelf) return;
             list.AddRange(go.LiveComponents.Where(c => type.IsInstanceOfType(c)));
             foreach (Transform child in go._transform._children.ToArray())
                 if (!child._destroyed) CollectInChildren(child.gameObject, type, includeInactive, list);
