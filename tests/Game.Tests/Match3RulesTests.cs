@@ -138,5 +138,20 @@ namespace Game.Tests
             Assert.Equal("VertBomb", bombCell.Gem.Name);
             Assert.Contains(state.FindValidMoves().Moves, m => m.Style == ValidMove.MatchStyle.DoubleTap && m.First == bombCell.Coord);
         }
+
+        [Fact]
+        public void ADeadBoardIsShuffledToABoardWithAValidMove()
+        {
+            RandomService.Inst.Initialize(null, 1);
+            MCState state = Board(10, new[] { "Red:10" }, "RGBY", "BYRG", "RGBY", "BYRG");
+            Func<string> gems = () => string.Join(" ", state.Board.Cells.Cast<CellElement>().Select(c => c.Gem?.Name));
+            string before = gems();
+            Assert.Null(state.FindValidMoves().Moves);
+
+            state.Shuffle();
+
+            Assert.NotEqual(before, gems());
+            Assert.NotNull(state.FindValidMoves().Moves);
+        }
     }
 }

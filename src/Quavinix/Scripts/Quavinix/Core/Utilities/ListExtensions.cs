@@ -22,3 +22,17 @@ public static class ListExtensions
     }
 }
 }
+
+namespace Quavinix.MatchThreeGame {
+/// <summary>
+/// list helpers of the match-3 game: its files import System.Linq inside this namespace, so an extension here is
+/// found before System.Linq's Shuffle (which returns a shuffled copy)
+/// </summary>
+public static class ListExtensions
+{
+    public static void Shuffle<T>(this List<T> list)
+    {
+        Quavinix.ListExtensions.Shuffle(list);
+    }
+}
+}
