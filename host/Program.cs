@@ -122,6 +122,8 @@ public static class Host
 			else if (c is UnityEngine.UI.Text t) text = t.text;
 			if (text != null && c.gameObject.activeInHierarchy)
 				lines.Add(c.gameObject.name + ": " + text);
+			else if (c is SpriteRenderer && c.gameObject.activeInHierarchy)
+				lines.Add(c.transform.parent?.name + ": " + c.gameObject.name);
 		}
 		return string.Join(Environment.NewLine, lines);
 	}
