@@ -1,5 +1,5 @@
 // D1: the match-3 demo (HOST_APP=MatchThreeDemo): its root shows the board slots; a slot's button plays that board;
-// game over (here: quitting through the match-3 UI's quit confirmation) returns to the splash.
+// game over returns to the splash.
 using System;
 using System.Linq;
 using Quavinix.MatchThreeGame;
@@ -21,8 +21,14 @@ namespace Game.Tests
             try { IODirectory.Delete(_temp, true); } catch (Exception) { }
         }
 
-        [Fact]
-        public void SlotPlaysItsBoardAndGameOverReturnsToTheSplash()
+        // game over by quitting through the quit confirmation, by a loss (play on: no player to pay; close) or by a win
+        // (replay): each ends back at the splash, and nothing throws in the seconds after (the lose dialog's level entry
+        // of a playable board would come 3 s after its close)
+        [Theory]
+        [InlineData("quit")]
+        [InlineData("lost")]
+        [InlineData("won")]
+        public void SlotPlaysItsBoardAndGameOverReturnsToTheSplash(string end)
         {
             EngineHost.Reset(IOPath.Combine(Repo(), "Assets"), _temp);
             GameObject root = EngineHost.CreateSceneObjectFromPrefab(IOPath.Combine(Application.dataPath, "MatchThreeDemo.prefab"));
@@ -36,11 +42,29 @@ namespace Game.Tests
             Assert.Equal("Demo_Quick", Match3Player.Instance.State.Model.Name);
             Assert.False(demo.SplashRoot.activeSelf);
 
-            Match3Game.Click("OptionsButton");
-            EngineHost.RunFrames(60);
-            Match3Game.Click("RestartLevelButton");
-            Assert.True(UIDialogManager.IsDialogShowing("QuitConfirmationDialog"));
-            Match3Game.Click("ConfirmButton");
+            if (end == "quit")
+            {
+                Match3Game.Click("OptionsButton");
+                EngineHost.RunFrames(60);
+                Match3Game.Click("RestartLevelButton");
+                Assert.True(UIDialogManager.IsDialogShowing("QuitConfirmationDialog"));
+                Match3Game.Click("ConfirmButton");
+            }
+            else if (end == "lost")
+            {
+                Match3Player.Instance.State.DevOnlyForceLose();
+                Assert.True(EngineHost.RunUntil(() => UIDialogManager.IsDialogShowing("M3LoseDialog"), 600));
+                Match3Game.Click("PlayOnButton");
+                Match3Game.Click("LoseCloseButton");
+            }
+            else
+            {
+                Match3Player.Instance.State.DevOnlyForceWin();
+                Assert.True(EngineHost.RunUntil(() => UIDialogManager.IsDialogShowing("M3WinDialog"), 1200));
+                Match3Game.Click("ReplayButton");
+            }
+            EngineHost.RunFrames(300);
+            Assert.Empty(EngineHost.ErrorLog);
             Assert.Null(Match3Player.Instance);
             Assert.True(demo.SplashRoot.activeSelf);
             Assert.True(demo.MainCamera.enabled);

@@ -79,7 +79,7 @@ public class M3LoseDialog : OverlayUIDialog
 
 		Match3Player.Instance.OnGameOver();
 
-		if (_levelIndex < M3GlobalData.PlayableBoards.Count)
+		if (_levelIndex != -1 && _levelIndex < M3GlobalData.PlayableBoards.Count)
 		{
 			Updater.ExecuteDelayed(ShowLevelEntryDialog, 3);
 			var finale = UIDialogManager.GetLoadedDialog<M3FinaleHugo>("M3FinaleHugo");
@@ -97,7 +97,7 @@ public class M3LoseDialog : OverlayUIDialog
 
 	public void _onPurchaseContinue()
 	{
-		if (_continueProduct != null)
+		if (_continueProduct != null && PlayerDataManager.Instance != null)
 		{
 			var playerModel = (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).GetPlayerModel();
 

@@ -162,7 +162,11 @@ namespace Quavinix.MatchThreeGame
 
 		public void OnReplayPressed()
 		{
-			if (!hasHandledReplayPress)
+			if (_levelIndex == -1)
+			{
+				OnNextPressed();
+			}
+			else if (!hasHandledReplayPress)
 			{
 				hasHandledReplayPress = true;
 				_replay = true;
