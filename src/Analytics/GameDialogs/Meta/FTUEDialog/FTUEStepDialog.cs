@@ -70,7 +70,7 @@ namespace Quavinix
 				{
 					_stepNumber++;
 
-					if(_stepNumber < _model.StepsData.Count)
+					if(_model.StepsData != null && _stepNumber < _model.StepsData.Count)
 					{
 						isAnimating = true;
 						if(_model.StepsData[_stepNumber - 1].OnExitSFXKey != string.Empty)
