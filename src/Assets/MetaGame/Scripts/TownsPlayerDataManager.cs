@@ -366,7 +366,7 @@ namespace Quavinix
 		{
 			ulong totalNumInventoryBeforeDecrease = GetPlayerModel().TotalAmount (InventoryDataModel.InventoryItemType.Lives);
 
-			GetPlayerModel ().IncreaseAmount (InventoryDataModel.InventoryItemType.Lives, 1);	// regenerating lives will give up to max of 5
+			GetPlayerModel ().DecreaseAmount (InventoryDataModel.InventoryItemType.Lives, Convert.ToUInt64(numLives));	// remove the requested number of lives
 
 			ulong totalNumInventoryAfterDecrease = GetPlayerModel().TotalAmount (InventoryDataModel.InventoryItemType.Lives);
 
