@@ -348,6 +348,7 @@ public class MetaUIDialog : OverlayUIDialog {
 			AnimationCallback animWrapper = anim.GetBehaviour<AnimationCallback>();
 			if(animWrapper)
 			{
+				animWrapper.OnAnimationComplete -= OnActionComplete;
 				animWrapper.OnAnimationComplete += OnActionComplete;
 			}
 			anim.SetTrigger(animation == "Extend"?"Intro_Left":"Outro_Left");
