@@ -50,7 +50,7 @@ public class MoreLivesUIDialog : OverlayUIDialog
     int lives = (int) (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).GetPlayerModel().TotalAmount(InventoryDataModel.InventoryItemType.Lives);
     int heartOffset = 5;
     _livesNeededObject.SetActive(lives < heartOffset);
-    _fullLivesObject.SetActive(lives == heartOffset);
+    _fullLivesObject.SetActive(lives >= heartOffset);
     if (lives < heartOffset)
     {
       _header.SetText("Get More Lives!");
@@ -64,10 +64,11 @@ public class MoreLivesUIDialog : OverlayUIDialog
 
   public void Update()
   {
-    if (_endTime.Subtract(DateTime.Now).Seconds <= 0)
+    if (_endTime.Subtract(DateTime.Now).TotalSeconds <= 0)
     {
       _endTime = DateTime.Now.AddMinutes(_interval);
     }
+    UpdateLivesTimer();
   }
 
   public void UpdateLivesTimer()
