@@ -85,24 +85,29 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void OlderSaveIsMigratedAtBoot()
+        // the device's save as an older client left it; the server has no copy yet
+        void MigrateAtBoot(string version, JObject completedTasks)
         {
             using (var server = new GameServer())
             {
                 TestHost.StartGame(_persistent, server.Url);
                 Assert.True(TestHost.RunUntil(TestHost.AtIntro));
                 TestHost.Quit();
-                // the device's save as the 0.5 client left it; the server has no copy yet
                 JObject save = JObject.Parse(File.ReadAllText(SaveFile));
-                save["ClientSaveDataVersion"] = "0.5";
+                save["ClientSaveDataVersion"] = version;
                 save["CurrentTasks"] = new JArray("1.1");
-                save["CompletedTasks"] = new JObject { ["1.0"] = 2 };
+                save["CompletedTasks"] = completedTasks;
                 File.WriteAllText(SaveFile, save.ToString());
 
                 TestHost.StartGame(_persistent, server.Url);
                 Assert.True(TestHost.RunUntil(TestHost.AtIntro));
             }
+        }
+
+        [Fact]
+        public void OlderSaveIsMigratedAtBoot()
+        {
+            MigrateAtBoot("0.5", new JObject { ["1.0"] = 2 });
 
             HugoPlayerModel player = TestHost.Player;
             Assert.Equal(UnityEngine.Application.version, player.ClientSaveDataVersion);
@@ -111,6 +116,14 @@ namespace Game.Tests
             Assert.Equal(2, player.CompletedTasks["1.0"]);                            // 2 crystals paid for both subtasks (cost 1 each)
             Assert.Equal(0UL, player.TotalAmount(InventoryDataModel.InventoryItemType.Crystals));  // none left over
             Assert.Equal("quest_zone1_1", player.CurrentActiveQuestGUID);
+        }
+
+        [Fact]
+        public void V04SaveCountsEverySubtaskBeforeItsFurthestTask()
+        {
+            MigrateAtBoot("0.4", new JObject { ["1.1"] = 1 });      // 1.1 done: both subtasks of 1.0 come before it
+            Assert.Equal(2, TestHost.Player.CompletedTasks["1.0"]);
+            Assert.Equal(1, TestHost.Player.CompletedTasks["1.1"]);
         }
     }
 }

@@ -101,7 +101,7 @@ namespace Quavinix
 							int completionValue = MigrationData.LinearizedTasks.IndexOf(key) + 1;
 							if (completionValue > 0 && completionValue <= legacyDepth)
 							{
-								if(!player.CompletedTasks.ContainsKey(task.Key))
+								if(!player.CompletedTasks.ContainsKey(task.Key) || player.CompletedTasks[task.Key] <= j)
 								{
 									player.AddToCompletedTasks(task.Key, j);
 									MigrateScore(key, 3, 100);
@@ -221,6 +221,7 @@ namespace Quavinix
 					else
 					{
 						crystalsToReward = crystalsToReward + overflowCrystalPool;
+						break;
 					}
 				}
 				player.CompletedTasks[key] = depth;
