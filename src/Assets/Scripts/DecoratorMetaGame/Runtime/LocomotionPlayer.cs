@@ -229,7 +229,6 @@ public class LocomotionPlayer : MonoBehaviour
             float yOffset = curve.Evaluate(normalizedTime);
             agent.transform.position = Vector3.Lerp(startPos, endPos, normalizedTime) + yOffset * Vector3.up;
             normalizedTime += Time.deltaTime / duration;
-            transform.position = agent.nextPosition;
             agent.nextPosition = transform.position;
             yield return null;
         }
