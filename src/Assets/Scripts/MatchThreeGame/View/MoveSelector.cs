@@ -308,7 +308,7 @@ namespace Quavinix.MatchThreeGame
 		}
 		CellElement cell = State.Board.Cells[gem.Row,gem.Col];
 		
-		if (IsSwapInProgress || gem == null || cell.IsLocked || State.AreMovesRestricted)
+		if (IsLocked || IsSwapInProgress || gem == null || cell.IsLocked || State.AreMovesRestricted)
 		{
 			return;
 		}
@@ -329,10 +329,11 @@ namespace Quavinix.MatchThreeGame
 
 		_touchFocus = null;
 
-		if (State.Board.Cells[row1, col1].IsLocked || State.Board.Cells[row2, col2].IsLocked)
+		if (State.Board.Cells[row1, col1].IsLocked || (State.Board.IsOnBoard(row2, col2) && State.Board.Cells[row2, col2].IsLocked))
 		{
 			SetMovePhase(MovePhase.WaitingForTouch);
 			CheckEnableHint();
+			return;
 		}
 
 		bool row1HasGem = State.Board.HasSwappableGem(row1, col1);
