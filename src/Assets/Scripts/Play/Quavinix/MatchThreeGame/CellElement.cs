@@ -63,6 +63,8 @@ namespace Quavinix.MatchThreeGame
     {
       Data = clone.Data;
       Content = clone.Content;
+      CanSupplyGems = clone.CanSupplyGems;
+      CanAcceptGems = clone.CanAcceptGems;
     }
 
     public void Initialize()
