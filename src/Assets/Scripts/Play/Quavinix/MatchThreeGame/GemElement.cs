@@ -102,7 +102,6 @@ namespace Quavinix.MatchThreeGame
         {
           Chain = new BlockerElement(State, that.Chain);
           Chain.DestroyedEvent += OnBlockerDestroyed;
-          IsImmobilizedByChain = Chain.Mobility == Match3.MobilityModifier.Immobilize;
         }
 
         Chain.CopyData(that.Chain, this);
@@ -118,7 +117,6 @@ namespace Quavinix.MatchThreeGame
         {
           Box = new BlockerElement(State, that.Box);
           Box.DestroyedEvent += OnBlockerDestroyed;
-          IsImmobilizedByBox = Box.Mobility == Match3.MobilityModifier.Immobilize;
         }
 
         Box.CopyData(that.Box, this);
@@ -392,9 +390,9 @@ namespace Quavinix.MatchThreeGame
             if(MoveCompleteEvent != null)
             {
               MoveCompleteEvent(this);
-
-              State.NotifyGemSettled(this);
             }
+
+            State.NotifyGemSettled(this);
           }
           
           break;
