@@ -139,6 +139,8 @@ namespace Quavinix.MatchThreeGame
             Score.Value = that.Score.Value;
 			Moves.Value = that.Moves.Value;
 			Time.Value = that.Time.Value;
+			Stars.Value = that.Stars.Value;
+			_timeLeft = that._timeLeft;
 			for (int i = 0; i < GoalAmounts.Length; i++)
 			{
 				GoalAmounts[i].Value = that.GoalAmounts[i].Value;
