@@ -75,6 +75,7 @@ public class SequenceAction : BaseAction
             }
             for (; m_actionIndex < m_workingActions.Count; m_actionIndex++)
                 ProcessNextAction(m_workingActions[m_actionIndex]);
+            if (m_workingActions.Count == 0) OnActionComplete();
         }
         else if (m_actionIndex < m_workingActions.Count)
         {
@@ -121,6 +122,7 @@ public class SequenceAction : BaseAction
     {
         if (action != null)
         {
+            action.GetToggle().ChangedEvent -= Action_ChangedEvent;
             action.GetToggle().ChangedEvent += Action_ChangedEvent;
             action.PlayAction();
         }
