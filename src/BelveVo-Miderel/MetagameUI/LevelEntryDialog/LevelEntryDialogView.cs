@@ -129,7 +129,7 @@ public class LevelEntryDialogView : OverlayUIDialog
             argPlayer.DecreaseAmount(InventoryItemType.Linear_Boost, 1);
             for (int i = 0; i < 3; i++)
             {
-                int linearChoice = RandomService.Inst.Master.Next(0, 1);
+                int linearChoice = RandomService.Inst.Master.Next(0, 2);
 
                 if (linearChoice == 0)
                 {
