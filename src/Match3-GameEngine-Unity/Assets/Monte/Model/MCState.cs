@@ -513,7 +513,7 @@ namespace Quavinix.MatchThreeGame.Monte
 
             if (Board.ActiveDropperCount > 0)
             {
-                EvaluateConsumers();
+                changed = EvaluateConsumers() || changed;
             }
 
             return changed;
