@@ -76,8 +76,8 @@ namespace Quavinix.MatchThreeGame.Monte
                 moveList.MCSetMerges();
             }
 
-            int moveIndex = 0;
-            for (int i = 0; i < moveList.Moves.Count; ++i)
+            int moveIndex = -1;
+            for (int i = 0; moveList.Moves != null && i < moveList.Moves.Count; ++i)
             {
                 if (first.Row == moveList.Moves[i].First.Row && first.Col == moveList.Moves[i].First.Col
                             && second.Row == moveList.Moves[i].Second.Row && second.Col == moveList.Moves[i].Second.Col)
@@ -85,6 +85,11 @@ namespace Quavinix.MatchThreeGame.Monte
                     moveIndex = i;
                     break;
                 }
+            }
+
+            if (moveIndex < 0)
+            {
+                return false;
             }
 
             CurrState.logMove(moveList.Moves[moveIndex], "Move", FileInfo.Inst.GameLogHandle);
