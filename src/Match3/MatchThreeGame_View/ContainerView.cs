@@ -58,6 +58,7 @@ namespace Quavinix.MatchThreeGame
         protected override void InternalFactoryInitialize()
         {
             IsBoxImmobilized = false;
+            IsChainLocked = false;
 
             Blockers.transform.localPosition = new Vector3(0, 0, 0);
         }
