@@ -50,6 +50,12 @@ namespace Quavinix.MatchThreeGame
                         Digs[row, col].Dispose();
                         Digs[row, col] = null;
                     }
+
+                    if (Carpets != null && Carpets[row, col] != null)
+                    {
+                        Carpets[row, col].Dispose();
+                        Carpets[row, col] = null;
+                    }
                 }
             }
 
