@@ -139,7 +139,7 @@ namespace Quavinix.MatchThreeGame.Monte
 
         public override void Load(JObject node, string filePath, BoardModel model)
         {
-            _value = node["IncrementorValue"].ToObject<double>();
+            _value = ReadWeight(node, "IncrementorValue");
         }
 
         public override double Evaluate(MCState before, MCState after, ValidMove move)
