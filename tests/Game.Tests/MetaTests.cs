@@ -258,6 +258,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Rules_TheUpdateRewardShowsOnceAtTheStartNotAgainAfterASequence()
+        {
+            Seed(1, "\"1.0\"", "");
+            _server = new GameServer();
+            TestHost.StartGame(_persistent, _server.Url);
+            Assert.True(TestHost.RunUntil(TestHost.AtIntro));
+            TestHost.Player.OnUpdateCoinReward = 1000;
+            TestHost.FindObject<IntroSceneHandler>().PlayButton.onClick.Invoke();
+            Assert.True(TestHost.RunUntil(() => TestHost.Showing("UpdateRewardDialog")));
+            UIDialogManager.GetLoadedDialog<UpdateRewardDialog>().ClaimCoinsButton.onClick.Invoke();
+
+            Assert.True(TestHost.RunUntil(MetaIdle));
+            BuyAndPlay();
+            Assert.True(TestHost.RunUntil(MetaIdle));
+            Assert.False(TestHost.RunUntil(() => TestHost.Showing("UpdateRewardDialog"), 120));
+        }
+
+        [Fact]
         public void Rules_ATaskUnlocksItsDependantsAndAQuestCompletesOnlyWithAllItsTasks()
         {
             Seed(9, "\"1.0\"", "");

@@ -82,6 +82,7 @@ public class TaskManager : BaseManager<TaskManager>
 			{
 				GlobalGameDataManager.CampaignData.TryToShowDialogForTouchpoint( "meta_entry_with_no_sequence", dataManager.GetPlayerModel() );
 				GlobalGameDataManager.CampaignData.TryToShowDialogForTouchpoint( "meta_entry_any", dataManager.GetPlayerModel() );
+				hasPlayedFTUEInSequence = true;
 				OnFinalSequenceComplete();
 			}
 		}
@@ -252,6 +253,7 @@ public class TaskManager : BaseManager<TaskManager>
 		if(_showAwardCoinDialog)
 		{
 			UIDialogManager.ShowDialog("UpdateRewardDialog", model.OnUpdateCoinReward);
+			_showAwardCoinDialog = false;
 		}
 	}
 
@@ -356,7 +358,7 @@ public class TaskManager : BaseManager<TaskManager>
 				DecoratorMetaSubTaskModel subTask = task.GetLastCompletedSubTask();
 
 				logKey = pendingTask;
-				subTaskId = subTask.SubTask.SubTask;
+				subTaskId = subTask != null ? subTask.SubTask.SubTask : 0;
 			}
 
 			if(model.PendingCompletedQuestGUID != string.Empty)
