@@ -89,7 +89,7 @@ namespace Game.Tests
             DateTime start = DateTime.Now.AddSeconds(-1);
             try
             {
-                RunPlayer("TestingRoot", new[] { file });
+                RunPlayer("TestingRoot", new[] { "-regressionFile", file });
 
                 Assert.Empty(EngineHost.ErrorLog);
                 JObject json = JObject.Parse(IOFile.ReadAllText(results));

@@ -493,7 +493,9 @@ namespace Quavinix.MatchThreeGame.Monte {
 
                     // start at 1 to ignore first argument from terminal
                     for (var i = 1; i < args.Length; ++i) {
-                        regressionFiles.Add(args[i]);
+                        if (args[i] == "-regressionFile" && i + 1 < args.Length) {
+                            regressionFiles.Add(args[++i]);
+                        }
                     }
 
                 } catch (System.Exception e) {
