@@ -179,6 +179,8 @@ namespace Quavinix.MatchThreeGame.Monte{
                 throw new System.Exception("MCRecord.Delete(string): " + name + "does not exist");
             }
             _records.Remove(name);
+            _recordDimensions.Remove(name);
+            _recordDimensionSizes.Remove(name);
         }
         
         public void DeleteMap(string name){
@@ -327,7 +329,7 @@ namespace Quavinix.MatchThreeGame.Monte{
             int bucket = 0;
            
             for(int i = 0; i < keyList.Count; i++){
-                while(bucket < upperBounds.Length && keyList[i] > upperBounds[bucket]){
+                while(bucket < upperBounds.Length && keyList[i] >= upperBounds[bucket]){
                     bucket++;
                 }
                 aggregateData[bucket] += _mapRecords[mapRecordName][keyList[i]];
