@@ -14,6 +14,8 @@ namespace Quavinix.MatchThreeGame
 		{
 			_gem = null;
 			_blocker = null;
+			_triggered = false;
+			_unboxed = false;
 			if ( Parent != null )
 			{
 				Parent.RuidUnblockedEvent -= OnRuidTriggered;
