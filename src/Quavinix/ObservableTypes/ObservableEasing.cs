@@ -26,12 +26,12 @@ namespace Quavinix
         // CONSTRUCTOR
 
         /// <summary>
-        /// Private since all API uses static constructors. Note Envelope is set to Value & Default Duration.
+        /// Private since all API uses static constructors. Note Envelope is set to startValue, endValue & Default Duration.
         /// These params will change when using "SetNewEasingTarget".
         /// </summary>
         private ObservableEasing(EasingUtil.Type type, double startValue, double endValue, double defaultDuration)
         {
-            Envelope = new EasingUtil.Envelope(type, Value, Value, defaultDuration);
+            Envelope = new EasingUtil.Envelope(type, startValue, endValue, defaultDuration);
             CurrentTime = 0d;
             DefaultDuration = defaultDuration; // set Explicitly for setting Envelope.Duration in "SetNewEasingTarget"
             IsEasing = false;     // start static (user pending call "StartEasing")
@@ -64,7 +64,7 @@ namespace Quavinix
         /// </summary>
         /// <param name="startImmdiately">If startImmdiately is true then startEasing() is called</param>
         /// <returns></returns>
-        public ObservableEasing CreateOneOffEasment(EasingUtil.Type type, double startValue, double endValue, double duration, bool startImmdiately = false)
+        public static ObservableEasing CreateOneOffEasment(EasingUtil.Type type, double startValue, double endValue, double duration, bool startImmdiately = false)
         {
             ObservableEasing instance = new ObservableEasing(type, startValue, endValue, duration);
             if (startImmdiately)
