@@ -115,6 +115,8 @@ namespace Quavinix
             {
                 _actionsThisFrame.Add(list[i]);
             }
+            list.RemoveRange(0, count);
+            list.AddRange(_actionsThisFrame);
 
             for (int i = 0; i < _actionsThisFrame.Count; i++)
             {
