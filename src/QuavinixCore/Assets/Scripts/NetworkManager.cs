@@ -223,6 +223,9 @@ namespace Quavinix
             else
             {
                 Log.Show(Log.NETWORK_MANAGER_CHANNEL, "Failed to update user data, internet connection was unavailable", null);
+                var failedTask = new Task("RESTFailed", true);
+                failedTask.FinishedEvent += onComplete;
+                failedTask.Cancel();
             }
         }
 
