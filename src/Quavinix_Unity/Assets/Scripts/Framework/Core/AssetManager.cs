@@ -329,7 +329,10 @@ namespace Quavinix
                         internalBundle = AssetBundle.LoadFromFile(Path.Combine(Application.streamingAssetsPath, entry.FullBundleID));
                     }
 
-                    loadedStack.AssetBundles.Add(internalBundle);
+                    if (internalBundle != null)
+                    {
+                        loadedStack.AssetBundles.Add(internalBundle);
+                    }
                 }
             }
 
