@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Collections;
 using System.Collections.Generic;
@@ -236,6 +237,7 @@ namespace Quavinix
 
             // Open the file and deserialize it.
             var bf = new BinaryFormatter();
+            bf.Binder = new DeviceFileBinder(typeof(K));
             var file = File.Open(fullPath, FileMode.Open);
             K obj = (K)bf.Deserialize(file);
             file.Close();
@@ -420,6 +422,55 @@ namespace Quavinix
 
 
         // ----------------- HELPERS -----------------
+        private sealed class DeviceFileBinder : SerializationBinder
+        {
+            private readonly Type _rootType;
+
+            public DeviceFileBinder(Type rootType)
+            {
+                _rootType = rootType;
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !IsAllowed(type))
+                {
+                    throw new SerializationException("DataManager: Unexpected type in device file: " + typeName);
+                }
+                return type;
+            }
+
+            private bool IsAllowed(Type type)
+            {
+                if (type == _rootType || type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime))
+                {
+                    return true;
+                }
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                if (type.IsGenericType)
+                {
+                    foreach (var arg in type.GetGenericArguments())
+                    {
+                        if (!IsAllowed(arg))
+                        {
+                            return false;
+                        }
+                    }
+                    type = type.GetGenericTypeDefinition();
+                }
+                var core = typeof(object).Assembly;
+                if (type.Assembly == core)
+                {
+                    return type.Namespace == "System.Collections.Generic";
+                }
+                return type.Assembly == _rootType.Assembly || type.Assembly == typeof(DataManager).Assembly;
+            }
+        }
+
         public const string APP_CONFIG_NAME = "AppConfig";
         public const string DEPLOYMENT_PATH = "Deployment";
     }
