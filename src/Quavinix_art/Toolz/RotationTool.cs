@@ -14,10 +14,12 @@ namespace Quavinix
         [HideInInspector]
         public float maxSeconds;
         private float randomSecondsToRotate;
+        private float startTime;
 
         public void Start()
         {
             this.randomSecondsToRotate = Random.Range(this.minSeconds, this.maxSeconds);
+            this.startTime = Time.time;
         }
 
         public void Update()
@@ -28,7 +30,7 @@ namespace Quavinix
                 {
                     this.transform.Rotate((this.rotationDegrees * Time.deltaTime) / this.secondsToRotate);
                 }
-                else if (!this.looping && Time.time <= secondsToRotate)
+                else if (!this.looping && Time.time - this.startTime <= secondsToRotate)
                 {
                     this.transform.Rotate((this.rotationDegrees * Time.deltaTime) / this.secondsToRotate);
                 }
@@ -39,7 +41,7 @@ namespace Quavinix
                 {
                     this.transform.Rotate((this.rotationDegrees * Time.deltaTime) / this.randomSecondsToRotate);
                 }
-                else if (!this.looping && Time.time <= secondsToRotate)
+                else if (!this.looping && Time.time - this.startTime <= secondsToRotate)
                 {
                     this.transform.Rotate((this.rotationDegrees * Time.deltaTime) / this.randomSecondsToRotate);
                 }
