@@ -134,9 +134,12 @@ namespace Quavinix.MatchThreeGame
 			if (!_optionsVisible)
 			{
 				OptionButtonLayoutGroup.gameObject.SetActive(true);
-				Dev1Button.SetActive(false);
-				Dev2Button.SetActive(false);
-				Dev3Button.SetActive(false);
+				if(Dev1Button)
+					Dev1Button.SetActive(false);
+				if(Dev2Button)
+					Dev2Button.SetActive(false);
+				if(Dev3Button)
+					Dev3Button.SetActive(false);
 				LeanTween.value(0f, 1f, OptionButtonAnimationDuration)
 						.setOnUpdate((value) =>
 						{
