@@ -167,7 +167,7 @@ namespace Quavinix.MatchThreeGame {
                 result = MoveResult.CreateRainbowDetonation(gem2.Name, row2, col2, gem1.Data.Points);
             }
             else if (gem2.Data.IsRainbowBomb && !gem1.Data.IsRainbowBomb && gem1.Data.IsCompatibleWithRainbow) {
-                result = MoveResult.CreateRainbowDetonation(gem1.Name, row1, col1, gem1.Data.Points);
+                result = MoveResult.CreateRainbowDetonation(gem1.Name, row1, col1, gem2.Data.Points);
             }
             else if (gem1.IsBomb && gem2.IsBomb) {
                 RuleData rule = FindMergeRule(gem1.Color, gem2.Color);
