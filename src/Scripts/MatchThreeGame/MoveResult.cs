@@ -20,6 +20,7 @@ namespace Quavinix.MatchThreeGame {
             SpawnName = that.SpawnName;
             Color = that.Color;
             PointMultiplier = that.PointMultiplier;
+            RainbowTargetGemName = that.RainbowTargetGemName;
             Targets = new CellCoord[MAX_GEMS_IN_A_MATCH];
             TargetCount = that.TargetCount;
 
