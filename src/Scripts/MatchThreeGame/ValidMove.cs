@@ -39,7 +39,7 @@ namespace Quavinix.MatchThreeGame {
             else {
                 Style = MatchStyle.Combo;
                 Combo = result;
-                if (!Combo.IsBomb && Result.IsBomb) {
+                if (Combo.IsBomb && !Result.IsBomb) {
                     // Keep All bomb results in 'Result' for simplified processing
                     CellCoord tempCell = First;
                     First = Second;
