@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Quavinix
 {
@@ -58,7 +59,7 @@ namespace Quavinix
 
             float revenue = this.price / 100.0f;
 
-            eventData.Add("af_revenue", revenue.ToString("0.00"));
+            eventData.Add("af_revenue", revenue.ToString("0.00", CultureInfo.InvariantCulture));
             eventData.Add("af_content_id", packageid);
 
             string quantityPayload = "[";
@@ -191,7 +192,7 @@ namespace Quavinix
 
             float revenue = this.price / 100.0f;
 
-            eventData.Add("af_price", revenue.ToString("0.00"));
+            eventData.Add("af_price", revenue.ToString("0.00", CultureInfo.InvariantCulture));
             eventData.Add("af_content_id", packageid);
 
             string quantityPayload = "[";
