@@ -69,6 +69,9 @@ public class AppLoadScreen : MonoBehaviour
 
     private void PlayMaskIntro()
     {
+        _pendingProcesses++;
+        _animCallback = null;
+
         if (MaskAnimator != null)
         {
             _animCallback = MaskAnimator.GetBehaviour<AnimationCallback>();
@@ -82,12 +85,19 @@ public class AppLoadScreen : MonoBehaviour
             }
         }
 
-        _pendingProcesses++;
+        if (_animCallback == null)
+        {
+            _pendingProcesses++;
+            OnMaskIntroComplete();
+        }
     }
 
     private void OnMaskIntroComplete()
     {
-        _animCallback.OnAnimationComplete -= OnMaskIntroComplete;
+        if (_animCallback != null)
+        {
+            _animCallback.OnAnimationComplete -= OnMaskIntroComplete;
+        }
 
         totalTasks = _taskList.Count + 1;
 
