@@ -122,9 +122,16 @@ namespace Quavinix
 
             if (_webRequest.isHttpError)
             {
-                GetResponseData();
-                DataManager.ProcessRawData(Response.error);
-                Fail(Response.error.ToString());
+                try { GetResponseData(); } catch (Newtonsoft.Json.JsonException) { Response = null; }
+                if (Response != null && Response.error != null)
+                {
+                    DataManager.ProcessRawData(Response.error);
+                    Fail(Response.error.ToString());
+                }
+                else
+                {
+                    Fail(_webRequest.error);
+                }
             }
             else
             {
