@@ -203,6 +203,7 @@ public class UIDialogManager : BaseManager<UIDialogManager>
 		if (model == null)
 		{
 			Log.Error(Log.QUAVINIX_APP_CHANNEL, "Dialog Key not found: " + dialogKey, null);
+			return null;
 		}
 		return Instance.ShowDialog<OverlayUIDialog>(model, data);
 	}
@@ -217,6 +218,7 @@ public class UIDialogManager : BaseManager<UIDialogManager>
 		if (model == null)
 		{
 			Log.Error(Log.QUAVINIX_APP_CHANNEL, "Dialog Key not found: " + dialogKey, null);
+			return default(T);
 		}
 		return Instance.ShowDialog<T>(model, data);
 	}
@@ -224,6 +226,11 @@ public class UIDialogManager : BaseManager<UIDialogManager>
 	public T ShowDialog<T>(string dialogKey) where T : OverlayUIDialog
 	{
 		UIDialogModel model = GetDialogModel(dialogKey);
+		if (model == null)
+		{
+			Log.Error(Log.QUAVINIX_APP_CHANNEL, "Dialog Key not found: " + dialogKey, null);
+			return default(T);
+		}
 		return ShowDialog<T>(model, (object[]) null);
 	}
 
@@ -234,6 +241,11 @@ public class UIDialogManager : BaseManager<UIDialogManager>
 			return null;
 		}
 		UIDialogModel model = Instance.GetDialogModel(dialogKey);
+		if (model == null)
+		{
+			Log.Error(Log.QUAVINIX_APP_CHANNEL, "Dialog Key not found: " + dialogKey, null);
+			return null;
+		}
 		return Instance.ShowDialog<OverlayUIDialog>(model, null);
 	}
 
