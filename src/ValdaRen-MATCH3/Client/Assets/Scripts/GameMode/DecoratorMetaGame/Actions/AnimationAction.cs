@@ -29,7 +29,7 @@ public class AnimationAction: BaseAction
         }
 
         ZoneObjectView view = target.GetComponent<ZoneObjectView>();
-        Animator animator = view.Animator;
+        Animator animator = view != null ? view.Animator : null;
 
         if (animator != null)
         {
