@@ -33,7 +33,7 @@ public class MoveScaleRotateAction : BaseAction
 	{
         base.Internal_PlayAction();
         DecoratorMetaSceneSequenceMoveScaleRotateActionModel actionData = _data as DecoratorMetaSceneSequenceMoveScaleRotateActionModel;
-        if (endTargetGameObject == null && targetObject == null)
+        if (endTargetGameObject == null || targetObject == null)
         {
             OnActionComplete();
             return;
