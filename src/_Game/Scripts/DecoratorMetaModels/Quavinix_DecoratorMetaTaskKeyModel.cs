@@ -56,12 +56,13 @@ namespace Quavinix
 
 			public override bool Equals(object obj)
 			{
-				return base.Equals (obj);
+				DecoratorMetaTaskKeyModel other = obj as DecoratorMetaTaskKeyModel;
+				return !System.Object.ReferenceEquals(other, null) && Zone == other.Zone && Task == other.Task;
 			}
 
 			public override int GetHashCode()
 			{
-				return base.GetHashCode ();
+				unchecked { return Zone * 397 ^ Task; }
 			}
 		}
 	}
