@@ -23,6 +23,8 @@ public class DelayToggle : Toggle
 
 	public void StartDelay(System.Action callback) 
 	{
+		if (_updateAction != null)
+			Updater.RemoveAction( _updateAction );
 		_animDoneCallback = callback;
 		_currentTime = 0;
 		_updateAction = Updater.ExecuteUntilRemoved(OnUpdateDelay);
