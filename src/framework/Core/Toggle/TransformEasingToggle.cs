@@ -75,6 +75,10 @@ public class TransformEasingToggle : ActionToggle
 	{
 		_easeZBasedScale = true;
 		_oldPos = Target.position;
+		if (!_easeScale)
+		{
+			_oldScale = Target.localScale;
+		}
 		_deltaScalePerZ = deltaScalePerZ;
 	}
 	
@@ -159,7 +163,8 @@ public class TransformEasingToggle : ActionToggle
 		if (_easeZBasedScale && Target != null)
 		{
 			float multiplier = 1f + (_oldPos.z - Target.position.z) * _deltaScalePerZ;
-			Target.localScale = Target.localScale * multiplier;
+			Vector3 baseScale = _easeScale ? Target.localScale : _oldScale;
+			Target.localScale = baseScale * multiplier;
 		}
 		
 		// Apply rotation.
