@@ -48,7 +48,15 @@ namespace Quavinix
 			Profile.StartExecution(); // Dangerous: The timing is a little off here. But this is better than having a lot of wasted frames.
 			Status = TaskUtil.Status.Executing;
 			_pendingFinishingState = TaskUtil.FinishingState.Successful;
-			Updater.ExecuteNextFrame( CustomExecute );
+			Updater.ExecuteNextFrame( ExecuteIfStillExecuting );
+		}
+
+		private void ExecuteIfStillExecuting()
+		{
+			if ( Status == TaskUtil.Status.Executing )
+			{
+				CustomExecute();
+			}
 		}
 
 		public virtual void Cancel()
