@@ -149,7 +149,7 @@ namespace Quavinix
                     _depTasks[i].ProgressEvent += OnChildTaskProgress;
                 }
             }
-            _depComplete.ChangedEvent += OnDependeciesComplete; // event driven...
+            _depComplete.ChangedEvent += OnDependenciesComplete; // event driven...
         }
 
         protected void Unsubscribe()
@@ -161,7 +161,7 @@ namespace Quavinix
                     _depTasks[i].ProgressEvent -= OnChildTaskProgress;
                 }
             }
-            _depComplete.ChangedEvent -= OnDependeciesComplete;
+            _depComplete.ChangedEvent -= OnDependenciesComplete;
         }
 
         // event handler that is called by subtasks
@@ -173,7 +173,7 @@ namespace Quavinix
         /// <summary>
         /// Called when dependency toggles transition from false to true.
         /// </summary>
-        protected void OnDependeciesComplete( Toggle toggle )
+        protected void OnDependenciesComplete( Toggle toggle )
         {
             Profile.StartExecution();
             Status = TaskUtil.Status.Executing;

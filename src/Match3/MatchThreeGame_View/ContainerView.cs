@@ -35,7 +35,7 @@ namespace Quavinix.MatchThreeGame
 
             Box = Board.Parent.Factory.CreateBlockerView(Board, box, Blockers.transform);
             Box.BoxRevealContentsEvent += OnBoxRevealContents;
-            Box.BoxMobilizeContentsEvent += OnBoxMobilzeContents;
+            Box.BoxMobilizeContentsEvent += OnBoxMobilizeContents;
             Box.DestroyedEvent += OnBoxDestroyed;
             IsBoxImmobilized = true;
 
@@ -101,7 +101,7 @@ namespace Quavinix.MatchThreeGame
             }
         }
 
-        protected void OnBoxMobilzeContents(BlockerView blocker)
+        protected void OnBoxMobilizeContents(BlockerView blocker)
         {
             IsBoxImmobilized = false;
 

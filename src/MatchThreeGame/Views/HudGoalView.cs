@@ -18,19 +18,19 @@ namespace Quavinix.MatchThreeGame
         public float GemScale   { get; private set; }
 		public Image gemIcon;
 
-        private bool _worldCollectionCalulated = false;
-        private Vector3 _collectionWorldPostion = Vector3.zero;
+        private bool _worldCollectionCalculated = false;
+        private Vector3 _collectionWorldPosition = Vector3.zero;
 
-        public Vector3 CollectionWorldPostion 
+        public Vector3 CollectionWorldPosition 
         { 
             get 
             {
-                if( !_worldCollectionCalulated )
+                if( !_worldCollectionCalculated )
                 {
-                    _collectionWorldPostion = gemIcon.GetComponent<RectTransform>().TransformPoint(Vector3.zero);
-                    _worldCollectionCalulated = true;
+                    _collectionWorldPosition = gemIcon.GetComponent<RectTransform>().TransformPoint(Vector3.zero);
+                    _worldCollectionCalculated = true;
                 }
-                return _collectionWorldPostion;
+                return _collectionWorldPosition;
             } 
         }
 

@@ -15,7 +15,7 @@ namespace Quavinix.MatchThreeGame
         public HudState HudState              { get { return Parent.State.Board.Hud; } }
         public BoardModel Model                 { get { return Parent.State.Model; } }
 
-        public RectTransform HudTranform        { get; private set; }
+        public RectTransform HudTransform        { get; private set; }
 
         public HudGoalView[] Goals              { get; private set; }
         public Dictionary<int, HudGoalView> GoalByColor { get; private set; } // basic goals (collect gems, drop gems, destroy gems)
@@ -65,8 +65,8 @@ namespace Quavinix.MatchThreeGame
 
         public bool AtEndOfGame             { get; private set; }
         public float CoinGemScale           { get; private set; }
-        public Vector3 CoinCollectionWorldPostion       { get; private set; }
-        public Vector3 OneUpCollectionWorldPostion      { get; private set; }
+        public Vector3 CoinCollectionWorldPosition       { get; private set; }
+        public Vector3 OneUpCollectionWorldPosition      { get; private set; }
 
         private bool _isInteractive = false;
 
@@ -112,8 +112,8 @@ namespace Quavinix.MatchThreeGame
             Vector3 center = FinaleCoinIcon.GetComponent<RectTransform>().TransformPoint(Vector3.zero);
             CoinGemScale = FinaleCoinIcon.rectTransform.rect.width * Match3Data.Global.HudCoinScale;
 
-            CoinCollectionWorldPostion = center;
-            OneUpCollectionWorldPostion = MovesText.transform.TransformPoint(Vector3.zero);
+            CoinCollectionWorldPosition = center;
+            OneUpCollectionWorldPosition = MovesText.transform.TransformPoint(Vector3.zero);
 
 
             Goals = new HudGoalView[HudState.GoalCount];

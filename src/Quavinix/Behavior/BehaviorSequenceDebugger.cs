@@ -4,7 +4,7 @@ using UnityEngine.UI;
 public class SequenceTimelineDebugger : MonoBehaviour
 {
 public GameObject  sequenceDebuggerRootGO;
-public Text        sequnceListTextArea;
+public Text        sequenceListTextArea;
 private float      LastTaskSequenceStartTimestamp;
 public static      SequenceTimelineDebugger Instance;
 
@@ -15,7 +15,7 @@ void Start () {
 void Update () {
     if(ShouldToggleDisplay())
     {
-        sequnceListTextArea.text = string.Empty;
+        sequenceListTextArea.text = string.Empty;
         sequenceDebuggerRootGO.SetActive(!sequenceDebuggerRootGO.activeSelf);
     }
 }
@@ -53,7 +53,7 @@ public void LogActionInstance(BaseAction argAction)
 
         float deltaTime = Time.time - LastTaskSequenceStartTimestamp;
         string formattedString = string.Format("<color={0}>[{1}] {2}</color>   <  ", htmlColour, deltaTime.ToString("N2"), argAction._data.Key);
-        sequnceListTextArea.text = formattedString + sequnceListTextArea.text;
+        sequenceListTextArea.text = formattedString + sequenceListTextArea.text;
     }
 }
 }

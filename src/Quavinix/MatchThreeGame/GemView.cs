@@ -326,7 +326,7 @@ namespace Quavinix.MatchThreeGame
 			Animator.SetTrigger( TRIGGER_BOUNCE );
 		}
 
-		public void TriggerCollpase()
+		public void TriggerCollapse()
 		{
 			Animator.SetTrigger( TRIGGER_COLLAPSE );
 		}

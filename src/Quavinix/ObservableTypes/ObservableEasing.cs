@@ -16,7 +16,7 @@ namespace Quavinix
         /// <summary>
         /// Use constructor default when setting new Easing target over time...
         /// </summary>
-        public const double USE_DEFUALT_DURATION = -1d;
+        public const double USE_DEFAULT_DURATION = -1d;
 
         //
 
@@ -54,7 +54,7 @@ namespace Quavinix
         static private ObservableEasing CreateAccumulatorEasement(EasingUtil.Type type, double startValue, double defaultDuration)
         {
             ObservableEasing instance = new ObservableEasing(type, startValue, startValue, defaultDuration);
-            return instance; // if "startImmdiately", user should call "StartEasing()" to register Updater delegate...
+            return instance; // if "startImmediately", user should call "StartEasing()" to register Updater delegate...
         }
 
         // PUBLIC STATIC
@@ -62,12 +62,12 @@ namespace Quavinix
         /// <summary>
         /// Creates an instance that can interpolate from startValue to endValue over the duration. Note, this is a one-off easement ONLY...
         /// </summary>
-        /// <param name="startImmdiately">If startImmdiately is true then startEasing() is called</param>
+        /// <param name="startImmediately">If startImmediately is true then startEasing() is called</param>
         /// <returns></returns>
-        public static ObservableEasing CreateOneOffEasment(EasingUtil.Type type, double startValue, double endValue, double duration, bool startImmdiately = false)
+        public static ObservableEasing CreateOneOffEasement(EasingUtil.Type type, double startValue, double endValue, double duration, bool startImmediately = false)
         {
             ObservableEasing instance = new ObservableEasing(type, startValue, endValue, duration);
-            if (startImmdiately)
+            if (startImmediately)
                 instance.StartEasing();
             return instance;
         }
@@ -76,7 +76,7 @@ namespace Quavinix
         /// User call to set new endValue over duration, and to start easing. Interrupts current easing, 
         /// and reinitializes, and starts again...
         /// </summary>
-        public void SetNewEasingTarget(double endValue, double duration = USE_DEFUALT_DURATION, bool startImmdiately = true)
+        public void SetNewEasingTarget(double endValue, double duration = USE_DEFAULT_DURATION, bool startImmediately = true)
         {
             // interrupt, if we are already easing...
             if (IsEasing)
@@ -89,10 +89,10 @@ namespace Quavinix
             Envelope.StartValue = Envelope.EndValue;    // save it for next easement...
             CurrentTime = 0;       // reset Value
             Envelope.EndValue = endValue;   // set it... 
-            Envelope.Duration = duration == USE_DEFUALT_DURATION ? DefaultDuration : duration;   // set it only when set...
+            Envelope.Duration = duration == USE_DEFAULT_DURATION ? DefaultDuration : duration;   // set it only when set...
 
             //
-            if (startImmdiately)
+            if (startImmediately)
                 StartEasing();
         }
 

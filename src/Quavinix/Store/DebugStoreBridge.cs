@@ -52,17 +52,17 @@ public class DebugStoreBridge : IStorePlatformBridge
     }
     #endregion OnStoreInitializationFailed
 
-    #region OnStorePurcahseSuccess
-    public event Action<QuavinixIAPProduct> OnStorePurcahseSuccess;
+    #region OnStorePurchaseSuccess
+    public event Action<QuavinixIAPProduct> OnStorePurchaseSuccess;
 
     private void FireStorePurchaseSuccess(QuavinixIAPProduct argPurchaseEventArgs)
     {
-        if (OnStorePurcahseSuccess != null)
+        if (OnStorePurchaseSuccess != null)
         {
-            OnStorePurcahseSuccess(argPurchaseEventArgs);
+            OnStorePurchaseSuccess(argPurchaseEventArgs);
         }
     }
-    #endregion OnStorePurcahseSuccess
+    #endregion OnStorePurchaseSuccess
 
     #region OnStorePurchaseFailed
     public event Action<QuavinixIAPProduct, QuavinixIAPPurchaseFailureReason> OnStorePurchaseFailed;

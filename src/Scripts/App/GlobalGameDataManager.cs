@@ -144,8 +144,8 @@ public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
         }
 
         List<ITask> tasks = new List<ITask>();
-        ActionTask logingLevelStartTask = new ActionTask("Log Level Start Event", obj => { LogLevelStart(); obj.ExecutionComplete(true, string.Empty); }, true);
-        tasks.Add(logingLevelStartTask);
+        ActionTask loggingLevelStartTask = new ActionTask("Log Level Start Event", obj => { LogLevelStart(); obj.ExecutionComplete(true, string.Empty); }, true);
+        tasks.Add(loggingLevelStartTask);
         RestartMatch3Task restartTask = new RestartMatch3Task("Restart Match 3", _pendingPreGamePowerups);
         tasks.Add(restartTask);
 

@@ -18,7 +18,7 @@ namespace Quavinix.MatchThreeGame {
             for (int row = 0; row < state.Rows; row++) {
                 for (int col = 0; col < state.Columns; col++) {
                     if (state.HasSwappableGem(row, col)) {
-                        MoveResult doubleTapResult = CheckForToubleTap(state, row, col);
+                        MoveResult doubleTapResult = CheckForDoubleTap(state, row, col);
                         if (doubleTapResult != null) {
                             list.AddMove(ValidMove.CreateWithDoubleTap(doubleTapResult));
                         }
@@ -91,7 +91,7 @@ namespace Quavinix.MatchThreeGame {
         }
 
         public ValidMove EvaluateDynamicDoubleTap(BoardState state, int row, int col) {
-            MoveResult doubleTapResult = CheckForToubleTap(state, row, col);
+            MoveResult doubleTapResult = CheckForDoubleTap(state, row, col);
             if (doubleTapResult != null) {
                 return ValidMove.CreateWithDoubleTap(doubleTapResult);
             }
@@ -138,7 +138,7 @@ namespace Quavinix.MatchThreeGame {
         #endregion ...........................
 
         #region Double Taps
-        private MoveResult CheckForToubleTap(BoardState state, int row, int col) {
+        private MoveResult CheckForDoubleTap(BoardState state, int row, int col) {
             GemElement gem = state.TryGetGemAt(row, col);
             if ((gem != null) && gem.IsDoubleTappable() && (!state.Cells[row, col].IsLocked)) {
                 RuleData rule = FindRule(Match3.RulePattern.Singleton, (int)gem.Color);
@@ -378,7 +378,7 @@ namespace Quavinix.MatchThreeGame {
             }
             else {
                 for (int i = 0; i < result.TargetCount; i++) {
-                    if (HasDoubleAxesNieghbors(result, i)) {
+                    if (HasDoubleAxesNeighbors(result, i)) {
                         spawnRow = result.Targets[i].Row;
                         spawnCol = result.Targets[i].Col;
                         break;
@@ -417,7 +417,7 @@ namespace Quavinix.MatchThreeGame {
             return (dRow * dRow) + (dCol * dCol);
         }
 
-        private bool HasDoubleAxesNieghbors(MoveResult result, int index) {
+        private bool HasDoubleAxesNeighbors(MoveResult result, int index) {
             CellCoord current = result.Targets[index];
             CellCoord left = CellCoord.Create(current.Row, current.Col - 1);
             CellCoord right = CellCoord.Create(current.Row, current.Col + 1);

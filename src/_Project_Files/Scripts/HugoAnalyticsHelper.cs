@@ -147,7 +147,7 @@ public class HugoAnalyticsHelper
             Log.Error(Log.ANALYTICS_CHANNEL, "Install - Failed to send! user was null!");
             return;
         }
-        IntallEventPayload data = new IntallEventPayload();
+        InstallEventPayload data = new InstallEventPayload();
         PopulateGenericEventData(data, playerModel);
         data.platform = GetPlatformStringForAnalytics();
         data.appVersion = Application.version;

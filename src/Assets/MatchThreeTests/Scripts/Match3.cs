@@ -53,14 +53,14 @@ namespace Quavinix.MatchThreeGame
         {
             get
             {
-                if (_cellProportiesConverter == null)
-                    _cellProportiesConverter = new EnumFlagListHelper<CellProperties>();
-                return _cellProportiesConverter;
+                if (_cellPropertiesConverter == null)
+                    _cellPropertiesConverter = new EnumFlagListHelper<CellProperties>();
+                return _cellPropertiesConverter;
             }
         }
 
         static EnumFlagListHelper<Color> _colorConverter = null;
-        static EnumFlagListHelper<CellProperties> _cellProportiesConverter = null;
+        static EnumFlagListHelper<CellProperties> _cellPropertiesConverter = null;
 
         public static bool IsNormalBombEffect(GemEffect effect)
         {
@@ -105,13 +105,13 @@ namespace Quavinix.MatchThreeGame
         {
             get
             {
-                if (_gemProportiesConverter == null)
-                    _gemProportiesConverter = new EnumFlagListHelper<GemProperties>();
-                return _gemProportiesConverter;
+                if (_gemPropertiesConverter == null)
+                    _gemPropertiesConverter = new EnumFlagListHelper<GemProperties>();
+                return _gemPropertiesConverter;
             }
         }
 
-        static EnumFlagListHelper<GemProperties> _gemProportiesConverter = null;
+        static EnumFlagListHelper<GemProperties> _gemPropertiesConverter = null;
 
         [System.FlagsAttribute]
         public enum BlockerProperties
@@ -125,13 +125,13 @@ namespace Quavinix.MatchThreeGame
         {
             get
             {
-                if (_blockerProportiesConverter == null)
-                    _blockerProportiesConverter = new EnumFlagListHelper<BlockerProperties>();
-                return _blockerProportiesConverter;
+                if (_blockerPropertiesConverter == null)
+                    _blockerPropertiesConverter = new EnumFlagListHelper<BlockerProperties>();
+                return _blockerPropertiesConverter;
             }
         }
 
-        static EnumFlagListHelper<BlockerProperties> _blockerProportiesConverter = null;
+        static EnumFlagListHelper<BlockerProperties> _blockerPropertiesConverter = null;
 
         // pattern types
         public enum RulePattern { Linear3, Linear4, Linear5, LShape5, TShape5, TShape6, TShape7, TShape8, Cross5, Cross6,

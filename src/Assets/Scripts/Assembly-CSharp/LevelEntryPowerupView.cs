@@ -17,7 +17,7 @@ public class LevelEntryPowerupView : MonoBehaviour {
   private HugoPlayerModel playerModel;
   private HugoStoreManager.Context _context = HugoStoreManager.Context.Hearts;
 
-  private bool ButtonHasInventoryAsscociation {
+  private bool ButtonHasInventoryAssociation {
     get {
       return this.ItemType != InventoryDataModel.InventoryItemType.Misc && this._context != HugoStoreManager.Context.Bundles;
     }
@@ -26,7 +26,7 @@ public class LevelEntryPowerupView : MonoBehaviour {
   private ulong OwnedPowerupCount {
     get {
       ulong num = 0;
-      if (this.playerModel != null && this.ButtonHasInventoryAsscociation)
+      if (this.playerModel != null && this.ButtonHasInventoryAssociation)
         num = this.playerModel.TotalAmount(this.ItemType);
       return num;
     }

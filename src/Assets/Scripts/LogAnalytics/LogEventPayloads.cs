@@ -35,7 +35,7 @@ namespace Quavinix
 		}
 	}
 
-	public class IntallEventPayload : LogEventPayload 
+	public class InstallEventPayload : LogEventPayload 
 	{
 		public string platform;
 		public string appVersion;
@@ -45,7 +45,7 @@ namespace Quavinix
 		public string deviceOs;
 		public string language;
 
-		public IntallEventPayload()
+		public InstallEventPayload()
 		{
 		}
 

@@ -62,7 +62,7 @@ namespace Quavinix.MatchThreeGame
 
         public void NotifySequenceComplete()
         {
-            Parent.SyncronizeEffect(this);
+            Parent.SynchronizeEffect(this);
             _syncProcessed = true;
             CheckFinished();
         }

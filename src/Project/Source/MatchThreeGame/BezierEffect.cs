@@ -203,7 +203,7 @@ namespace Quavinix.MatchThreeGame
 				{
 					var p = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
 					P0 = new Vector3( p.x, p.y, -2.0f );
-					p = _hudGoal.CollectionWorldPostion;
+					p = _hudGoal.CollectionWorldPosition;
 					P3 = new Vector3( p.x, p.y, -2.0f );
 					break;
 				}
@@ -211,7 +211,7 @@ namespace Quavinix.MatchThreeGame
 				{
 					Vector3 p = _gem.transform.position;
 					P0 = new Vector3( p.x, p.y, -2.0f );
-					p = _hudGoal.CollectionWorldPostion;
+					p = _hudGoal.CollectionWorldPosition;
 					P3 = new Vector3( p.x, p.y, -2.0f );
 					break;
 				}
@@ -219,7 +219,7 @@ namespace Quavinix.MatchThreeGame
 				{
 					var p = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
 					P0 = new Vector3( p.x, p.y, -2.0f );
-					p = _widgetView.CollectionWorldPostion;
+					p = _widgetView.CollectionWorldPosition;
 					P3 = new Vector3( p.x, p.y, -2.0f );
 					break;
 				}
@@ -227,7 +227,7 @@ namespace Quavinix.MatchThreeGame
 				{
 					var p = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
 					P0 = new Vector3( p.x, p.y, -2.0f );
-					p = _hud.HudGoal1a.CollectionWorldPostion;
+					p = _hud.HudGoal1a.CollectionWorldPosition;
 					P3 = new Vector3( p.x, p.y, -2.0f );
 					break;
 				}
@@ -235,13 +235,13 @@ namespace Quavinix.MatchThreeGame
 				{
 					var p = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
 					P0 = new Vector3( p.x, p.y, -2.0f );
-					p = _hud.OneUpCollectionWorldPostion;
+					p = _hud.OneUpCollectionWorldPosition;
 					P3 = new Vector3( p.x, p.y, -2.0f );
 					break;
 				}
 				case EffectAction.FinaleBomb:
 				{
-					var p = _hud.OneUpCollectionWorldPostion;
+					var p = _hud.OneUpCollectionWorldPosition;
 					P0 = new Vector3( p.x, p.y, -2.0f );
 					p = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
 					P3 = new Vector3( p.x, p.y, -2.0f );

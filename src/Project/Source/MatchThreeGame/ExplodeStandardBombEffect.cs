@@ -22,7 +22,7 @@ namespace Quavinix.MatchThreeGame
 
 		protected void OnUnlockCell( GemView gem )
 		{
-			Parent.SyncronizeEffect( this );
+			Parent.SynchronizeEffect( this );
 			this._syncProcessed = true;
 
 			this.CheckFinished();

@@ -336,24 +336,24 @@ namespace Quavinix
 
         #endregion
 
-        public static void GET<T>(string endpoint, APITokenType argToken, int numReattmpets, Action<ITask> onComplete = null) where T : GenericResponse
+        public static void GET<T>(string endpoint, APITokenType argToken, int numReattempts, Action<ITask> onComplete = null) where T : GenericResponse
         {
-            BaseManager<NetworkManager>.Instance.CreateRestTask<T>(argToken, RESTRequestType.GET, endpoint, null, numReattmpets, onComplete);
+            BaseManager<NetworkManager>.Instance.CreateRestTask<T>(argToken, RESTRequestType.GET, endpoint, null, numReattempts, onComplete);
         }
 
-        public static void POST<T>(string endpoint, APITokenType argToken, string dataBlob, int numReattmpets, Action<ITask> onComplete = null) where T : GenericResponse
+        public static void POST<T>(string endpoint, APITokenType argToken, string dataBlob, int numReattempts, Action<ITask> onComplete = null) where T : GenericResponse
         {
-            BaseManager<NetworkManager>.Instance.CreateRestTask<T>(argToken, RESTRequestType.POST, endpoint, dataBlob, numReattmpets, onComplete);
+            BaseManager<NetworkManager>.Instance.CreateRestTask<T>(argToken, RESTRequestType.POST, endpoint, dataBlob, numReattempts, onComplete);
         }
 
-        public static void PUT<T>(string endpoint, APITokenType argToken, string dataBlob, int numReattmpets, Action<ITask> onComplete = null) where T : GenericResponse
+        public static void PUT<T>(string endpoint, APITokenType argToken, string dataBlob, int numReattempts, Action<ITask> onComplete = null) where T : GenericResponse
         {
-            BaseManager<NetworkManager>.Instance.CreateRestTask<T>(argToken, RESTRequestType.PUT, endpoint, dataBlob, numReattmpets, onComplete);
+            BaseManager<NetworkManager>.Instance.CreateRestTask<T>(argToken, RESTRequestType.PUT, endpoint, dataBlob, numReattempts, onComplete);
         }
 
-        public static void DELETE<T>(string endpoint, APITokenType argToken, int numReattmpets, Action<ITask> onComplete = null) where T : GenericResponse
+        public static void DELETE<T>(string endpoint, APITokenType argToken, int numReattempts, Action<ITask> onComplete = null) where T : GenericResponse
         {
-            BaseManager<NetworkManager>.Instance.CreateRestTask<T>(argToken, RESTRequestType.DELETE, endpoint, null, numReattmpets, onComplete);
+            BaseManager<NetworkManager>.Instance.CreateRestTask<T>(argToken, RESTRequestType.DELETE, endpoint, null, numReattempts, onComplete);
         }
 
         private void CreateRestTask<T>(APITokenType argTokenType, RESTRequestType type, string endpoint, string dataBlob, int argReattempts, Action<ITask> onComplete) where T : GenericResponse

@@ -7,7 +7,7 @@ public class FloatComparisonToggle : Toggle
 {
 	public ObservableValue<float> Observed { get; protected set; }
 
-	public Core.NumericComparision Comparison { get; protected set; }
+	public Core.NumericComparison Comparison { get; protected set; }
 
 	protected float _lowValue;
 	public float LowValue
@@ -23,17 +23,17 @@ public class FloatComparisonToggle : Toggle
 		set { _highValue = value; Evaluate(); }
 	}
 
-	public FloatComparisonToggle(ObservableValue<float> observed, Core.NumericComparision comparison, float target)
+	public FloatComparisonToggle(ObservableValue<float> observed, Core.NumericComparison comparison, float target)
 	{
 		Construct(observed, comparison, target, target);
 	}
 
-	public FloatComparisonToggle(ObservableValue<float> observed, Core.NumericComparision comparison, float low, float high)
+	public FloatComparisonToggle(ObservableValue<float> observed, Core.NumericComparison comparison, float low, float high)
 	{
 		Construct(observed, comparison, low, high);
 	}
 	
-	private void Construct(ObservableValue<float> observed, Core.NumericComparision comparison, float low, float high)
+	private void Construct(ObservableValue<float> observed, Core.NumericComparison comparison, float low, float high)
 	{
 		Observed = observed;
 		Comparison = comparison;
@@ -50,15 +50,15 @@ public class FloatComparisonToggle : Toggle
 		float value = Observed.Value;
 		switch (Comparison)
 		{
-			case Core.NumericComparision.Equal: 			Value = (value == LowValue); break;
-			case Core.NumericComparision.NotEqual: 			Value = (value != LowValue); break;
-			case Core.NumericComparision.Greater: 			Value = (value >  LowValue); break;
-			case Core.NumericComparision.GreaterOrEqual: 	Value = (value >= LowValue); break;
-			case Core.NumericComparision.Lesser: 			Value = (value <  LowValue); break;
-			case Core.NumericComparision.LesserOrEqual: 	Value = (value <= LowValue); break;
+			case Core.NumericComparison.Equal: 			Value = (value == LowValue); break;
+			case Core.NumericComparison.NotEqual: 			Value = (value != LowValue); break;
+			case Core.NumericComparison.Greater: 			Value = (value >  LowValue); break;
+			case Core.NumericComparison.GreaterOrEqual: 	Value = (value >= LowValue); break;
+			case Core.NumericComparison.Lesser: 			Value = (value <  LowValue); break;
+			case Core.NumericComparison.LesserOrEqual: 	Value = (value <= LowValue); break;
 
-			case Core.NumericComparision.BetweenInclusive: 	Value = (value >= LowValue && value <= HighValue); break;
-			case Core.NumericComparision.BetweenExclusive: 	Value = (value >  LowValue && value <  HighValue); break;
+			case Core.NumericComparison.BetweenInclusive: 	Value = (value >= LowValue && value <= HighValue); break;
+			case Core.NumericComparison.BetweenExclusive: 	Value = (value >  LowValue && value <  HighValue); break;
 		}
 	}
 

@@ -7,7 +7,7 @@ public class IntComparisonToggle : Toggle
 {
 	public ObservableValue<int> Observed { get; protected set; }
 
-	public Core.NumericComparision Comparison { get; protected set; }
+	public Core.NumericComparison Comparison { get; protected set; }
 
 	protected int _lowValue;
 	public int LowValue
@@ -23,17 +23,17 @@ public class IntComparisonToggle : Toggle
 		set { _highValue = value; Evaluate(); }
 	}
 
-	public IntComparisonToggle(ObservableValue<int> observed, Core.NumericComparision comparison, int target)
+	public IntComparisonToggle(ObservableValue<int> observed, Core.NumericComparison comparison, int target)
 	{
 		Construct(observed, comparison, target, target);
 	}
 
-	public IntComparisonToggle(ObservableValue<int> observed, Core.NumericComparision comparison, int low, int high)
+	public IntComparisonToggle(ObservableValue<int> observed, Core.NumericComparison comparison, int low, int high)
 	{
 		Construct(observed, comparison, low, high);
 	}
 	
-	private void Construct(ObservableValue<int> observed, Core.NumericComparision comparison, int low, int high)
+	private void Construct(ObservableValue<int> observed, Core.NumericComparison comparison, int low, int high)
 	{
 		Observed = observed;
 		Comparison = comparison;
@@ -50,15 +50,15 @@ public class IntComparisonToggle : Toggle
 		int value = Observed.Value;
 		switch (Comparison)
 		{
-			case Core.NumericComparision.Equal: 			Value = (value == LowValue); break;
-			case Core.NumericComparision.NotEqual: 			Value = (value != LowValue); break;
-			case Core.NumericComparision.Greater: 			Value = (value >  LowValue); break;
-			case Core.NumericComparision.GreaterOrEqual: 	Value = (value >= LowValue); break;
-			case Core.NumericComparision.Lesser: 			Value = (value <  LowValue); break;
-			case Core.NumericComparision.LesserOrEqual: 	Value = (value <= LowValue); break;
+			case Core.NumericComparison.Equal: 			Value = (value == LowValue); break;
+			case Core.NumericComparison.NotEqual: 			Value = (value != LowValue); break;
+			case Core.NumericComparison.Greater: 			Value = (value >  LowValue); break;
+			case Core.NumericComparison.GreaterOrEqual: 	Value = (value >= LowValue); break;
+			case Core.NumericComparison.Lesser: 			Value = (value <  LowValue); break;
+			case Core.NumericComparison.LesserOrEqual: 	Value = (value <= LowValue); break;
 
-			case Core.NumericComparision.BetweenInclusive: 	Value = (value >= LowValue && !(value > HighValue)); break;
-			case Core.NumericComparision.BetweenExclusive: 	Value = (value >  LowValue && value <  HighValue); break;
+			case Core.NumericComparison.BetweenInclusive: 	Value = (value >= LowValue && !(value > HighValue)); break;
+			case Core.NumericComparison.BetweenExclusive: 	Value = (value >  LowValue && value <  HighValue); break;
 		}
 	}
 

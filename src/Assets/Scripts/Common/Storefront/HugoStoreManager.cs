@@ -167,7 +167,7 @@ namespace Quavinix
 			}
 		}
 
-		void OnPurchaseItemCanceled(StoreProductModel prodcut)
+		void OnPurchaseItemCanceled(StoreProductModel product)
 		{
 			CleanUpconfirmationDialog();
 		}
@@ -371,14 +371,14 @@ namespace Quavinix
 		//-----------------------------------------------------------------------------
 		private void RegisterIapStoreListeners()
 		{
-			iapStoreBridge.OnStorePurcahseSuccess += HandleOnIapStorePurcahseSuccess;
+			iapStoreBridge.OnStorePurchaseSuccess += HandleOnIapStorePurchaseSuccess;
 			iapStoreBridge.OnStorePurchaseFailed += HandleOnIapStorePurchaseFailed;
 		}
 
 		//-----------------------------------------------------------------------------
 		private void DeregisterIapStoreListeners()
 		{
-			iapStoreBridge.OnStorePurcahseSuccess -= HandleOnIapStorePurcahseSuccess;
+			iapStoreBridge.OnStorePurchaseSuccess -= HandleOnIapStorePurchaseSuccess;
 			iapStoreBridge.OnStorePurchaseFailed -= HandleOnIapStorePurchaseFailed;
 		}
 
@@ -390,7 +390,7 @@ namespace Quavinix
 		}
 
 		//-----------------------------------------------------------------------------
-		void HandleOnIapStorePurcahseSuccess(QuavinixIAPProduct arg1)
+		void HandleOnIapStorePurchaseSuccess(QuavinixIAPProduct arg1)
 		{
 			UIDialogManager.ShowDialog("PurchaseSuccessDialog");
 

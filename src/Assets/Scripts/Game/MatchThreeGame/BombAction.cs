@@ -166,7 +166,7 @@ namespace Quavinix.MatchThreeGame
             types.AddRange(_chainedType);
         }
 
-        private void ProcessBomb(BombData bomb, bool supressAudio = false)
+        private void ProcessBomb(BombData bomb, bool suppressAudio = false)
         {
             int wave = AddBlastWave(bomb.State, bomb.Row, bomb.Col, 0.0f, bomb.Trigger);
             TryAddDig(bomb.State, bomb.Row, bomb.Col, 0.0f, wave);
@@ -174,19 +174,19 @@ namespace Quavinix.MatchThreeGame
             switch (bomb.Effect)
             {
                 case Match3.GemEffect.HorzBomb:
-                    ProcessHorzBomb(bomb, supressAudio);
+                    ProcessHorzBomb(bomb, suppressAudio);
                     break;
 
                 case Match3.GemEffect.VertBomb:
-                    ProcessVertBomb(bomb, supressAudio);
+                    ProcessVertBomb(bomb, suppressAudio);
                     break;
 
                 case Match3.GemEffect.RadialBomb:
-                    ProcessRadialBomb(bomb, supressAudio);
+                    ProcessRadialBomb(bomb, suppressAudio);
                     break;
 
                 case Match3.GemEffect.RainbowBomb:
-                    ProcessRainbowBomb(bomb, supressAudio);
+                    ProcessRainbowBomb(bomb, suppressAudio);
                     break;
 
                 case Match3.GemEffect.LinearLinear:
@@ -216,9 +216,9 @@ namespace Quavinix.MatchThreeGame
             }
         }
 
-        private void ProcessHorzBomb(BombData bomb, bool supressAudio = false)
+        private void ProcessHorzBomb(BombData bomb, bool suppressAudio = false)
         {
-            if (supressAudio == false)
+            if (suppressAudio == false)
             {
                 GenericAudioPlayer.PlaySFX("SFX_bomb_linear_generic");
             }
@@ -227,9 +227,9 @@ namespace Quavinix.MatchThreeGame
             ProcessLine(bomb, bomb.Row, bomb.Col, 0, 1);
         }
 
-        private void ProcessVertBomb(BombData bomb, bool supressAudio = false)
+        private void ProcessVertBomb(BombData bomb, bool suppressAudio = false)
         {
-            if (supressAudio == false)
+            if (suppressAudio == false)
             {
                 GenericAudioPlayer.PlaySFX("SFX_bomb_linear_generic");
             }
@@ -238,9 +238,9 @@ namespace Quavinix.MatchThreeGame
             ProcessLine(bomb, bomb.Row, bomb.Col, 1, 0);
         }
 
-        private void ProcessRadialBomb(BombData bomb, bool supressAudio = false)
+        private void ProcessRadialBomb(BombData bomb, bool suppressAudio = false)
         {
-            if (supressAudio == false)
+            if (suppressAudio == false)
             {
                 GenericAudioPlayer.PlaySFX("SFX_bomb_radial");
             }
@@ -264,9 +264,9 @@ namespace Quavinix.MatchThreeGame
             }
         }
 
-        private void ProcessRainbowBomb(BombData bomb, bool supressAudio = false)
+        private void ProcessRainbowBomb(BombData bomb, bool suppressAudio = false)
         {
-            if (supressAudio == false)
+            if (suppressAudio == false)
             {
                 GenericAudioPlayer.PlaySFX("SFX_bomb_rainbow");
             }
@@ -575,15 +575,15 @@ namespace Quavinix.MatchThreeGame
                 return;
             }
 
-            float propogationDelay = 0.0f;
+            float propagationDelay = 0.0f;
 
             if (row == bomb.Row)
             {
-                propogationDelay = Mathf.Abs(col - bomb.Col) * Match3Data.Global.BombPropogation;
+                propagationDelay = Mathf.Abs(col - bomb.Col) * Match3Data.Global.BombPropogation;
             }
             else if (col == bomb.Col)
             {
-                propogationDelay = Mathf.Abs(row - bomb.Row) * Match3Data.Global.BombPropogation;
+                propagationDelay = Mathf.Abs(row - bomb.Row) * Match3Data.Global.BombPropogation;
             }
             else
             {
@@ -592,15 +592,15 @@ namespace Quavinix.MatchThreeGame
 
                 if (dr > dc)
                 {
-                    propogationDelay = (dr + 0.4f * dc) * Match3Data.Global.BombPropogation;
+                    propagationDelay = (dr + 0.4f * dc) * Match3Data.Global.BombPropogation;
                 }
                 else
                 {
-                    propogationDelay = (dr * 0.4f + dc) * Match3Data.Global.BombPropogation;
+                    propagationDelay = (dr * 0.4f + dc) * Match3Data.Global.BombPropogation;
                 }
             }
 
-            int wave = AddBlastWave(bomb.State, row, col, propogationDelay, triggerRuid);
+            int wave = AddBlastWave(bomb.State, row, col, propagationDelay, triggerRuid);
 
             GemElement gem = cell.Gem;
             ActionElement action = null;
@@ -611,7 +611,7 @@ namespace Quavinix.MatchThreeGame
 
                 if (sourceHasCarpet)
                 {
-                    TryAddCarpet(bomb.State, row, col, propogationDelay, bomb.Trigger);
+                    TryAddCarpet(bomb.State, row, col, propagationDelay, bomb.Trigger);
                 }
                 return;
             }
@@ -630,7 +630,7 @@ namespace Quavinix.MatchThreeGame
 
                 if ((blocker != null) && (blocker.Type != Match3.BlockerType.Box) && sourceHasCarpet)
                 {
-                    TryAddCarpet(bomb.State, row, col, propogationDelay, bomb.Trigger);
+                    TryAddCarpet(bomb.State, row, col, propagationDelay, bomb.Trigger);
                 }
                 return;
             }
@@ -665,7 +665,7 @@ namespace Quavinix.MatchThreeGame
 
             if (sourceHasCarpet)
             {
-                TryAddCarpet(bomb.State, row, col, propogationDelay, bomb.Trigger);
+                TryAddCarpet(bomb.State, row, col, propagationDelay, bomb.Trigger);
             }
         }
 

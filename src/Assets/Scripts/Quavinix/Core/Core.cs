@@ -50,7 +50,7 @@ namespace Quavinix
         }
         
         // Equals, Not Equals, Greater, Lower, Between in Inclusive / Exclusive
-        public enum NumericComparision
+        public enum NumericComparison
         {
             Equal,
             NotEqual,

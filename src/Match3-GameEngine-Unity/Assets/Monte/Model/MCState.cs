@@ -446,7 +446,7 @@ namespace Quavinix.MatchThreeGame.Monte
                 for (int r = 0; r < action.ElementCount; ++r)
                 {
                     action.Elements[r].ProcessUnblocked(Board);
-                    action.Elements[r].ProcessSyncronization(Board);
+                    action.Elements[r].ProcessSynchronization(Board);
                     action.Elements[r].ProcessCompleted(Board);
                 }
             }

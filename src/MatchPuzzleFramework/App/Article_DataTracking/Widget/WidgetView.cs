@@ -27,31 +27,31 @@ namespace Quavinix.MatchThreeGame
 		public int				Color			{ get; private set; }
 		public bool 			CollectionInProgress { get; private set; }
 
-		protected Vector3		_collectionWorldPostion = Vector3.zero;
-		public Vector3 			CollectionWorldPostion {
+		protected Vector3		_collectionWorldPosition = Vector3.zero;
+		public Vector3 			CollectionWorldPosition {
 			get	{
 				if( !_collectionWorldPostionCalculated ) {
 					// Translate to screenspace, then the 2d z plane, then out to the world.
 					Vector3 iconPost	= View.Parent.Camera3D.WorldToScreenPoint( CollectionIcon.transform.position );
 					Vector3 worldPost	= View.Parent.Camera2D.ScreenToWorldPoint( iconPost );
-					_collectionWorldPostion = worldPost;
+					_collectionWorldPosition = worldPost;
 					_collectionWorldPostionCalculated = true;
 				}
-				return _collectionWorldPostion;
+				return _collectionWorldPosition;
 			}
 		}
 
-		protected Vector3		_spawnWorldPostion = Vector3.zero;
+		protected Vector3		_spawnWorldPosition = Vector3.zero;
 		public Vector3 			SpawnWorldPosition {
 			get	{
 				if( !_spawnWorldPostionCalculated ) {
 					// Translate to screenspace, then the 2d z plane, then out to the world.
 					Vector3 spawnPost	= View.Parent.Camera3D.WorldToScreenPoint( SpawnWorldAnchor.transform.position );
 					Vector3 worldPost	= View.Parent.Camera2D.ScreenToWorldPoint( spawnPost );
-					_spawnWorldPostion = worldPost;
+					_spawnWorldPosition = worldPost;
 					_spawnWorldPostionCalculated = true;
 				}
-				return _spawnWorldPostion;
+				return _spawnWorldPosition;
 			}
 		}
 

@@ -7,7 +7,7 @@ namespace Quavinix
     public class HugoApp : QuavinixApp
     {
         public AppLoadScreen LoadingScreen { get; private set; }
-        public override bool IsUitilityApplication { get{return false;} }
+        public override bool IsUtilityApplication { get{return false;} }
 
         public GameObject DebugMenuCanvas = null;
 

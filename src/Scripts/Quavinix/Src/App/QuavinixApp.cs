@@ -24,7 +24,7 @@ namespace Quavinix
         public IPushNotificationBridge localPushNotificationProvider;
 
         /// A utility application (a demo or tool root) runs without a player.
-        public virtual bool IsUitilityApplication { get { return true; } }
+        public virtual bool IsUtilityApplication { get { return true; } }
 
         private void Awake()
         {

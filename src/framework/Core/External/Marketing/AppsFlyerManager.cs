@@ -39,7 +39,7 @@ namespace Quavinix
 		/// Logs the event.
 		/// </summary>
 		/// <param name="payload">An instance of the event payload </param>
-		public static void LogEvent(AppFlyerPayload payload)
+		public static void LogEvent(AppsFlyerPayload payload)
 		{            
 			AppsFlyer.trackRichEvent(payload.GetEventName(),payload.GetEventData());
 		}

@@ -974,7 +974,7 @@ namespace Quavinix.MatchThreeGame {
 			}
 		}
 
-		public void ProcessSyncronization(BoardState state) {
+		public void ProcessSynchronization(BoardState state) {
 			switch(Action) {
 			case ActionType.ExplodeStandard:
 			case ActionType.ExplodeRainbow:

@@ -65,8 +65,8 @@ public class SequenceAction : BaseAction
     private void PlayNextAction()
     {
         DecoratorMetaSceneSequenceActionModel data = _data as DecoratorMetaSceneSequenceActionModel;
-        bool isParalell = data.isParallel;
-        if (isParalell)
+        bool isParallel = data.isParallel;
+        if (isParallel)
         {
             foreach (BaseAction a in m_workingActions) {
                 if (a != null) {

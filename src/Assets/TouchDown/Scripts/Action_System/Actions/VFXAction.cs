@@ -21,10 +21,10 @@ public class VFXAction : BaseAction
         {
             GameObject targetParent = DecoratorMetaPlayer.Instance.View.Factory.RequestCameraAnchorGoInstance(actionData.TargetAnchor);
 
-            GameObject spawnedObjet = UnityEngine.Object.Instantiate(targetObject, targetParent.transform.position, Quaternion.identity);
-            spawnedObjet.transform.SetParent(targetParent.transform);
+            GameObject spawnedObject = UnityEngine.Object.Instantiate(targetObject, targetParent.transform.position, Quaternion.identity);
+            spawnedObject.transform.SetParent(targetParent.transform);
 
-            _spawnedObject = spawnedObjet;
+            _spawnedObject = spawnedObject;
             _spawnedObject.SetActive(true);
 
             Updater.ExecuteDelayed(OnCleanupSpawnedObject, actionData.TimeToLive);

@@ -86,20 +86,20 @@ namespace Quavinix
         private const int MAX_CAPACITY = 32;
         private static Stack<UpdateableAction> _pool = new Stack<UpdateableAction>(STARTING_CAPACITY);
 
-        protected UpdateableAction(Action action, int exectionCount, float cycleTime, bool isLateUpdate = false)
-            : base(action, exectionCount, cycleTime, isLateUpdate)
+        protected UpdateableAction(Action action, int executionCount, float cycleTime, bool isLateUpdate = false)
+            : base(action, executionCount, cycleTime, isLateUpdate)
         {
         }
 
-        public static UpdateableAction Create(Action action, int exectionCount, float cycleTime, bool isLateUpdate = false)
+        public static UpdateableAction Create(Action action, int executionCount, float cycleTime, bool isLateUpdate = false)
         {
-            if (_pool.Count > 0 && !Updater.ProcesingAction)
+            if (_pool.Count > 0 && !Updater.ProcessingAction)
             {
                 UpdateableAction pooled = _pool.Pop();
-                pooled.Populate(action, exectionCount, cycleTime, isLateUpdate);
+                pooled.Populate(action, executionCount, cycleTime, isLateUpdate);
                 return pooled;
             }
-            return new UpdateableAction(action, exectionCount, cycleTime, isLateUpdate);
+            return new UpdateableAction(action, executionCount, cycleTime, isLateUpdate);
         }
 
         protected override void CustomDispose()
@@ -126,15 +126,15 @@ namespace Quavinix
     {
         protected P1 _param1;
 
-        protected UpdatableAction1(Action<P1> action, P1 param, int exectionCount, float cycleTime, bool isLateUpdate = false)
-            : base(action, exectionCount, cycleTime, isLateUpdate)
+        protected UpdatableAction1(Action<P1> action, P1 param, int executionCount, float cycleTime, bool isLateUpdate = false)
+            : base(action, executionCount, cycleTime, isLateUpdate)
         {
             _param1 = param;
         }
 
-        public static UpdatableAction1<P1> Create(Action<P1> action, P1 param, int exectionCount, float cycleTime, bool isLateUpdate = false)
+        public static UpdatableAction1<P1> Create(Action<P1> action, P1 param, int executionCount, float cycleTime, bool isLateUpdate = false)
         {
-            return new UpdatableAction1<P1>(action, param, exectionCount, cycleTime, isLateUpdate);
+            return new UpdatableAction1<P1>(action, param, executionCount, cycleTime, isLateUpdate);
         }
 
         protected override void Execute()
@@ -151,16 +151,16 @@ namespace Quavinix
         protected P1 _param1;
         protected P2 _param2;
 
-        protected UpdatableAction2(Action<P1, P2> action, P1 p1, P2 p2, int exectionCount, float cycleTime, bool isLateUpdate = false)
-            : base(action, exectionCount, cycleTime, isLateUpdate)
+        protected UpdatableAction2(Action<P1, P2> action, P1 p1, P2 p2, int executionCount, float cycleTime, bool isLateUpdate = false)
+            : base(action, executionCount, cycleTime, isLateUpdate)
         {
             _param1 = p1;
             _param2 = p2;
         }
 
-        public static UpdatableAction2<P1, P2> Create(Action<P1, P2> action, P1 param1, P2 param2, int exectionCount, float cycleTime, bool isLateUpdate = false)
+        public static UpdatableAction2<P1, P2> Create(Action<P1, P2> action, P1 param1, P2 param2, int executionCount, float cycleTime, bool isLateUpdate = false)
         {
-            return new UpdatableAction2<P1, P2>(action, param1, param2, exectionCount, cycleTime, isLateUpdate);
+            return new UpdatableAction2<P1, P2>(action, param1, param2, executionCount, cycleTime, isLateUpdate);
         }
 
         protected override void Execute()

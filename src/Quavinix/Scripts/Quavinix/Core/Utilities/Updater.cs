@@ -38,7 +38,7 @@ namespace Quavinix
 
 		public static bool Enabled{ get; set; }
 		
-		public static bool ProcesingAction{ get; protected set;}
+		public static bool ProcessingAction{ get; protected set;}
 		
 		/// <summary>
 		/// Initialize Updater with the given timeStyle and specified frame rate
@@ -108,7 +108,7 @@ namespace Quavinix
         {
             if (!Enabled || list.Count == 0) { return; }
 
-            ProcesingAction = true;  // this causes new actions to be created opposed to being reused from the pool
+            ProcessingAction = true;  // this causes new actions to be created opposed to being reused from the pool
 
             int count = (list.Count < MAX_ACTIONS_PER_FRAME) ? list.Count : MAX_ACTIONS_PER_FRAME;
             for (int i = 0; i < count; i++)
@@ -134,7 +134,7 @@ namespace Quavinix
             }
             _finishedActions.Clear();
 
-            ProcesingAction = false;
+            ProcessingAction = false;
         }
 
         /// <summary>
@@ -205,9 +205,9 @@ namespace Quavinix
 		/// and might wait for a few seconds depending on how many other actions are queued. The
 		/// total delay is : queue wait + expection time.
 		/// </summary>
-        static public UpdateableAction ExecuteCyclic(Action action, int exectionCount, float cycleTimeSec)
+        static public UpdateableAction ExecuteCyclic(Action action, int executionCount, float cycleTimeSec)
 		{
-            UpdateableAction wue = UpdateableAction.Create(action, exectionCount, cycleTimeSec);
+            UpdateableAction wue = UpdateableAction.Create(action, executionCount, cycleTimeSec);
             AddAction(wue);
             return wue;
 		}

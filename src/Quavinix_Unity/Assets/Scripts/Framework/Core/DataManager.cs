@@ -380,7 +380,7 @@ namespace Quavinix
             }
             else
             {
-                Instance.StartCoroutine(InternalUnoadSceneAsync(sceneName, completionCallback));
+                Instance.StartCoroutine(InternalUnloadSceneAsync(sceneName, completionCallback));
             }
         }
 
@@ -390,7 +390,7 @@ namespace Quavinix
         ///
         /// <param name="name">The name of the scene file to load.</param>
         /// <param name="completionCallback">Used when the scene file has an onload with a callback.</param>
-        protected static IEnumerator InternalUnoadSceneAsync(string name, Action completionCallback = null)
+        protected static IEnumerator InternalUnloadSceneAsync(string name, Action completionCallback = null)
         {
             AsyncOperation asyncUnload = SceneManager.UnloadSceneAsync(name);
 

@@ -4,9 +4,9 @@ using System.Globalization;
 namespace Quavinix
 {
     /// <summary>
-    /// Generic AppsFyler Event Type
+    /// Generic AppsFlyer Event Type
     /// </summary>
-    public class AppFlyerPayload : IAppFlyerStreamDeliverable
+    public class AppsFlyerPayload : IAppsFlyerStreamDeliverable
     {
         /// <summary>
         /// Gets the name of the event, for use by AppsFlyer.
@@ -31,9 +31,9 @@ namespace Quavinix
     }
 
     /// <summary>
-    /// AppsFyler Purchase Event
+    /// AppsFlyer Purchase Event
     /// </summary>
-    public class AFPurchasePayload : AppFlyerPayload
+    public class AFPurchasePayload : AppsFlyerPayload
     {
         public float price;
         public string packageid;
@@ -83,9 +83,9 @@ namespace Quavinix
     }
 
     /// <summary>
-    /// AppsFyler Level End Event
+    /// AppsFlyer Level End Event
     /// </summary>
-    public class AFLevelEndPayload : AppFlyerPayload
+    public class AFLevelEndPayload : AppsFlyerPayload
     {
         public int linearLevel;
         public int stars;
@@ -115,9 +115,9 @@ namespace Quavinix
     }
 
     /// <summary>
-    /// AppsFyler Redeem Event
+    /// AppsFlyer Redeem Event
     /// </summary>
-    public class AFRedeemPayload : AppFlyerPayload
+    public class AFRedeemPayload : AppsFlyerPayload
     {
         public string packageid;
         public string[] itemType;
@@ -164,9 +164,9 @@ namespace Quavinix
     }
 
     /// <summary>
-    /// AppsFyler Checkout Event
+    /// AppsFlyer Checkout Event
     /// </summary>
-    public class AFCheckoutPayload : AppFlyerPayload
+    public class AFCheckoutPayload : AppsFlyerPayload
     {
         public float price;
         public string packageid;

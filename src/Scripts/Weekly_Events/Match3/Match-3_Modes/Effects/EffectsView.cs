@@ -47,7 +47,7 @@ namespace Quavinix.MatchThreeGame
 
         // Data
         public event Action<int> RuidUnblockedEvent;
-        public event Action<int> RuidSyncronizationEvent;
+        public event Action<int> RuidSynchronizationEvent;
         public event Action<int> RuidCompletedEvent;
 
         // Rainbow sequecne particulars:
@@ -92,17 +92,17 @@ namespace Quavinix.MatchThreeGame
             }
         }
 
-        public void SyncronizeEffect(BaseEffect effect)
+        public void SynchronizeEffect(BaseEffect effect)
         {
             ActionElement element = effect.Element;
             if (element != null && State != null)
             {
-                element.ProcessSyncronization(State.Board);
+                element.ProcessSynchronization(State.Board);
             }
 
-            if (RuidSyncronizationEvent != null)
+            if (RuidSynchronizationEvent != null)
             {
-                RuidSyncronizationEvent(element.TargetRuid);
+                RuidSynchronizationEvent(element.TargetRuid);
             }
         }
 

@@ -25,7 +25,7 @@ namespace Quavinix.MatchThreeGame
         {
             _unblockProcessed = false;
             _destroyProcessed = false;
-            Parent.RuidSyncronizationEvent += this.OnRainbowSync;
+            Parent.RuidSynchronizationEvent += this.OnRainbowSync;
         }
 
         protected override void CustomProcess()
@@ -47,7 +47,7 @@ namespace Quavinix.MatchThreeGame
 
         protected void OnRainbowSync(int ruid)
         {
-            Parent.RuidSyncronizationEvent -= this.OnRainbowSync;
+            Parent.RuidSynchronizationEvent -= this.OnRainbowSync;
 
             Updater.ExecuteDelayed(this.OnExplode, Element.RainbowExplodeDelay);
         }
@@ -63,7 +63,7 @@ namespace Quavinix.MatchThreeGame
         protected void Unblock(GemView gem)
         {
             Parent.UnblockEffect(this);
-            Parent.SyncronizeEffect(this);
+            Parent.SynchronizeEffect(this);
             _unblockProcessed = true;
             CheckFinished();
         }

@@ -81,7 +81,7 @@ public class FunnelAnalyticsManager : MonoBehaviour
 	{
 		if(argHugoPlayer == null)
 		{
-			if(!QuavinixApp.Instance.IsUitilityApplication)
+			if(!QuavinixApp.Instance.IsUtilityApplication)
 				Debug.LogError("[Analytics] Tried to log Funnel events on a null / non-existing player");
 		}
 		else
@@ -115,7 +115,7 @@ public class FunnelAnalyticsManager : MonoBehaviour
 
 		if(argHugoPlayer == null)
 		{
-			if(!QuavinixApp.Instance.IsUitilityApplication)
+			if(!QuavinixApp.Instance.IsUtilityApplication)
 				Debug.LogError("[Analytics] Tried to log Purchase Funnel events on a null / non-existing player");
 		}
 		else

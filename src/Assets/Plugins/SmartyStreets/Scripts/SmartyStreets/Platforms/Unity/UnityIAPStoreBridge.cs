@@ -46,9 +46,9 @@ public class QuavinixIAPProduct
 
 public class QuavinixStoreEnumFactory
 {
-    public static QuavinixIAPPurchaseFailureReason ConvertEnum(PurchaseFailureReason argUntiyFailure)
+    public static QuavinixIAPPurchaseFailureReason ConvertEnum(PurchaseFailureReason argUnityFailure)
     {
-        switch (argUntiyFailure)
+        switch (argUnityFailure)
         {
             case PurchaseFailureReason.DuplicateTransaction:
                 return QuavinixIAPPurchaseFailureReason.DuplicateTransaction;
@@ -121,7 +121,7 @@ public class UnityIAPStoreBridge : MonoBehaviour, IStoreListener, IStorePlatform
     public event Action OnStoreInitializationSuccess;
     public event Action<QuavinixIAPStoreInitFailureReason> OnStoreInitializationFailed;
 
-    public event Action<QuavinixIAPProduct> OnStorePurcahseSuccess;
+    public event Action<QuavinixIAPProduct> OnStorePurchaseSuccess;
     public event Action<QuavinixIAPProduct, QuavinixIAPPurchaseFailureReason> OnStorePurchaseFailed;
 
     string cachedOriginalIAPPurchaseId;
@@ -309,9 +309,9 @@ public class UnityIAPStoreBridge : MonoBehaviour, IStoreListener, IStorePlatform
 
     void FireStorePurchaseSuccess(QuavinixIAPProduct argPurchaseEventArgs)
     {
-        if (OnStorePurcahseSuccess != null)
+        if (OnStorePurchaseSuccess != null)
         {
-            OnStorePurcahseSuccess(argPurchaseEventArgs);
+            OnStorePurchaseSuccess(argPurchaseEventArgs);
         }
     }
 

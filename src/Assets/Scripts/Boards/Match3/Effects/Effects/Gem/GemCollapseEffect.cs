@@ -67,7 +67,7 @@ namespace Quavinix.MatchThreeGame
             else
             {
                 Board.CellObjects[_gem.Row, _gem.Col].GetComponent<ContainerView>().TriggerHighlight();
-                _gem.TriggerCollpase();                
+                _gem.TriggerCollapse();                
 
                 // Create a transform easement so we can modify the position over time
                 _easement = new TransformEasingToggle(this.transform, Match3Data.Global.CollapseTravelTime, Match3Data.Global.CollapseEasing, _startAnimation);

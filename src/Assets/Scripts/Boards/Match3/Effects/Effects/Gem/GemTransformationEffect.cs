@@ -95,12 +95,12 @@ namespace Quavinix.MatchThreeGame
         private void OnSourceDestroyed(GemView gem)
         {
             _sourceUnblocked = true;
-            _dest = SpawnElementGem(OnSpawnUblocked, Element.SpawnEffect);
+            _dest = SpawnElementGem(OnSpawnUnblocked, Element.SpawnEffect);
             _dest.transform.localPosition = new UnityEngine.Vector3(_dest.transform.localPosition.x, _dest.transform.localPosition.y, -0.2f);
             CheckCompletion();
         }
 
-        private void OnSpawnUblocked(GemView gem)
+        private void OnSpawnUnblocked(GemView gem)
         {
             _destUnblocked = true;
             CheckCompletion();

@@ -56,7 +56,7 @@ namespace Quavinix.MatchThreeGame
 
         protected void OnUnlockCell(GemView gem)
         {
-            Parent.SyncronizeEffect(this);
+            Parent.SynchronizeEffect(this);
             _syncProcessed = true;
             CheckFinished();
         }

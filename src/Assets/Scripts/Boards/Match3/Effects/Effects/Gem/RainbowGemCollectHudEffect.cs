@@ -25,7 +25,7 @@ namespace Quavinix.MatchThreeGame
             _hudGoal = Parent.Parent.Hud.GoalByColor[(int)_gem.Data.Color];
             _hudGoal.NotifyCollectionStarted();
 
-            Parent.RuidSyncronizationEvent += OnRainbowSync;
+            Parent.RuidSynchronizationEvent += OnRainbowSync;
         }
 
         protected override void CustomProcess()
@@ -37,7 +37,7 @@ namespace Quavinix.MatchThreeGame
         {
             if (ruid != Element.TriggerRuid) return;
 
-            Parent.RuidSyncronizationEvent -= OnRainbowSync;
+            Parent.RuidSynchronizationEvent -= OnRainbowSync;
 
             _bezier = BezierEffect.CreateCollectToHud(Parent, Element.Row, Element.Col, OnComplete);
             Parent.StartVisualEffect(_bezier);

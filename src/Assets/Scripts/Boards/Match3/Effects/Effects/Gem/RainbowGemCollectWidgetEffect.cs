@@ -25,7 +25,7 @@ namespace Quavinix.MatchThreeGame
             _widgetView = Board.FindWidgetByColor((int)_gem.Gem.Color);
             _widgetView.NotifyCollectionStarted();
 
-            Parent.RuidSyncronizationEvent += OnRainbowSync;
+            Parent.RuidSynchronizationEvent += OnRainbowSync;
         }
 
         protected override void CustomProcess()
@@ -37,7 +37,7 @@ namespace Quavinix.MatchThreeGame
         {
             if (ruid != Element.TriggerRuid) return;
 
-            Parent.RuidSyncronizationEvent -= OnRainbowSync;
+            Parent.RuidSynchronizationEvent -= OnRainbowSync;
             
             _bezier = BezierEffect.CreateCollectToWidget(Parent, Element.Row, Element.Col, OnComplete);
             Parent.StartVisualEffect(_bezier);

@@ -12,7 +12,7 @@ namespace Quavinix.MatchThreeGame
             _unblockProcessed = false;
             _destroyProcessed = false;
 
-            Parent.RuidSyncronizationEvent += OnRainbowSync;
+            Parent.RuidSynchronizationEvent += OnRainbowSync;
         }
 
         protected override void CustomProcess()
@@ -24,7 +24,7 @@ namespace Quavinix.MatchThreeGame
         {
             if (ruid != Element.TriggerRuid) return;
 
-            Parent.RuidSyncronizationEvent -= OnRainbowSync;
+            Parent.RuidSynchronizationEvent -= OnRainbowSync;
 
             _gem.TriggerDestroyViaRainbow(OnDestroyCompleted);          
             Updater.ExecuteDelayed(Unblock, Match3Data.Global.DestroyUnblockTime);

@@ -128,7 +128,7 @@ namespace Quavinix.MatchThreeGame
             _collectionPosition = new TransformEasingToggle(transform, Match3Data.Global.RelicCollectTime, Match3Data.Global.RelicCollectionEasing, _startCollection);
 
             float scale = GoalView.GemScale / Board.Layout.BoardScale / Relic.Relic.Data.Height;
-            Vector3 goal = GoalView.CollectionWorldPostion;
+            Vector3 goal = GoalView.CollectionWorldPosition;
             goal.y = goal.y + (0.5f * scale);
             _collectionPosition.EaseWorldPosition(goal);
 

@@ -275,12 +275,12 @@ public class DailyBonusDialog : OverlayUIDialog
         }
     }
 
-    private IEnumerator MoveChest(DailyBonusChestButton argButtoToAnimate, Vector3 endPos, float initialDelay)
+    private IEnumerator MoveChest(DailyBonusChestButton argButtonToAnimate, Vector3 endPos, float initialDelay)
     {
 
         float currentTime = 0f;
 
-        Vector3 StartingPoint = argButtoToAnimate.transform.localPosition;
+        Vector3 StartingPoint = argButtonToAnimate.transform.localPosition;
         Vector3 EndingPoint = endPos;
         Vector3 DeltaPos = EndingPoint - StartingPoint;
 
@@ -297,7 +297,7 @@ public class DailyBonusDialog : OverlayUIDialog
             float percent = movementCurve.Evaluate(currentTime / chestMovementTime);
 
             Vector3 newPos = StartingPoint + DeltaPos * percent;
-            argButtoToAnimate.transform.localPosition = newPos;
+            argButtonToAnimate.transform.localPosition = newPos;
 
             currentTime += Time.deltaTime;
 

@@ -5,7 +5,7 @@ namespace Quavinix
     /// <summary>
     /// An event the AppsFlyerManager can hand to AppsFlyer: its name and its data.
     /// </summary>
-    public interface IAppFlyerStreamDeliverable
+    public interface IAppsFlyerStreamDeliverable
     {
         string GetEventName();
 
