@@ -7,7 +7,6 @@ using Quavinix;
 using Quavinix.MatchThreeGame;
 
 using Hashtable = System.Collections.Hashtable;
-using Match3 = Quavinix.MatchThreeGame.Match3State;
 using Match3Player = Quavinix.MatchThreeGame.Match3Player;
 using Match3Color = Quavinix.MatchThreeGame.Match3.Color;
 
@@ -231,7 +230,7 @@ public class HugoAnalyticsHelper
     #endregion
 
     #region level game end
-    public static void LogLevelEnd(Match3 argMatch3State, HugoPlayerModel argPlayerModel, Match3Player.GameResults argGameResult)
+    public static void LogLevelEnd(Match3State argMatch3State, HugoPlayerModel argPlayerModel, Match3Player.GameResults argGameResult)
     {
         if (argMatch3State == null || argPlayerModel == null)
         {

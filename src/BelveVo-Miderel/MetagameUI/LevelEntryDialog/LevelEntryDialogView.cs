@@ -151,8 +151,8 @@ public class LevelEntryDialogView : OverlayUIDialog
     {
         HugoPlayerModel player = (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).GetPlayerModel();
 
-        int taskIndex = (int)data[0];
-        string guid  = GlobalGameDataManager.M3GlobalData.FindPlayableBoardGuid( taskIndex );
+        int boardIndex = (int)data[0];
+        string guid  = GlobalGameDataManager.M3GlobalData.FindPlayableBoardGuid( boardIndex );
         Match3GlobalModel.BoardInfo boardInfo = GlobalGameDataManager.M3GlobalData.FindBoardInfo(guid);
 
         if (boardInfo == null)
@@ -244,7 +244,7 @@ public class LevelEntryDialogView : OverlayUIDialog
         }
 
         if (LevelNumber != null)
-            LevelNumber.text = (taskIndex + 1).ToString();
+            LevelNumber.text = (boardIndex + 1).ToString();
 
         GlobalGameDataManager.PlayNextStepFTUEDialog(TasksFTUEStep);
     }

@@ -253,15 +253,15 @@ namespace Quavinix.MatchThreeGame.Monte
 			Array.Sort(alteredMoveRatings, origIndices);
 			//  find in the appropriate percentile
 
-			int noise = _topLevelParams.SkillPercentile;
+			int percentile = _topLevelParams.SkillPercentile;
 			if (_topLevelParams.SkillNoise != 0)
 			{
-				noise = UnityEngine.Random.Range(_topLevelParams.SkillPercentile - _topLevelParams.SkillNoise / 2,
+				percentile = UnityEngine.Random.Range(_topLevelParams.SkillPercentile - _topLevelParams.SkillNoise / 2,
 					_topLevelParams.SkillPercentile + _topLevelParams.SkillNoise / 2);
 
 			}
 
-			int actualIdx = findActualIdxStandardMethod(origIndices, noise);
+			int actualIdx = findActualIdxStandardMethod(origIndices, percentile);
 			Logger.Inst.DebugWrite("Chosen Move Index: " + actualIdx + "\n",
 								   FileInfo.Inst.StratLogHandle);
 			state.logMove(moveList.Moves[actualIdx], "Chosen Move ", FileInfo.Inst.StratLogHandle);

@@ -34,9 +34,9 @@ public class PendingCompletedTaskUIModelConverter : JsonConverter
 			if (dictionaryItem is string) {
 				converted.Add ( dictionaryItem as string );
 			} else {
-				JToken tokenValue = ((JObject)dictionaryItem) ["Key"];
-				JToken tokenKey = tokenValue ["TaskID"];
-				string keyString = string.Format("{0}",tokenKey ["Key"]);
+				JToken keyToken = ((JObject)dictionaryItem) ["Key"];
+				JToken taskIdToken = keyToken ["TaskID"];
+				string keyString = string.Format("{0}",taskIdToken ["Key"]);
 				converted.Add ( keyString );
 			}
 		}

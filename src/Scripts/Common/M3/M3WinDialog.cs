@@ -59,10 +59,10 @@ namespace Quavinix.MatchThreeGame
 
 			int completedScore = hudState.Score.Value;
 			int prevScore = 0;
-			HugoPlayerDataManager playerView = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
-			if (playerView != null && playerView.GetPlayerModel().CompletedBoards.ContainsKey(hudState.Model.GUID))
+			HugoPlayerDataManager playerDataManager = BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager;
+			if (playerDataManager != null && playerDataManager.GetPlayerModel().CompletedBoards.ContainsKey(hudState.Model.GUID))
 			{
-				prevScore = playerView.GetPlayerModel().CompletedBoards[hudState.Model.GUID].Score;
+				prevScore = playerDataManager.GetPlayerModel().CompletedBoards[hudState.Model.GUID].Score;
 			}
 
 			int[] starRequirements = new[]

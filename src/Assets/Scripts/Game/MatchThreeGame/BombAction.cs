@@ -70,17 +70,17 @@ namespace Quavinix.MatchThreeGame
 
         public void EvaluateSlingShot(BoardState state, SlingshotAction action)
         {
-            var bombAction = state.TryGetGemAt(action.BombCoord.Row, action.BombCoord.Col);
+            var bombGem = state.TryGetGemAt(action.BombCoord.Row, action.BombCoord.Col);
 
-            if (bombAction.Data.IsBasicBomb)
+            if (bombGem.Data.IsBasicBomb)
             {
-                BombData bomb = new BombData(state, bombAction.Data.Effect, action.BombCoord.Row, action.BombCoord.Col, bombAction.Ruid);
+                BombData bomb = new BombData(state, bombGem.Data.Effect, action.BombCoord.Row, action.BombCoord.Col, bombGem.Ruid);
                 ProcessBomb(bomb);
             }
-            else if (bombAction.Data.IsRainbowBomb)
+            else if (bombGem.Data.IsRainbowBomb)
             {
                 Match3.Color targetColor = state.FindMaxUnblockedColor();
-                BombData bomb = new BombData(state, bombAction.Data.Effect, action.BombCoord.Row, action.BombCoord.Col, bombAction.Ruid, Match3Data.GemByColor[targetColor].Name);
+                BombData bomb = new BombData(state, bombGem.Data.Effect, action.BombCoord.Row, action.BombCoord.Col, bombGem.Ruid, Match3Data.GemByColor[targetColor].Name);
                 ProcessBomb(bomb);
             }
         }

@@ -88,8 +88,8 @@ namespace Quavinix.MatchThreeGame
 			AmountShowing						= 0;
 
 			// Update visuals
-			GemData	color 						= Match3Data.Gems[Widget.InstanceData.Goal.Name];
-			Color								= ( int )color.Color;
+			GemData	gemData 						= Match3Data.Gems[Widget.InstanceData.Goal.Name];
+			Color								= ( int )gemData.Color;
 			_progress							= 0f;
 
 			GemData goalGem 													= null;

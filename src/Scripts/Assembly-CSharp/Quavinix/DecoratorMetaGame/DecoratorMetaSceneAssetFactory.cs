@@ -25,11 +25,11 @@ namespace Quavinix.DecoratorMetaGame
 
         public static DecoratorMetaSceneAssetFactory Create(DecoratorMetaSceneView parent)
         {
-            var go = ObjectUtil.CreateObjectWithComponent<DecoratorMetaSceneAssetFactory>("AssetFactory", parent.transform);
+            var factory = ObjectUtil.CreateObjectWithComponent<DecoratorMetaSceneAssetFactory>("AssetFactory", parent.transform);
 
-            go.Construct(parent);
+            factory.Construct(parent);
 
-            return go;
+            return factory;
         }
 
         private void Construct(DecoratorMetaSceneView parent)

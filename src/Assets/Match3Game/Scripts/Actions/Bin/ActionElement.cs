@@ -713,8 +713,8 @@ namespace Quavinix.MatchThreeGame {
 															   Match3.GemEffect effect,
 															   int  		triggerRuid) 
 		{
-			var blocker = state.Cells[row, col];
-			var gem = blocker.Gem;
+			var cell = state.Cells[row, col];
+			var gem = cell.Gem;
 
 			gem.MarkAsPendingDestruction();
 			state.Cells[row,col].LockForSpawning();

@@ -34,13 +34,13 @@ public class FunnelAnalyticsManager : MonoBehaviour
 	public static float GetTimestampForTimedFunnelEvent(string funnelEventName)
 	{
 		// Assume the worst...
-		float timeElapsed = -1.0f;
+		float startTimestamp = -1.0f;
 
 		// Is there a timestamp, perchance?  Woohoo!
 		if (timedFunnelEventStartTimestamps.ContainsKey(funnelEventName))
-			timeElapsed = timedFunnelEventStartTimestamps[funnelEventName];
+			startTimestamp = timedFunnelEventStartTimestamps[funnelEventName];
 
-		return timeElapsed;
+		return startTimestamp;
 	}
 
 	// If you have an event which you've logged a start-timestamp for
@@ -49,15 +49,15 @@ public class FunnelAnalyticsManager : MonoBehaviour
 	// and log it as a funnel event.
 	public static void FinalizeTimedFunnelEvent(string funnelEventName)
 	{
-		float timeElapsed = -1.0f;
+		float startTimestamp = -1.0f;
 
 		// Is there a timestamp, perchance?  Woohoo!
 		if (timedFunnelEventStartTimestamps.ContainsKey(funnelEventName))
-			timeElapsed = Time.time - timedFunnelEventStartTimestamps[funnelEventName];
+			startTimestamp = Time.time - timedFunnelEventStartTimestamps[funnelEventName];
 
-		if (timeElapsed >= 0.0f)
+		if (startTimestamp >= 0.0f)
 		{
-			FireFunnelEvent(funnelEventName, FUNNEL_PAYLOAD_NAME_TIME_ELAPSED, timeElapsed.ToString());
+			FireFunnelEvent(funnelEventName, FUNNEL_PAYLOAD_NAME_TIME_ELAPSED, startTimestamp.ToString());
 		}
 		else
 		{

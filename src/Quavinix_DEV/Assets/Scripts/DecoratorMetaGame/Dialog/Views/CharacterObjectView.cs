@@ -70,10 +70,10 @@ namespace Quavinix.DecoratorMetaGame
         {
             AnimationClip anmClip = null;
 
-            string bundleHash = "meta" + DecoratorMetaPlayer.Instance.Scene.Key.Replace("_", string.Empty).ToLower();
-            if (anmClip == null && assetKey != string.Empty && AssetManager.DoesBundleContainAsset(bundleHash, assetKey))
+            string sceneBundleId = "meta" + DecoratorMetaPlayer.Instance.Scene.Key.Replace("_", string.Empty).ToLower();
+            if (anmClip == null && assetKey != string.Empty && AssetManager.DoesBundleContainAsset(sceneBundleId, assetKey))
             {
-                anmClip = AssetManager.LoadAsset<AnimationClip>(bundleHash, assetKey);
+                anmClip = AssetManager.LoadAsset<AnimationClip>(sceneBundleId, assetKey);
             }
 
             if (anmClip == null && assetKey != string.Empty)
