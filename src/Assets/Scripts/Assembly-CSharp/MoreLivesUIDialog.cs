@@ -48,10 +48,10 @@ public class MoreLivesUIDialog : OverlayUIDialog
   {
     _endTime = DateTime.Now.AddMinutes(_interval);
     int lives = (int) (BaseManager<PlayerDataManager>.Instance as HugoPlayerDataManager).GetPlayerModel().TotalAmount(InventoryDataModel.InventoryItemType.Lives);
-    int heartOffset = 5;
-    _livesNeededObject.SetActive(lives < heartOffset);
-    _fullLivesObject.SetActive(lives >= heartOffset);
-    if (lives < heartOffset)
+    int maxLives = HugoPlayerModel.NUM_MAX_LIVES;
+    _livesNeededObject.SetActive(lives < maxLives);
+    _fullLivesObject.SetActive(lives >= maxLives);
+    if (lives < maxLives)
     {
       _header.SetText("Get More Lives!");
     }

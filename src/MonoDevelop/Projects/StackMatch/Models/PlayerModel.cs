@@ -70,25 +70,25 @@ namespace Quavinix
             crystals._type = InventoryDataModel.InventoryItemType.Crystals;
             InventoryData.Add(InventoryDataModel.InventoryItemType.Crystals, crystals);
 
-            InventoryDataModel radialGames = new InventoryDataModel();
-            radialGames._type = InventoryDataModel.InventoryItemType.Radial_Boost;
-            InventoryData.Add(InventoryDataModel.InventoryItemType.Radial_Boost, radialGames);
+            InventoryDataModel radialBoosts = new InventoryDataModel();
+            radialBoosts._type = InventoryDataModel.InventoryItemType.Radial_Boost;
+            InventoryData.Add(InventoryDataModel.InventoryItemType.Radial_Boost, radialBoosts);
 
-            InventoryDataModel rainbowGames = new InventoryDataModel();
-            rainbowGames._type = InventoryDataModel.InventoryItemType.Rainbow_Boost;
-            InventoryData.Add(InventoryDataModel.InventoryItemType.Rainbow_Boost, rainbowGames);
+            InventoryDataModel rainbowBoosts = new InventoryDataModel();
+            rainbowBoosts._type = InventoryDataModel.InventoryItemType.Rainbow_Boost;
+            InventoryData.Add(InventoryDataModel.InventoryItemType.Rainbow_Boost, rainbowBoosts);
 
-            InventoryDataModel linearGames = new InventoryDataModel();
-            linearGames._type = InventoryDataModel.InventoryItemType.Linear_Boost;
-            InventoryData.Add(InventoryDataModel.InventoryItemType.Linear_Boost, linearGames);
+            InventoryDataModel linearBoosts = new InventoryDataModel();
+            linearBoosts._type = InventoryDataModel.InventoryItemType.Linear_Boost;
+            InventoryData.Add(InventoryDataModel.InventoryItemType.Linear_Boost, linearBoosts);
 
-            InventoryDataModel slingshotGames = new InventoryDataModel();
-            slingshotGames._type = InventoryDataModel.InventoryItemType.Slingshot_Boost;
-            InventoryData.Add(InventoryDataModel.InventoryItemType.Slingshot_Boost, slingshotGames);
+            InventoryDataModel slingshotBoosts = new InventoryDataModel();
+            slingshotBoosts._type = InventoryDataModel.InventoryItemType.Slingshot_Boost;
+            InventoryData.Add(InventoryDataModel.InventoryItemType.Slingshot_Boost, slingshotBoosts);
 
-            InventoryDataModel shuffleGames = new InventoryDataModel();
-            shuffleGames._type = InventoryDataModel.InventoryItemType.Shuffle_Boost;
-            InventoryData.Add(InventoryDataModel.InventoryItemType.Shuffle_Boost, shuffleGames);
+            InventoryDataModel shuffleBoosts = new InventoryDataModel();
+            shuffleBoosts._type = InventoryDataModel.InventoryItemType.Shuffle_Boost;
+            InventoryData.Add(InventoryDataModel.InventoryItemType.Shuffle_Boost, shuffleBoosts);
         }
 
         [JsonConverter(typeof(TaskSubtaskConverter))]

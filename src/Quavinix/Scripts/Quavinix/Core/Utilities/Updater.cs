@@ -84,7 +84,7 @@ namespace Quavinix
 		public void Reset()
 		{
 			Uninitialize();
-			Initialize(ChronoStyle.Unlimited, 0.016666668f);
+			Initialize(ChronoStyle.Unlimited, DEFAULT_TIME_THRESHOLD_SEC);
 		}
 		
         /// <summary>
