@@ -114,15 +114,15 @@ public class UIDialogManager : BaseManager<UIDialogManager>
 		GameObject inactiveDialog = null;
 		if (dialog.Type == UIDialogModel.DialogType._2D)
 		{
-			inactiveDialog = (GameObject) Instantiate(obj, _2DCanvas.InactiveDialogHolder.transform);
+			inactiveDialog = Instantiate(obj, _2DCanvas.InactiveDialogHolder.transform);
 		}
 		else if (dialog.Type == UIDialogModel.DialogType._2D_Overlay)
 		{
-			inactiveDialog = (GameObject)Instantiate(obj, _2DOverlayCanvas.InactiveDialogHolder.transform);
+			inactiveDialog = Instantiate(obj, _2DOverlayCanvas.InactiveDialogHolder.transform);
 		}
 		else
 		{
-			inactiveDialog = (GameObject)Instantiate(obj, _3DCanvas.InactiveDialogHolder.transform);
+			inactiveDialog = Instantiate(obj, _3DCanvas.InactiveDialogHolder.transform);
 		}
 		OverlayUIDialog dialogComponent = inactiveDialog.GetComponent<OverlayUIDialog>();
 

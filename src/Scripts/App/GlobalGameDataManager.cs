@@ -550,7 +550,7 @@ public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
         if (UIDialogManager.IsDialogShowing("FTUEStepDialog"))
         {
             FTUEModel ftueModel = GlobalCommonData.GetFTUEModel(ftueModelKey);
-            FTUEStepDialog dialog = UIDialogManager.GetLoadedDialog<FTUEStepDialog>() as FTUEStepDialog;
+            FTUEStepDialog dialog = UIDialogManager.GetLoadedDialog<FTUEStepDialog>();
             return dialog.PlayNextStep(ftueModel, completionCallback);
         }
         return false;

@@ -92,20 +92,20 @@ public class MetaUIDialog : OverlayUIDialog {
    		{
    			_initialized = true;
 
-   			_topButtonPanel = Instantiate(TopButtonPanelPrefab,transform) as GameObject;
+   			_topButtonPanel = Instantiate(TopButtonPanelPrefab,transform);
    			_topButtonPanel.name = "TopButtons";
-   			_bottomButtonPanel = Instantiate(BottomButtonPanelPrefab,transform) as GameObject;
+   			_bottomButtonPanel = Instantiate(BottomButtonPanelPrefab,transform);
    			_bottomButtonPanel.name = "BottomButtons";
-   			_lives = Instantiate(LivesPrefab, _topButtonPanel.transform) as GameObject;
-   			_coins = Instantiate(CoinsPrefab, _topButtonPanel.transform) as GameObject;
-   			_crystals = Instantiate(CrystalsPrefab, _topButtonPanel.transform) as GameObject;
+   			_lives = Instantiate(LivesPrefab, _topButtonPanel.transform);
+   			_coins = Instantiate(CoinsPrefab, _topButtonPanel.transform);
+   			_crystals = Instantiate(CrystalsPrefab, _topButtonPanel.transform);
 
-   			_play = Instantiate(PlayButtonPrefab, _bottomButtonPanel.transform) as GameObject;
-			_replay = Instantiate(ReplayButtonPrefab, _topButtonPanel.transform) as GameObject;
-   			_tasks = Instantiate(TasksButtonPrefab, _bottomButtonPanel.transform) as GameObject;
-   			_settings = Instantiate(SettingsPrefab,_topButtonPanel.transform) as GameObject;
+   			_play = Instantiate(PlayButtonPrefab, _bottomButtonPanel.transform);
+			_replay = Instantiate(ReplayButtonPrefab, _topButtonPanel.transform);
+   			_tasks = Instantiate(TasksButtonPrefab, _bottomButtonPanel.transform);
+   			_settings = Instantiate(SettingsPrefab,_topButtonPanel.transform);
 			_dailyBonusButton = Instantiate(DailyBonusButtonprefab, _topButtonPanel.transform).GetComponent<Button>();
-   			_inbox = Instantiate(InboxPrefab, _topButtonPanel.transform) as GameObject;
+   			_inbox = Instantiate(InboxPrefab, _topButtonPanel.transform);
 
    			_livesInfo = _lives.GetComponentsInChildren<TextMeshProUGUI>(true);
    			foreach (TextMeshProUGUI text in _livesInfo)

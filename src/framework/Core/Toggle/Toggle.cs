@@ -85,7 +85,7 @@ public abstract class Toggle : DisposableObject
 		}
 
 		Toggle boolToggle = obj as Toggle;
-		return !ReferenceEquals(boolToggle, null) && Value == ((Toggle)obj).Value;
+		return !ReferenceEquals(boolToggle, null) && Value == boolToggle.Value;
 	}
 
 	public override int GetHashCode()

@@ -25,7 +25,7 @@ namespace Quavinix
 
 			GameObject prefab = AssetManager.LoadAsset(_model.DialogData.BundleID, _model.DialogData.AssetName);
 
-			_instance = GameObject.Instantiate(prefab, transform, false) as GameObject;
+			_instance = GameObject.Instantiate(prefab, transform, false);
 			_objAnimator = _instance.GetComponent<Animator>();
 			hasCompletedOutro = false;
 		}

@@ -61,7 +61,7 @@ public class TaskChunk : MonoBehaviour
             {
                 GameObject newSubtask = Instantiate(SubtaskTogglePrefab, SubtaskContainer.transform);
                 SubtaskToggle behavior = newSubtask.GetComponentInChildren<SubtaskToggle>();
-                behavior.Initialize((int)subtask.SubTask.SubTask < currentSubtask,
+                behavior.Initialize(subtask.SubTask.SubTask < currentSubtask,
                     state == ChunkState.SubtaskProgress && subtask.SubTask.SubTask == (currentSubtask - 1), TriggerRemoveCallback);
             }
         }

@@ -21,7 +21,7 @@ public class AnimationAction: BaseAction
         GetToggle().SetValue(false);
 
         _pendingAnimCount = 0;
-        GameObject target = DecoratorMetaPlayer.Instance.View.Factory.RequestAsset(actionData.TargetObjectKey) as GameObject;
+        GameObject target = DecoratorMetaPlayer.Instance.View.Factory.RequestAsset(actionData.TargetObjectKey);
         if (!target)
         {
             OnActionComplete();

@@ -79,7 +79,7 @@ public class SettingsDialog : OverlayUIDialog
         button.SetActive(true);
 
         var enabled = false;
-        var facebookManager = BaseManager<FacebookManager>.Instance as FacebookManager;
+        var facebookManager = BaseManager<FacebookManager>.Instance;
 
         if (facebookManager != null)
         {
