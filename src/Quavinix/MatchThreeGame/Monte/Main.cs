@@ -91,9 +91,9 @@ namespace Quavinix.MatchThreeGame.Monte {
             }
 
             var jsonText = File.ReadAllText(Application.dataPath + "/../" + simFolder + '/' + fileInfoFile);
-            var temp = JObject.Parse(jsonText);
+            var fileInfoJson = JObject.Parse(jsonText);
 
-            FileInfo.Inst.Initialize(temp, simFolder);
+            FileInfo.Inst.Initialize(fileInfoJson, simFolder);
 
             switch (mode) {
                 case MonteCarloRoot.Mode.simulate: {
@@ -449,16 +449,13 @@ namespace Quavinix.MatchThreeGame.Monte {
             obj.Add("WinProb", Record.Inst.getRecord(winRecord) / (double)numSims);
             obj.Add("ExpectedMoves", Record.Inst.getRecord(moveWinRecord) / (double)Record.Inst.getRecord(winRecord));
 
-            var movesGivenWinDist = new JObject();
-            movesGivenWinDist = Record.Inst.getMapRecordAsJObject(moveWinDistRecord);
+            var movesGivenWinDist = Record.Inst.getMapRecordAsJObject(moveWinDistRecord);
             obj.Add("MovesGivenWinDist", movesGivenWinDist);
 
-            var scoreGivenWinDist = new JObject();
-            scoreGivenWinDist = Record.Inst.getMapRecordAsJObject(scoreWinRecord);
+            var scoreGivenWinDist = Record.Inst.getMapRecordAsJObject(scoreWinRecord);
             obj.Add("ScoreGivenWinDist", scoreGivenWinDist);
 
-            var goalsRemainingDist = new JObject();
-            goalsRemainingDist = Record.Inst.getMapRecordAsJObject(goalsRemainingRecord);
+            var goalsRemainingDist = Record.Inst.getMapRecordAsJObject(goalsRemainingRecord);
             obj.Add("GoalsRemainingDist", goalsRemainingDist);
 
             File.WriteAllText(System.IO.Path.Combine(outputPath, stratLevel.ToString() + "Results.json"), obj.ToString());
@@ -514,9 +511,9 @@ namespace Quavinix.MatchThreeGame.Monte {
             }
 
             var jsonText = File.ReadAllText(Application.dataPath + "/../" + simFolder + '/' + fileInfoFile);
-            var temp = JObject.Parse(jsonText);
+            var fileInfoJson = JObject.Parse(jsonText);
 
-            FileInfo.Inst.Initialize(temp, simFolder);
+            FileInfo.Inst.Initialize(fileInfoJson, simFolder);
 
             // read all of regression files' info from JSON
             var regressionInfo = new List<RegressionInfo>(regressionFiles.Count);
