@@ -52,17 +52,17 @@ public class DebugStoreBridge : IStorePlatformBridge
     }
     #endregion OnStoreInitializationFailed
 
-    #region OnStorePurchaseSuccess
-    public event Action<QuavinixIAPProduct> OnStorePurchaseSuccess;
+    #region OnStorePurcahseSuccess
+    public event Action<QuavinixIAPProduct> OnStorePurcahseSuccess;
 
     private void FireStorePurchaseSuccess(QuavinixIAPProduct argPurchaseEventArgs)
     {
-        if (OnStorePurchaseSuccess != null)
+        if (OnStorePurcahseSuccess != null)
         {
-            OnStorePurchaseSuccess(argPurchaseEventArgs);
+            OnStorePurcahseSuccess(argPurchaseEventArgs);
         }
     }
-    #endregion OnStorePurchaseSuccess
+    #endregion OnStorePurcahseSuccess
 
     #region OnStorePurchaseFailed
     public event Action<QuavinixIAPProduct, QuavinixIAPPurchaseFailureReason> OnStorePurchaseFailed;

@@ -10,7 +10,7 @@ public interface IStorePlatformBridge
     event Action OnStoreInitializationSuccess;
     event Action<QuavinixIAPStoreInitFailureReason> OnStoreInitializationFailed;
 
-    event Action<QuavinixIAPProduct> OnStorePurchaseSuccess;
+    event Action<QuavinixIAPProduct> OnStorePurcahseSuccess;
     event Action<QuavinixIAPProduct, QuavinixIAPPurchaseFailureReason> OnStorePurchaseFailed;
 
     void Initialize(List<string> consumableProductIds, List<ProductDefinition> additionalProducts);

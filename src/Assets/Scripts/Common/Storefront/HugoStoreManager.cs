@@ -167,7 +167,7 @@ namespace Quavinix
 			}
 		}
 
-		void OnPurchaseItemCanceled(StoreProductModel product)
+		void OnPurchaseItemCanceled(StoreProductModel prodcut)
 		{
 			CleanUpconfirmationDialog();
 		}
@@ -371,14 +371,14 @@ namespace Quavinix
 		//-----------------------------------------------------------------------------
 		private void RegisterIapStoreListeners()
 		{
-			iapStoreBridge.OnStorePurchaseSuccess += HandleOnIapStorePurchaseSuccess;
+			iapStoreBridge.OnStorePurcahseSuccess += HandleOnIapStorePurcahseSuccess;
 			iapStoreBridge.OnStorePurchaseFailed += HandleOnIapStorePurchaseFailed;
 		}
 
 		//-----------------------------------------------------------------------------
 		private void DeregisterIapStoreListeners()
 		{
-			iapStoreBridge.OnStorePurchaseSuccess -= HandleOnIapStorePurchaseSuccess;
+			iapStoreBridge.OnStorePurcahseSuccess -= HandleOnIapStorePurcahseSuccess;
 			iapStoreBridge.OnStorePurchaseFailed -= HandleOnIapStorePurchaseFailed;
 		}
 
@@ -390,7 +390,7 @@ namespace Quavinix
 		}
 
 		//-----------------------------------------------------------------------------
-		void HandleOnIapStorePurchaseSuccess(QuavinixIAPProduct arg1)
+		void HandleOnIapStorePurcahseSuccess(QuavinixIAPProduct arg1)
 		{
 			UIDialogManager.ShowDialog("PurchaseSuccessDialog");
 

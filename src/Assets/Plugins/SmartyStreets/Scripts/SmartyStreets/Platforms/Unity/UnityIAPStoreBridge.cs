@@ -46,9 +46,9 @@ public class QuavinixIAPProduct
 
 public class QuavinixStoreEnumFactory
 {
-    public static QuavinixIAPPurchaseFailureReason ConvertEnum(PurchaseFailureReason argUnityFailure)
+    public static QuavinixIAPPurchaseFailureReason ConvertEnum(PurchaseFailureReason argUntiyFailure)
     {
-        switch (argUnityFailure)
+        switch (argUntiyFailure)
         {
             case PurchaseFailureReason.DuplicateTransaction:
                 return QuavinixIAPPurchaseFailureReason.DuplicateTransaction;
@@ -121,7 +121,7 @@ public class UnityIAPStoreBridge : MonoBehaviour, IStoreListener, IStorePlatform
     public event Action OnStoreInitializationSuccess;
     public event Action<QuavinixIAPStoreInitFailureReason> OnStoreInitializationFailed;
 
-    public event Action<QuavinixIAPProduct> OnStorePurchaseSuccess;
+    public event Action<QuavinixIAPProduct> OnStorePurcahseSuccess;
     public event Action<QuavinixIAPProduct, QuavinixIAPPurchaseFailureReason> OnStorePurchaseFailed;
 
     string cachedOriginalIAPPurchaseId;
@@ -309,9 +309,9 @@ public class UnityIAPStoreBridge : MonoBehaviour, IStoreListener, IStorePlatform
 
     void FireStorePurchaseSuccess(QuavinixIAPProduct argPurchaseEventArgs)
     {
-        if (OnStorePurchaseSuccess != null)
+        if (OnStorePurcahseSuccess != null)
         {
-            OnStorePurchaseSuccess(argPurchaseEventArgs);
+            OnStorePurcahseSuccess(argPurchaseEventArgs);
         }
     }
 
