@@ -49,15 +49,15 @@ public class FunnelAnalyticsManager : MonoBehaviour
 	// and log it as a funnel event.
 	public static void FinalizeTimedFunnelEvent(string funnelEventName)
 	{
-		float startTimestamp = -1.0f;
+		float timeElapsed = -1.0f;
 
 		// Is there a timestamp, perchance?  Woohoo!
 		if (timedFunnelEventStartTimestamps.ContainsKey(funnelEventName))
-			startTimestamp = Time.time - timedFunnelEventStartTimestamps[funnelEventName];
+			timeElapsed = Time.time - timedFunnelEventStartTimestamps[funnelEventName];
 
-		if (startTimestamp >= 0.0f)
+		if (timeElapsed >= 0.0f)
 		{
-			FireFunnelEvent(funnelEventName, FUNNEL_PAYLOAD_NAME_TIME_ELAPSED, startTimestamp.ToString());
+			FireFunnelEvent(funnelEventName, FUNNEL_PAYLOAD_NAME_TIME_ELAPSED, timeElapsed.ToString());
 		}
 		else
 		{
