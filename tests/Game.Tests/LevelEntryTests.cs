@@ -1,5 +1,6 @@
 // G3: the level entry dialog shows the level's goals and the three powerups; Play spends a life and the chosen
-// powerups and loads the board in the Match3 scene; with no lives the out-of-lives dialog opens; Close closes.
+// powerups and loads the board in the Match3 scene (an index with no playable board plays the fallback board);
+// with no lives the out-of-lives dialog opens; Close closes.
 using System;
 using Quavinix;
 using Quavinix.MatchThreeGame;
@@ -36,6 +37,17 @@ namespace Game.Tests
             Assert.Equal(0UL, Match3Game.Player.TotalAmount(InventoryItemType.Rainbow_Boost));
             Assert.Equal("zone01-level01", Match3Player.Instance.State.Model.GUID);
             Assert.Contains(Match3Player.Instance.State.PregamePowerups, c => c == Match3.Color.RainbowBomb);
+        }
+
+        [Fact]
+        public void AnIndexWithNoPlayableBoardPlaysTheFallbackBoard()
+        {
+            // MetaUIDialog passes -1 when the active board is not a playable board
+            UIDialogManager.ShowDialog<LevelEntryDialogView>("LevelEntryDialog", -1, LevelEntryDialogView.Context.Meta, null);
+            Match3Game.Click("LevelEntryPlayButton");
+            _game.RunUntil(() => Match3Player.Instance != null && Match3Player.Instance.State != null
+                && Match3Player.Instance.State.Phase.Value == Match3State.PlayPhase.WaitingForStaticMove);
+            Assert.Equal("Demo_Amber", Match3Player.Instance.State.Model.Name);
         }
 
         [Fact]

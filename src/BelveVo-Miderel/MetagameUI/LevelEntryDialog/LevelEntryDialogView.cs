@@ -154,6 +154,7 @@ public class LevelEntryDialogView : OverlayUIDialog
         int boardIndex = (int)data[0];
         string guid  = GlobalGameDataManager.M3GlobalData.FindPlayableBoardGuid( boardIndex );
         Match3GlobalModel.BoardInfo boardInfo = GlobalGameDataManager.M3GlobalData.FindBoardInfo(guid);
+        string bundle = boardInfo == null ? "m3bzone01" : boardInfo.Bundle;
 
         if (boardInfo == null)
         {
@@ -170,8 +171,8 @@ public class LevelEntryDialogView : OverlayUIDialog
         _levelCompleted = player.CompletedBoards.ContainsKey( guid );
         _context = (Context)data[1];
 
-        AssetManager.LoadBundle(boardInfo.Bundle);
-        _boardModel = AssetManager.LoadJson<BoardModel>(boardInfo.Bundle, _boardKey);
+        AssetManager.LoadBundle(bundle);
+        _boardModel = AssetManager.LoadJson<BoardModel>(bundle, _boardKey);
         closeButton.onClick.AddListener(OnCloseButtonClicked);
         playButton.onClick.AddListener(OnPlayButtonClicked);
 
