@@ -1,7 +1,7 @@
 // G19, the debug menu (GlobalGameDataManager.Debug, set up at boot): DebugButton opens it on the General tab (the
 // zone's tasks, the inventory, the test levels of m3global/TestLevels, shown only on that tab); a test level's toggle
 // and PlayLevelButton load that board; SaveButton writes the inventory fields to the player data; the UI Dialogs tab
-// (its rows are the DebugMenuDialog of DebugMenuTabCampfire.cs) shows a dialog by its key and hides it again.
+// (its rows are DebugMenuDialog objects) shows a dialog by its key and hides it again.
 using System;
 using System.Linq;
 using Quavinix;
